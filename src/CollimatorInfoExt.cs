@@ -1,0 +1,127 @@
+namespace Zentevik.RennoZo.Viewing.Annotators
+{
+    using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
+    using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+    using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
+    using Zentevik.RennoZo.InformationModels;
+    using Zentevik.RennoZo.InformationModels.Nm;
+    using System;
+    using System.Text;
+
+    /// <summary>
+    /// Class for fetching Collimator information
+    /// </summary>
+    public class CollimatorInfoExt : AnnotatorCalculatorBase
+    {
+        /// <summary>
+        /// name 
+        /// </summary>
+        public const string EntryTagName = "CollimatorInfoExt";
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public CollimatorInfoExt()
+        {
+            AddTag(DataElementTags.CollimatorType);
+            DicomTag = DataElementTags.CollimatorType;
+            ValueType = (int)CalculatorValueType.String;
+        }
+
+        /// <summary>
+        /// This method return the collimator information
+        /// </summary>
+        /// <param name="image">Image to get the collimator information from</param>
+        /// <param name="presentationState">
+        /// Not used.
+        /// </param>
+        /// <param name="volume">
+        /// Volume to get the collimator information from.
+        /// </param>
+        /// <param name="parameters">
+        /// Not used.
+        ///</param>
+        /// <returns>Collimator information</returns>
+        public override object Calculate(IDataObject image, IDataObject presentationState, IVolume volume, object[] parameters)
+        {
+            StringBuilder patientHeight = new StringBuilder();
+            IHierarchicalDataObject dataObject = null;
+            IHierarchicalDataObject hierarchicalDataObject = null;
+            if (image != null)
+            {
+                var tmp = image as IHierarchicalDataObject;
+                if (tmp != null)
+                {
+                    // Collimator data is read from the image's parent in the hierarchy, not the
+                    // image itself; a non-hierarchical image yields an empty result.
+                    dataObject = tmp.Parent;
+                }
+            }
+            else if (volume != null)
+            {
+
+                // Unlike the other calculators, this casts directly, so a null or non-streamable
+                // volume set throws outside the try.
+                IDataObject patientOverlayDataObject = ((Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)volume.VolumeSet).StreamToDataObject();
+                if (patientOverlayDataObject != null)
+                {
+                    var ovDob = patientOverlayDataObject as IHierarchicalDataObject;
+                    if (ovDob != null)
+                    {
+                        dataObject = ovDob.Parent;
+                    }
+                }
+                hierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+            }
+            if (dataObject == null)
+            {
+                return (patientHeight.ToString());
+            }
+            try
+            {
+                Modality = AnnoUtil.GetModality(dataObject, hierarchicalDataObject).ToUpper();
+                string strValue = string.Empty;
+                bool val = false;
+                // NM keeps the collimator type inside the detector information items, while PT
+                // reads it directly from the parent; any other modality yields an empty result.
+                if (Modality.Equals("NM"))
+                {
+
+                    IDataObject[] objs = DAIUtil.GetDataObjectArrayValue(dataObject, DataElementTags.DetectorInformationSequence, ref val);
+
+                    if (val && objs != null)
+                    {
+                        // The first detector item with a collimator type wins, so with two
+                        // detectors only the first value is shown.
+                        for (int i = 0; i < objs.Length; ++i)
+                        {
+                            strValue = DAIUtil.GetStringValue(objs[i], DataElementTags.CollimatorType, ref val);
+                            if (val)
+                            {
+                                break;
+                            }
+                        }
+                        if (val)
+                        {
+                            patientHeight.AppendFormat("{0}", strValue);
+                        }
+
+                    }
+                }
+                else if (Modality.Equals("PT"))
+                {
+                    strValue = DAIUtil.GetStringValue(dataObject, DataElementTags.CollimatorType, ref val);
+                    if (val)
+                    {
+                        patientHeight.AppendFormat("{0}", strValue);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
+            return patientHeight.ToString();
+        }
+    }
+}

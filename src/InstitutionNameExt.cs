@@ -1,0 +1,36 @@
+using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
+using Zentevik.DorlelioMip.Private.Viewing.Annotators.ImageInfo.Annotator;
+
+namespace Zentevik.RennoZo.Viewing.Annotators
+{
+    /// <summary>
+    /// Be compatible with 7.1 EP2.
+    /// </summary>
+    public class InstitutionNameExt : AnnotatorCalculatorBase
+    {
+        /// <summary>
+        /// entry element name
+        /// </summary>
+        public const string EntryTagName = "InstitutionNameExt";
+
+        /// <summary>
+        /// One-element buffer with its index.
+        /// </summary>
+        private string[] dicomValues = new string[1];
+        private int dicomValuesIndex = 0;
+
+        /// <summary>
+        /// constructor
+        /// </summary>
+        public InstitutionNameExt()
+            : base()
+        {
+            // Registers the tag for the base calculator, which builds the value since this class
+            // has no Calculate of its own.
+            AddTag((uint)DorlelioMip.Public.Interfaces.DataAccess.Tags.DicomTags.InstitutionName);
+            DicomTag = (uint)DorlelioMip.Public.Interfaces.DataAccess.Tags.DicomTags.InstitutionName;
+            this.ValueType = DorlelioMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
+        }
+    }
+}

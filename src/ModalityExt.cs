@@ -1,0 +1,72 @@
+using System.Text;
+using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
+
+namespace Zentevik.RennoZo.Viewing.Annotators
+{
+    /// <summary>
+    /// Be compatible with 7.1 EP2.
+    /// </summary>
+    public class ModalityExt : AnnotatorCalculatorBase
+    {
+        /// <summary>
+        /// entry element name
+        /// </summary>
+        public const string EntryTagName = "ModalityExt";
+
+        /// <summary>
+        /// constructor
+        /// </summary>
+        public ModalityExt()
+            : base()
+        {
+            AddTag((uint)DorlelioMip.Public.Interfaces.DataAccess.Tags.DicomTags.Modality);
+            DicomTag = (uint)DorlelioMip.Public.Interfaces.DataAccess.Tags.DicomTags.Modality;
+            this.ValueType = DorlelioMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
+        }
+
+        /// <summary>
+        /// Get Calculated value
+        /// </summary>
+        /// <param name="images">current image array</param>
+        /// <param name="presentationStates">current data base array</param>
+        /// <param name="volumes">current volume array</param>
+        /// <param name="parameters">last parameter had to contain index into images array</param>
+        /// <returns>calculated value</returns>
+        public override object[] Calculate(IDataObject[] images, IDataObject[] presentationStates, IVolume[] volumes, object[] parameters)
+        {
+#pragma warning disable 219
+            StringBuilder builder = new StringBuilder();
+#pragma warning restore 219
+            object[] retval = null;
+
+            int frame = 0;
+            if (parameters != null && parameters.Length > 0)
+            {
+                try
+                {
+                    // The last parameter must be a string holding the frame index; a non-string,
+                    // null or unparsable value falls back to frame 0.
+                    frame = int.Parse((string)parameters[parameters.Length - 1]);
+                }
+                catch
+                {
+                    frame = 0;
+                }
+            }
+
+            // Only the entry at the frame index is computed; an index out of range returns null.
+            // presentationStates and volumes must be at least as long as images.
+            for (int i = 0; i < images.Length; i++)
+            {
+                if (i == frame)
+                {
+                    retval = new object[1];
+                    retval[0] = base.Calculate(images[i], presentationStates[i], volumes[i], parameters);
+                }
+            }
+
+            return retval;
+        }
+    }
+}

@@ -1,0 +1,150 @@
+using System.Text;
+using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
+using Zentevik.EvvaVex.Private.Interfaces.Utilities;
+using Zentevik.EvvaVex.Private.Interfaces.Viewing.Data;
+using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+using Zentevik.RennoZo.InformationModels;
+using IDataObject = Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject.IDataObject;
+
+namespace Zentevik.RennoZo.Viewing.Annotators
+{
+    /// <summary>
+    /// The class is used to annotate the nm acquisition data.
+    /// </summary>
+    public class NMAcquisitionDate : AnnotatorCalculatorBase
+    {
+        /// <summary>
+        /// EntryTagName for NMAcquisition Date .
+        /// </summary>
+        public const string EntryTagName = "NMAcquisitionDate";
+
+        #region Constructor
+        /// <summary>
+        /// Constructor of NMAcquisitionDate calculator.
+        /// </summary>
+        public NMAcquisitionDate()
+        {
+            // The following entries will be automatically parsed from any XML file that is used to construct annotations - i.e. PmsAnnotations.xml.
+            DicomTag = Constants.AcquisitionDateTag;
+            LabelID = "string.annotation.AcquisitionDate";
+        }
+        #endregion Constructor
+
+        #region  ICalculator
+
+        /// <summary>
+        /// This method uses the data object to retrieve the information required 
+        /// to construct the output shown on the Display.
+        /// </summary>
+        /// <param name="image">The DICOM data object.</param>
+        /// <param name="presentationState">The curved presentation state.</param>
+        /// <param name="volume">The volume associated with the annotation.</param>
+        /// <param name="parameters">The parameters as defined in the ANNOTATIONS.XML file</param>
+        /// <returns>Returns a string representative of the requested parameter.</returns>
+        public override object Calculate(IDataObject image, IDataObject presentationState, IVolume volume, object[] parameters)
+        {
+            int index = 0;
+            StringBuilder sb = new StringBuilder();
+            IDataObject dataObject = null;
+            IHierarchicalDataObject imageHierarchicalDataObject = null;
+
+            if ((parameters != null) && (parameters.Length > 0))
+            {
+                if (parameters.Length > 1)
+                {
+                    // parameters[1] is the viewport index; NM and SPECT values are shown only for
+                    // index 0.
+                    index = System.Convert.ToInt32((string)parameters[1]);
+                }
+            }
+
+            if (image != null)
+            {
+                dataObject = image;
+            }
+            else if (volume != null)
+            {
+                IVolumeSet volumeSet = volume.VolumeSet;
+                IDataObjectStreamable dataObjectStream = volumeSet as IDataObjectStreamable;
+
+                if (dataObjectStream != null)
+                {
+                    dataObject = dataObjectStream.StreamToDataObject();
+                }
+
+                imageHierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+            }
+            try
+            {
+                object valueStudy = null;
+
+                Modality = AnnoUtil.GetModality(dataObject, imageHierarchicalDataObject).ToUpper();
+                
+
+                if(!string.IsNullOrEmpty(Modality))
+                {                   
+                    if(Modality.ToUpper() == "NM" || Modality.ToUpper() == "SPECT")
+                    {
+                        if (index != 0)
+                        {
+                            return string.Empty;
+                        }
+                    }
+                }
+
+                //Take the acquisition data
+                //If not take study data
+                NMAcquisitionDateCalculator acquisitionDateCalc = new NMAcquisitionDateCalculator();
+                // The acquisition date is tried first; the study date is used only when the
+                // acquisition calculator returns null.
+                valueStudy = acquisitionDateCalc.Calculate(image, presentationState, volume, parameters);
+
+                if (valueStudy == null)
+                {
+                    NMStudyDateCalculator dicomStudyDateCalculator = new NMStudyDateCalculator();
+                    valueStudy = dicomStudyDateCalculator.Calculate(image, presentationState, volume, parameters);
+                  
+                    if (valueStudy != null)
+                    {
+                        // The fallback value is labelled with the study-date text, so the viewer
+                        // can tell it from an acquisition date.
+                        string strBuf = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.StudyDate");
+                        if (!string.IsNullOrEmpty(strBuf))
+                        {
+                            sb.AppendFormat("{0}: {1}",strBuf, valueStudy.ToString());
+                        }
+                        else
+                        {
+                            sb.Append(valueStudy.ToString());
+                        }
+                    }
+                }
+                else
+                {
+                    // An acquisition value is labelled with this calculator's own header, if any.
+                    if (!string.IsNullOrEmpty(Header))
+                    {
+                        sb.AppendFormat("{0}: {1}",Header, valueStudy.ToString());
+                    }
+                    else
+                    {
+                        sb.Append(valueStudy.ToString());
+                    }
+                   
+                }
+            }
+            catch
+            {
+                // Any failure yields an empty annotation.
+                return string.Empty;
+            }
+
+            return sb.ToString();   
+        }
+
+        #endregion // ICalculator   
+    }
+}

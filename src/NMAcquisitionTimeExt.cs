@@ -1,0 +1,90 @@
+using System.Text;
+using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
+using Zentevik.EvvaVex.Private.Interfaces.Utilities;
+using Zentevik.EvvaVex.Private.Interfaces.Viewing.Data;
+using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
+using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+using Zentevik.RennoZo.InformationModels;
+using IDataObject = Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject.IDataObject;
+
+namespace Zentevik.RennoZo.Viewing.Annotators
+{
+    /// <summary>
+    /// The class is used to annotate the acquisition time calculator data.
+    /// </summary>
+    public class NMAcquisitionTimeExt : AnnotatorCalculatorBase
+    {
+        /// <summary>
+        /// EntryTagName for acquisition time.
+        /// </summary>
+        public const string EntryTagName = "NMAcquisitionTimeExt";
+
+        #region Constructor
+
+        /// <summary>
+        /// Constructor of NMAcquisitionTimeExt calculator.
+        /// </summary>
+        public NMAcquisitionTimeExt()
+        {
+            // The following entries will be automatically parsed from any XML file that is used to construct annotations - i.e. PmsAnnotations.xml.
+            AddTag(Constants.AcquisitionTimeTag);
+            DicomTag = Constants.AcquisitionTimeTag;
+            LabelID = "string.annotation.AcquisitionTime";
+        }
+        #endregion Constructor
+
+        /// <summary>
+        /// This method uses the data object to retrieve the information required 
+        /// to construct the output shown on the Display.
+        /// </summary>
+        /// <param name="image">The DICOM data object.</param>
+        /// <param name="presentationState">The curved presentation state.</param>
+        /// <param name="volume">The volume associated with the annotation.</param>
+        /// <param name="parameters">The parameters as defined in the ANNOTATIONS.XML file</param>
+        /// <returns>Returns a string representative of the requested parameter.</returns>
+        public override object Calculate(IDataObject image, IDataObject presentationState, IVolume volume,
+            object[] parameters)
+        {
+            StringBuilder sb = new StringBuilder();
+
+            if (image == null && volume != null)
+            {
+                IVolumeSet volumeSet = volume.VolumeSet;
+                IDataObjectStreamable dataObjectStream = volumeSet as IDataObjectStreamable;
+
+                if (dataObjectStream != null)
+                {
+                    dataObjectStream.StreamToDataObject();
+                }
+
+                var imageHierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;       
+            
+            }
+
+            try
+            {
+                //Take the acquisition data
+                //If not take study data
+                NMAcquisitionTimeCalculator acquisitionTimeCalc = new NMAcquisitionTimeCalculator();
+                // There is no study-time fallback and no label; a null result gives an empty
+                // string.
+                object valueStudy = acquisitionTimeCalc.Calculate(image, presentationState, volume, parameters);
+
+                if (valueStudy != null)
+                {
+                    sb.Append(valueStudy.ToString());
+                }
+                
+            }
+            catch
+            {
+                // Any failure yields an empty annotation.
+                return string.Empty;
+            }
+
+            return sb.ToString();
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using DITag = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.DITag;
+
+namespace Zentevik.RennoZo.Viewing.Annotators
+{
+    //--------------------------------------------------------------------------------------------------------------
+    /// <summary>
+    /// SequenceNameExt: calculator for SequenceName
+    /// </summary>
+    // Type        : Class
+    // Scope       : Public
+    //--------------------------------------------------------------------------------------------------------------
+    public class SequenceNameExt : AnnotatorCalculatorBase
+    {
+        public const string EntryTagName = "SequenceNameExt";
+        
+        public SequenceNameExt()
+        {
+            // The base class shows the sequence name with value type 15 under the sequencename
+            // label.
+            this.AddTag((uint)DITag.SequenceName);
+            DicomTag = (uint)(DITag.SequenceName);
+            ValueType = 15;
+            LabelID = "string.annotation.sequencename";
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+
+namespace Zentevik.RennoZo.Viewing.Annotators
+{
+	using System;
+	using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
+	using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
+	using Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Formatters;
+	using Zentevik.EvvaVex.Public.Viewing.Foundation.Types;
+	using Zentevik.EvvaVex.Private.Interfaces;
+	using Zentevik.EvvaVex.Private.Interfaces.Utilities;
+	using Zentevik.EvvaVex.Private.Interfaces.Applications;
+	using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
+	using Zentevik.EvvaVex.Private.Interfaces.Viewing;
+
+	/// <summary>
+	///  Calculator for Filter Annotation.
+	/// </summary>
+	public class SpectFilterExt : AnnotatorCalculatorBase
+	{
+		/// <summary>
+		/// Represent XML element
+		/// </summary>
+		public const string EntryTagName = "SpectFilterExt";
+
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		public SpectFilterExt()
+		{
+			// Only the tag and label are configured; the base class reads this value with the AE
+			// value type and formats it.
+			AddTag(0x70511025);
+
+			base.DicomTag = 0x70511025;
+			base.ValueType = ModelAttributeModifier.ValueEnumType.AE;
+			base.LabelID = "string.annotation.Filter";			
+		}
+	}
+}

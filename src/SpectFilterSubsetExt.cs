@@ -1,0 +1,40 @@
+using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+
+namespace Zentevik.RennoZo.Viewing.Annotators
+{
+	using System;
+	using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
+	using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
+	using Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Formatters;
+	using Zentevik.EvvaVex.Public.Viewing.Foundation.Types;
+	using Zentevik.EvvaVex.Private.Interfaces;
+	using Zentevik.EvvaVex.Private.Interfaces.Utilities;
+	using Zentevik.EvvaVex.Private.Interfaces.Applications;
+	using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
+	using Zentevik.EvvaVex.Private.Interfaces.Viewing;
+
+	/// <summary>
+	///  Calculator for Filter Subset Annotation.
+	/// </summary>
+	public class SpectFilterSubsetExt : AnnotatorCalculatorBase
+	{
+		/// <summary>
+		/// Represent XML element
+		/// </summary>
+		public const string EntryTagName = "SpectFilterSubsetExt";
+
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		public SpectFilterSubsetExt()
+		{
+			// Subset count is read as Int; its label key comes from a different prefix than the
+			// other filter labels.
+			AddTag(0x70511029);
+
+			base.DicomTag = 0x70511029;
+			base.ValueType = ModelAttributeModifier.ValueEnumType.Int;
+			base.LabelID = "string.pmsSpect.annotation.subset";		
+		}
+	}
+}

@@ -1,0 +1,107 @@
+using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+
+namespace Zentevik.RennoZo.Viewing.Annotators
+{
+	using System;
+	using System.Collections.Generic;
+	using Zentevik.EvvaVex.Private.Interfaces.Utilities;
+	using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
+	using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+	using System.Text;
+
+	/// <summary>
+	/// Calculator for SpectRadionuclideExt Annotation.
+	/// </summary>
+	public class SpectRadionuclideExt : AnnotatorCalculatorBase
+	{
+		/// <summary>
+		/// Represent XML element
+		/// </summary>
+		public const string EntryTagName = "SpectRadionuclideExt";
+
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		public SpectRadionuclideExt()
+		{
+			AddTag(0x00540300);
+
+			base.DicomTag = 0x00540300;
+			base.ValueType = ModelAttributeModifier.ValueEnumType.string_string;
+			base.LabelID = "string.annotation.SpectRadionuclide";
+		}
+
+		/// <summary>
+		/// calculate the tag 0x00540300 : SpectRadionuclideExt.
+		/// </summary>
+		/// <param name="image">image instance</param>
+		/// <param name="parameters">addition parameters</param>
+		/// <returns>put_string value</returns>
+		public override object Calculate(IDataObject image, IDataObject presentationState, Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.IVolume volume, object[] parameters)
+		{
+			StringBuilder returnValue = new StringBuilder();
+
+			IDataObject dao = image;
+			IHierarchicalDataObject seriesDataObject = null;
+
+
+			// With neither an image nor a volume, dao stays null and the failure inside the try
+			// block yields an empty string.
+			if (image != null)
+			{
+				dao = image;
+			}
+			else if (volume != null)
+			{
+
+				if (volume.VolumeSet == null)
+					return returnValue.ToString();
+
+				//get the source image
+				IVolumeSet volumeSet = volume.VolumeSet;
+				IDataObjectStreamable fusionSourceDataObjectStreamable = volumeSet as IDataObjectStreamable;
+				//streamable object, it must be image
+				if (fusionSourceDataObjectStreamable != null)
+				{
+					dao = fusionSourceDataObjectStreamable.StreamToDataObject();
+				}
+
+				if (dao == null)
+					return returnValue.ToString();
+
+				// Indexing the first volume and first original image throws outside the try block
+				// when either list is empty.
+				seriesDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+
+			}
+			
+			try
+			{
+				this.Modality = AnnoUtil.GetModality(dao, seriesDataObject).ToUpper();
+
+				string retVal = string.Empty;
+				List<string> values = AnnoUtil.GetFormattedAttributeValue(dao, 0x00540300);
+				if (values.Count > 0)
+				{
+					retVal = values[0];
+				}
+
+				// A missing value returns null here, while an exception below returns an empty
+				// string.
+				if (string.IsNullOrEmpty(retVal))
+				{
+					return null;
+				}
+				// Only the first formatted value is shown when the attribute holds several; it is
+				// appended as plain text.
+				returnValue.Append(this.FormatOutput(retVal));
+			}
+			catch (Exception)
+			{
+				return string.Empty;
+			}
+
+			return returnValue.ToString();
+		}
+	}
+}
