@@ -1,7 +1,7 @@
 using System;
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 using Zentevik.RennoZo.InformationModels;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
@@ -26,7 +26,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             AddTag(Constants.AccessionNumberTag);
             // No LabelID is set, so the accession number is shown without a label.
             DicomTag = Constants.AccessionNumberTag;
-            ValueType = (int)Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeLongString;
+            ValueType = (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeLongString;
         }
         #endregion Constructor
     }

@@ -1,8 +1,8 @@
 #region Using Directives
-using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Private.Interfaces.Utilities;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 using Zentevik.RennoZo.InformationModels;
 using System;
 using System.Text;

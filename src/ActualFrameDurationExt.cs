@@ -1,12 +1,12 @@
 using System;
 using System.Text;
-using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
-using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
+using Zentevik.PmsMip.Private.Interfaces.Utilities;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 using Zentevik.RennoZo.InformationModels;
-using IDataObject = Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject.IDataObject;
+using IDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -60,7 +60,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
 
                 imageHierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
-                Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.IDataObject[] sourceImages = volume.VolumeSet.Volumes[0].OriginalImages;
+                Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject[] sourceImages = volume.VolumeSet.Volumes[0].OriginalImages;
             }
 
             try

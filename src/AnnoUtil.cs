@@ -10,61 +10,58 @@ using System.Text;
 
 
 
-using Zentevik.EvvaVex.Public.Viewing.Foundation.Types;
+using Zentevik.PmsMip.Public.Viewing.Foundation.Types;
 
-using Zentevik.EvvaVex.Public.Viewing.Foundation.Types.Geometric;
-
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DisplaySetRepresentation;
-
-using Zentevik.EvvaVex.Public.Base.Foundation.ToolKit.DataAccess;
-
-using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
-
-using Zentevik.EvvaVex.Private.Base.DataAccess.DataObject;
-
-using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Repository;
-
-using Zentevik.EvvaVex.Private.Interfaces.DataAccess.Database;
+using Zentevik.PmsMip.Public.Viewing.Foundation.Types.Geometric;
 
 
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Base.Foundation.ToolKit.DataAccess;
 
-using Zentevik.EvvaVex.Public.Interfaces.Viewing;
+using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
 
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.Annotation;
-
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.GuiModels;
-
-using Zentevik.EvvaVex.Public.Viewing.Foundation.GuiModels;
-
-using Zentevik.EvvaVex.Public.Viewing.Foundation.GuiControls;
-
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.IPDC;
-
-using Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Models;
-
-using Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Formatters;
+using Zentevik.PmsMip.Private.Base.DataAccess.DataObject;
 
 
-using Zentevik.EvvaVex.Private.Base.Utilities.Dicom;
+using Zentevik.PmsMip.Private.Interfaces.DataAccess.Database;
 
-using Zentevik.EvvaVex.Private.Viewing.Utilities.Data;
 
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
 
-using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
+using Zentevik.PmsMip.Public.Interfaces.Viewing;
 
-using Zentevik.EvvaVex.Private.Viewing.Display.Codec;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Annotation;
 
-using Zentevik.EvvaVex.Private.Viewing.Display.Pixmap;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.GuiModels;
 
-using Zentevik.EvvaVex.Private.Viewing.DisplayAdapter.Codec;
+using Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels;
 
-using Zentevik.EvvaVex.Private.Viewing.Base.RequestForecasting;
+using Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls;
 
-using Zentevik.EvvaVex.Private.Viewing.Utilities;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.IPDC;
 
-using Action = Zentevik.EvvaVex.Public.Viewing.Foundation.GuiModels.Action;
+using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models;
+
+using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Formatters;
+
+
+using Zentevik.PmsMip.Private.Base.Utilities.Dicom;
+
+using Zentevik.PmsMip.Private.Viewing.Utilities.Data;
+
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo;
+
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+
+using Zentevik.PmsMip.Private.Viewing.Display.Codec;
+
+using Zentevik.PmsMip.Private.Viewing.Display.Pixmap;
+
+using Zentevik.PmsMip.Private.Viewing.DisplayAdapter.Codec;
+
+
+using Zentevik.PmsMip.Private.Viewing.Utilities;
+
+using Action = Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels.Action;
 
 
 
@@ -1821,7 +1818,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
                 PixMap pixMap = new PixMap(codec.Size.Width, codec.Size.Height,
                     codec.BitsStored, codec.BitsAllocated, codec.SamplesPerPixel,
-                    Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants.SampleMode.MONOCHROME1, 1, 1, displayPixels);
+                    Zentevik.PmsMip.Private.Viewing.Display.Basic.Constants.SampleMode.MONOCHROME1, 1, 1, displayPixels);
 
                 PixelHistogram pixelHistogram = new PixelHistogram(pixMap, false, false);
 

@@ -1,13 +1,13 @@
-using Zentevik.EvvaVex.Private.Interfaces.Viewing.Annotation;
-using Zentevik.EvvaVex.Private.Interfaces.Viewing.GuiControls;
-using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.ResourceManager;
-using Zentevik.EvvaVex.Public.Viewing.Foundation.GuiControls;
+using Zentevik.PmsMip.Private.Interfaces.Viewing.Annotation;
+using Zentevik.PmsMip.Private.Interfaces.Viewing.GuiControls;
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.ResourceManager;
+using Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using DisplayEnvironment = Zentevik.EvvaVex.Private.Viewing.ResourceManager.DisplayEnvironment;
+using DisplayEnvironment = Zentevik.PmsMip.Private.Viewing.ResourceManager.DisplayEnvironment;
 using Padding = System.Windows.Forms.Padding;
 
 namespace Zentevik.RennoZo.Viewing.Annotators

@@ -3,21 +3,21 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
-using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
-using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
-using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
-using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Private.Base.Utilities.Brokering;
+using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
+using Zentevik.PmsMip.Private.Interfaces.Utilities;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 using Zentevik.RennoZo.Interfaces;
 using System.Text;
-using Zentevik.EvvaVex.Private.Interfaces.Viewing.Annotation;
-using Zentevik.EvvaVex.Private.Interfaces.Applications.Framework;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.IPDC;
+using Zentevik.PmsMip.Private.Interfaces.Viewing.Annotation;
+using Zentevik.PmsMip.Private.Interfaces.Applications.Framework;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.IPDC;
 using System.Drawing;
-using Zentevik.EvvaVex.Public.Viewing.Foundation.GuiModels;
-using IDataObject = Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject.IDataObject;
+using Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels;
+using IDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -91,7 +91,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// </summary>
         private int valueType;
 
-        private Zentevik.EvvaVex.Public.Viewing.Foundation.GuiModels.Action deIdentifyAction = null;
+        private Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels.Action deIdentifyAction = null;
         private IApplicationContext appContext;
         #endregion
 
@@ -112,7 +112,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// <summary>
         /// Gets or sets De-Identify Action.
         /// </summary>
-        public Zentevik.EvvaVex.Public.Viewing.Foundation.GuiModels.Action DeIdentifyAction
+        public Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels.Action DeIdentifyAction
         {
             get { return deIdentifyAction; }
             set { deIdentifyAction = value; }
@@ -406,7 +406,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                     switch (valueType)
                     {
-                        case (int)Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeDecimalString:
+                        case (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeDecimalString:
                             double tempDouble = AnnoUtil.GetDoubleValue(resultDataObject, imageHierarchicalDataObject, DicomTag, out gotTag);
 
                             if (gotTag)
@@ -418,7 +418,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                             break;
 
-                        case (int)Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeIntegerString:
+                        case (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeIntegerString:
                             int tempInt = AnnoUtil.GetInt32Value(resultDataObject, imageHierarchicalDataObject, DicomTag, out gotTag);
 
                             if (gotTag)
@@ -430,11 +430,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                             break;
 
-                        case (int)Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeLongString:
+                        case (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeLongString:
                             result = AnnoUtil.GetStringValue(resultDataObject, imageHierarchicalDataObject, DicomTag);
                             break;
 
-                        case (int)Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeStringArray:
+                        case (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeStringArray:
                             string[] readStringArray = AnnoUtil.GetStringArrayValue(resultDataObject, imageHierarchicalDataObject, DicomTag, out gotTag);
 
                             if ((gotTag) && (readStringArray != null))
@@ -460,7 +460,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                             break;
 
-                        case (int)Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeUnsignedShort:
+                        case (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeUnsignedShort:
                             ushort tempUShort = AnnoUtil.GetUInt16Value(resultDataObject, imageHierarchicalDataObject, DicomTag, out gotTag);
 
                             if (gotTag)
@@ -470,7 +470,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                             break;
 
-                        case (int)Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeUnsignedLong:
+                        case (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeUnsignedLong:
                             uint tempUInt = AnnoUtil.GetUInt32Value(imageHierarchicalDataObject, DicomTag, out gotTag);
 
                             if (gotTag)
@@ -480,7 +480,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                             break;
 
-                        case (int)Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeShortStringArray:
+                        case (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeShortStringArray:
                             result = AnnoUtil.GetDicomValueAsString(resultDataObject, imageHierarchicalDataObject, DicomTag);
                             break;
 

@@ -195,7 +195,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             this.AddTag(newTag);
 
             this.DicomTag = newTag;
-            this.ValueType = ValueType.VT_STRING;
+            this.ValueType = (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.VT_STRING;
             this.LabelID = "string.annotation.diffusionsequence";
         }
     }
@@ -1008,7 +1008,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             this.AddTag(newTag);
 
             this.DicomTag = newTag;
-            this.ValueType = ValueType.VT_SHORT_STRING;
+            this.ValueType = (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.VT_SHORT_STRING;
         }
     }
     /// <summary>
@@ -1031,7 +1031,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             this.AddTag(newTag);
 
             this.DicomTag = newTag;
-            this.ValueType = ValueType.VT_INTEGER;
+            this.ValueType = (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.VT_INTEGER;
             this.LabelID = "string.annotation.masexposure";
         }
     }
@@ -1179,7 +1179,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             this.AddTag(newTag);
 
             this.DicomTag = newTag;
-            this.ValueType = ValueType.VT_DOUBLE;
+            this.ValueType = (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.VT_DOUBLE;
             this.LabelID = "string.annotation.imageinformation.calculator.flipangle";
         }
     }

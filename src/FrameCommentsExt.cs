@@ -27,7 +27,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             this.AddTag(newTag);
 
             this.DicomTag = newTag;
-            this.ValueType = ValueType.VT_SHORT_STRING;
+            this.ValueType = (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.VT_SHORT_STRING;
         }
 
         /// <summary>

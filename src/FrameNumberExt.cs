@@ -1,7 +1,7 @@
 using System;
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {

@@ -1,17 +1,17 @@
 using System;
 using System.Text;
-using Zentevik.EvvaVex.Private.Interfaces.Applications.Framework;
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo;
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
-using Zentevik.EvvaVex.Private.Viewing.Display;
-using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
-using Zentevik.EvvaVex.Private.Viewing.Utilities;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.IPDC;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
-using Zentevik.EvvaVex.Public.Viewing.Foundation.GuiModels;
-using Zentevik.EvvaVex.Public.Viewing.Foundation.Types.Geometric;
-using Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Models;
+using Zentevik.PmsMip.Private.Interfaces.Applications.Framework;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Private.Viewing.Display;
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+using Zentevik.PmsMip.Private.Viewing.Utilities;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.IPDC;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels;
+using Zentevik.PmsMip.Public.Viewing.Foundation.Types.Geometric;
+using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models;
 using Zentevik.RennoZo.Viewing.Utils;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
@@ -146,7 +146,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             return null;
                         }
 
-                        ViewerModel viewerModel = ViewerModel.GetViewerModel((annotator as Zentevik.EvvaVex.Private.Viewing.Utilities.Annotator).Container as IInitialize);
+                        ViewerModel viewerModel = ViewerModel.GetViewerModel((annotator as Zentevik.PmsMip.Private.Viewing.Utilities.Annotator).Container as IInitialize);
                         if (viewerModel == null)
                         {
                             return null;
@@ -154,7 +154,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                         // The presence of this GUI action marks the viewer as cardiac MPR, which
                         // uses its own slice counting.
-                        Zentevik.EvvaVex.Public.Viewing.Foundation.GuiModels.Action bullsEyeAction = ((Zentevik.EvvaVex.Public.Interfaces.Viewing.GuiModels.IGuiModelProvider)viewerModel.Viewer).GuiModels["action.presentation.orientation.sa"] as Zentevik.EvvaVex.Public.Viewing.Foundation.GuiModels.Action;
+                        Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels.Action bullsEyeAction = ((Zentevik.PmsMip.Public.Interfaces.Viewing.GuiModels.IGuiModelProvider)viewerModel.Viewer).GuiModels["action.presentation.orientation.sa"] as Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels.Action;
                         bool isCardiacMpr = false;
                         if (bullsEyeAction != null)
                         {
@@ -228,14 +228,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             // Both blocks use the same total from the parent's attribute.
             if (image.HasAttribute(0x200110D9))
             {
-                ushort BinNumber = Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D9);
-                ushort NumOFBins = Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(((image as IHierarchicalDataObject).Parent as IDataObject), 0x00540071);
+                ushort BinNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D9);
+                ushort NumOFBins = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(((image as IHierarchicalDataObject).Parent as IDataObject), 0x00540071);
                 result.AppendFormat("[{0} / {1}]", BinNumber, NumOFBins);
             }
             if (image.HasAttribute(0x200110D6))
             {
-                ushort BinNumber = Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D6);
-                ushort NumOFBins = Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(((image as IHierarchicalDataObject).Parent as IDataObject), 0x00540071);
+                ushort BinNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D6);
+                ushort NumOFBins = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(((image as IHierarchicalDataObject).Parent as IDataObject), 0x00540071);
                 result.AppendFormat("[{0} / {1}]", BinNumber, NumOFBins);
             }
             return result.ToString();

@@ -1,7 +1,7 @@
-using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
-using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 using System;
 using System.Text;
 
@@ -71,9 +71,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 var factorySeries = volume.VolumeSet;
                 // A volume set that cannot stream to a data object leaves calcImage null, and the
                 // method returns null.
-                if (factorySeries is Zentevik.EvvaVex.Private.Interfaces.Utilities.IDataObjectStreamable)
+                if (factorySeries is Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)
                 {
-                    calcImage = (factorySeries as Zentevik.EvvaVex.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
+                    calcImage = (factorySeries as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
                 }
                 if (calcImage == null)
                 {
@@ -94,7 +94,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     // A frame carries no heart rate of its own, so the value is read from its
                     // parent.
-                    dataObject = Zentevik.EvvaVex.Private.Viewing.Utilities.Data.DataUtil.SafeGetParent(calcImage);
+                    dataObject = Zentevik.PmsMip.Private.Viewing.Utilities.Data.DataUtil.SafeGetParent(calcImage);
                 }
                 else if (calcImage.IsKindOfType("MFImage"))
                 {

@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -59,9 +59,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 is3D = true;
                 //Obtain the image object.
                 var factorySeries = volume.VolumeSet;
-                if (factorySeries is Zentevik.EvvaVex.Private.Interfaces.Utilities.IDataObjectStreamable)
+                if (factorySeries is Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)
                 {
-                    calcImage = (factorySeries as Zentevik.EvvaVex.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
+                    calcImage = (factorySeries as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
                 }
                 // Runs before the 3D early return, so a volume with no images throws here even
                 // though the 3D path always returns empty.

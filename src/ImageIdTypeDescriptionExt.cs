@@ -1,8 +1,8 @@
-using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
-using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
+using Zentevik.PmsMip.Private.Interfaces.Utilities;
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 using System;
 using System.Text;
 
@@ -65,9 +65,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
                 //Image objects from volume
                 var factorySeries = volume.VolumeSet;
-                if (factorySeries is Zentevik.EvvaVex.Private.Interfaces.Utilities.IDataObjectStreamable)
+                if (factorySeries is Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)
                 {
-                    calcImage = (factorySeries as Zentevik.EvvaVex.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
+                    calcImage = (factorySeries as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
                 }
 
                 // Get the image object

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -57,7 +57,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
 
                 IVolumeSet volumeSet = volume.VolumeSet;
-                DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable;
+                Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
                 if (volSetDataObjectStreamable != null)
                 {
                     // The streamed data object replaces the image-level source for volume display;
@@ -85,12 +85,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // and non-axial views still get a size.
                 if (checkAxial)
                 {
-                    IDataObject scene = Zentevik.DorlelioMip.Private.Viewing.Utilities.PresentationAspectUtil.GetScene(presentationState);
+                    IDataObject scene = Zentevik.PmsMip.Private.Viewing.Utilities.PresentationAspectUtil.GetScene(presentationState);
                     if (scene != null)
                     {
-                        Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.SceneModel sceneModel
-                            = Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.DataObjectModelFactory.
-                                CreateInstance<Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.SceneModel>(scene);
+                        Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.SceneModel sceneModel
+                            = Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.DataObjectModelFactory.
+                                CreateInstance<Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.SceneModel>(scene);
 
                         if (sceneModel != null && AnnoUtil.IsAxialPlane(sceneModel.ViewGeometry.Axes) == false)
                         {

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -53,7 +53,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
 
                 IVolumeSet volumeSet = volume.VolumeSet;
-                DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable;
+                Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
                 if (volSetDataObjectStreamable != null)
                 {
                     originalDataObject = volSetDataObjectStreamable.StreamToDataObject();
@@ -76,7 +76,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                 string[] imageTypeInfo = AnnoUtil.GetStringArrayValue(
                         originalDataObject, firstFrame,
-                        (uint)DorlelioMip.Public.Interfaces.DataAccess.Tags.DicomTags.ImageType);
+                        (uint)Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.ImageType);
                 bool added = false;
 
                 if (Modality.ToUpper().Equals("NM") || Modality.ToUpper().Equals("PT"))

@@ -1,6 +1,5 @@
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
-using Zentevik.DorlelioMip.Private.Viewing.Annotators.ImageInfo.Annotator;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -28,9 +27,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             // Registers the tag for the base calculator, which builds the value since this class
             // has no Calculate of its own.
-            AddTag((uint)DorlelioMip.Public.Interfaces.DataAccess.Tags.DicomTags.InstitutionName);
-            DicomTag = (uint)DorlelioMip.Public.Interfaces.DataAccess.Tags.DicomTags.InstitutionName;
-            this.ValueType = DorlelioMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
+            AddTag((uint)Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.InstitutionName);
+            DicomTag = (uint)Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.InstitutionName;
+            this.ValueType = Zentevik.PmsMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
         }
     }
 }

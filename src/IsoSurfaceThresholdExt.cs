@@ -1,10 +1,10 @@
 using System;
 using System.Drawing;
 using System.Text;
-using Zentevik.DorlelioMip.Private.Interfaces.Viewing.Annotation;
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
-using Zentevik.DorlelioMip.Public.Viewing.Foundation.GuiControls;
+using Zentevik.PmsMip.Private.Interfaces.Viewing.Annotation;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -46,7 +46,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             double threshold = GetIsoThreshold(presentationState);
             if (!double.IsNaN(threshold))
             {
-                Zentevik.DorlelioMip.Public.Interfaces.Viewing.ResourceManager.ITextManager textManager = Zentevik.DorlelioMip.Private.Viewing.ResourceManager.DisplayEnvironment.Instance.TextManager;
+                Zentevik.PmsMip.Public.Interfaces.Viewing.ResourceManager.ITextManager textManager = Zentevik.PmsMip.Private.Viewing.ResourceManager.DisplayEnvironment.Instance.TextManager;
                 string thresholdLabel = textManager.GetText(ThresholdTag);
                 if (!string.IsNullOrEmpty(thresholdLabel))
                 {
@@ -77,7 +77,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // second call returns a null IDataObject which breaks this method!
                 IVolumeSet volumeSet = volume.VolumeSet;
 
-                DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable;
+                Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
                 if (volSetDataObjectStreamable != null)
                 {
                     dataObject = volSetDataObjectStreamable.StreamToDataObject();
@@ -115,12 +115,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// <returns>IInteractiveAnnotationView instance.</returns>
         public override IInteractiveAnnotationView CreateEditor(IInteractiveAnnotationModel model, object[] initialValues, Font font)
         {
-            Zentevik.DorlelioMip.Public.Interfaces.Viewing.ResourceManager.ITextManager textManager = Zentevik.DorlelioMip.Private.Viewing.ResourceManager.DisplayEnvironment.Instance.TextManager;
-            EditorElement isothresholdLabel = new EditorElement(typeof(DorlelioLabel), "isoThresholdLabel", textManager.GetText(ThresholdTag));
+            Zentevik.PmsMip.Public.Interfaces.Viewing.ResourceManager.ITextManager textManager = Zentevik.PmsMip.Private.Viewing.ResourceManager.DisplayEnvironment.Instance.TextManager;
+            EditorElement isothresholdLabel = new EditorElement(typeof(PmsLabel), "isoThresholdLabel", textManager.GetText(ThresholdTag));
             // The spin box is bounded to 0 through 65536; initialValues[0] is read without a
             // length check, so an empty array throws.
             EditorElement isothresholdNumericBox = new EditorElement(
-                typeof(DorlelioNumericUpDown), "isoThresholdNumericBox", (initialValues != null) ? initialValues[0] : "", null, new object[] { 0, 65536 });
+                typeof(PmsNumericUpDown), "isoThresholdNumericBox", (initialValues != null) ? initialValues[0] : "", null, 0, 65536);
 
             // Capacity 1 is only a starting size; the list grows to hold both elements.
             System.Collections.Generic.IList<EditorElement> elements = new System.Collections.Generic.List<EditorElement>(1);
@@ -137,7 +137,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// <returns>Array containing the committable annotation values.</returns>
         public override object[] CalculateEditorAnnotationValues(IInteractiveAnnotationModel model)
         {
-            Zentevik.DorlelioMip.Public.Interfaces.Viewing.ResourceManager.ITextManager textManager = Zentevik.DorlelioMip.Private.Viewing.ResourceManager.DisplayEnvironment.Instance.TextManager;
+            Zentevik.PmsMip.Public.Interfaces.Viewing.ResourceManager.ITextManager textManager = Zentevik.PmsMip.Private.Viewing.ResourceManager.DisplayEnvironment.Instance.TextManager;
 
             object[] values = null;
             // Reads from the presentation state at the interactive index so the editor starts from
@@ -175,13 +175,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             double threshold = double.NaN;
             if (presentationState != null)
             {
-                Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.PresentationStateModel presentationModel
-                    = Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.DataObjectModelFactory.
-                        CreateInstance<Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.PresentationStateModel>(presentationState);
+                Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.PresentationStateModel presentationModel
+                    = Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.DataObjectModelFactory.
+                        CreateInstance<Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.PresentationStateModel>(presentationState);
                 if (presentationModel != null && presentationModel.Scene != null)
                 {
-                    Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel iso = presentationModel.Scene.Visual
-                        as Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel;
+                    Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel iso = presentationModel.Scene.Visual
+                        as Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel;
                     if (iso != null)
                     {
                         threshold = iso.Threshold;
@@ -198,13 +198,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             if (presentationState != null)
             {
-                Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.PresentationStateModel presentationModel
-                    = Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.DataObjectModelFactory.
-                        CreateInstance<Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.PresentationStateModel>(presentationState);
+                Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.PresentationStateModel presentationModel
+                    = Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.DataObjectModelFactory.
+                        CreateInstance<Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.PresentationStateModel>(presentationState);
                 if (presentationModel != null && presentationModel.Scene != null)
                 {
-                    Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel iso = presentationModel.Scene.Visual
-                        as Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel;
+                    Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel iso = presentationModel.Scene.Visual
+                        as Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel;
                     if (iso != null)
                     {
                         iso.Threshold = value;

@@ -1,9 +1,9 @@
 using System;
 using System.Text;
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.Tags;
-using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
-using Zentevik.DorlelioMip.Private.Viewing.ResourceManager;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -71,7 +71,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
 
                 IVolumeSet volumeSet = volume.VolumeSet;
-                DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable;
+                Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
                 if (volSetDataObjectStreamable != null)
                 {
                     originalDataObject = volSetDataObjectStreamable.StreamToDataObject();

@@ -1,5 +1,5 @@
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.Tags;
-using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Annotation;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Annotation;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {

@@ -1,4 +1,4 @@
-using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
+using Zentevik.PmsMip.Private.Base.Utilities.Logging;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {

@@ -1,9 +1,9 @@
 using System;
 using System.Text;
-using Zentevik.DorlelioMip.Private.Viewing.ResourceManager;
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.Tags;
-using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -21,7 +21,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             AddTag((uint)DicomTags.MetaboliteMapDescription);
             DicomTag = (uint)DicomTags.MetaboliteMapDescription;
-            ValueType = DorlelioMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
+            ValueType = Zentevik.PmsMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
             LabelID = "string.annotation.metabolitemapdscp";
         }
 
@@ -58,7 +58,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // There is no null check on VolumeSet here, unlike the other annotators; a null
                 // set is skipped by the cast but then throws at the first-frame lookup.
                 IVolumeSet volumeSet = volume.VolumeSet;
-                DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable;
+                Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
                 if (volSetDataObjectStreamable != null)
                 {
                     originalDataObject = volSetDataObjectStreamable.StreamToDataObject();
@@ -97,7 +97,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             {
                                 IDataAttribute metaboliteMapAttr = mspcPreparartionSequence.GetAttribute((uint)DicomTags.MetaboliteMapDescription);
                                 addSuccessful = true;
-                                builder.AppendFormat("{0}{1}", headerStr, Zentevik.DorlelioMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringRepresentationOfValue(metaboliteMapAttr.Value));
+                                builder.AppendFormat("{0}{1}", headerStr, Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringRepresentationOfValue(metaboliteMapAttr.Value));
                                 break;
                             }
                         }

@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.Tags;
-using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -55,7 +55,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
 
                 IVolumeSet volumeSet = volume.VolumeSet;
-                DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable;
+                Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
                 if (volSetDataObjectStreamable != null)
                 {
                     originalDataObject = volSetDataObjectStreamable.StreamToDataObject();

@@ -1,6 +1,6 @@
 using System.Text;
-using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -20,9 +20,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public ModalityExt()
             : base()
         {
-            AddTag((uint)DorlelioMip.Public.Interfaces.DataAccess.Tags.DicomTags.Modality);
-            DicomTag = (uint)DorlelioMip.Public.Interfaces.DataAccess.Tags.DicomTags.Modality;
-            this.ValueType = DorlelioMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
+            AddTag((uint)Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.Modality);
+            DicomTag = (uint)Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.Modality;
+            this.ValueType = Zentevik.PmsMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Annotation;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Annotation;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {

@@ -1,4 +1,4 @@
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
 using Zentevik.RennoZo.Viewing.Utils;
 
 namespace Zentevik.RennoZo.Viewing.Annotators

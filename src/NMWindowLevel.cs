@@ -3,20 +3,19 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Text;
-using System.Windows.Forms;
-using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
-using Zentevik.EvvaVex.Private.Interfaces;
-using Zentevik.EvvaVex.Private.Interfaces.Viewing.Annotation;
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
-using Zentevik.EvvaVex.Private.Viewing.DisplayAdapter.Tool;
-using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
-using Zentevik.EvvaVex.Private.Viewing.Utilities;
-using Zentevik.EvvaVex.Private.Viewing.Utilities.Data;
-using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Public.Viewing.Foundation.GuiControls;
-using Zentevik.EvvaVex.Public.Viewing.Foundation.GuiModels;
-using Zentevik.EvvaVex.Public.Viewing.Foundation.Types.Mathematical;
-using Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Models;
+using Zentevik.PmsMip.Private.Base.Utilities.Brokering;
+using Zentevik.PmsMip.Private.Interfaces;
+using Zentevik.PmsMip.Private.Interfaces.Viewing.Annotation;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Private.Viewing.DisplayAdapter.Tool;
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+using Zentevik.PmsMip.Private.Viewing.Utilities;
+using Zentevik.PmsMip.Private.Viewing.Utilities.Data;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls;
+using Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels;
+using Zentevik.PmsMip.Public.Viewing.Foundation.Types.Mathematical;
+using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models;
 using Zentevik.RennoZo.Interfaces;
 using Zentevik.RennoZo.InformationModels;
 using Zentevik.RennoZo.InformationModels.Preferences;
@@ -59,9 +58,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         }
 
         /// <summary>
-        /// <see cref="Zentevik.EvvaVex.Private.Viewing.Annotators.AnnotatorCalculatorBase.Calculate(Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject.IDataObject,Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject.IDataObject,Zentevik.EvvaVex.Private.Interfaces.Viewing.Volume.IVolume,object[])"/>.
+        /// <see cref="Zentevik.PmsMip.Private.Viewing.Annotators.AnnotatorCalculatorBase.Calculate(Zentevik.PmsMip.Private.Interfaces.DataAccess.DataObject.IDataObject,Zentevik.PmsMip.Private.Interfaces.DataAccess.DataObject.IDataObject,Zentevik.PmsMip.Private.Interfaces.Viewing.Volume.IVolume,object[])"/>.
         /// </summary>
-        public override object Calculate(IDataObject image, IDataObject presentationState, Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.IVolume volume, object[] parameters)
+        public override object Calculate(IDataObject image, IDataObject presentationState, Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolume volume, object[] parameters)
         {
             // Without a presentation state there is no window to show, so the annotation stays
             // empty.
@@ -216,9 +215,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         }
 
         /// <summary>
-        /// <see cref="Zentevik.EvvaVex.Private.Viewing.Annotators.AnnotatorCalculatorBase.Calculate(Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject.IDataObject[],Zentevik.EvvaVex.Private.Interfaces.DataAccess.DataObject.IDataObject[],Zentevik.EvvaVex.Private.Interfaces.Viewing.Volume.IVolume[],object[])"/>.
+        /// <see cref="Zentevik.PmsMip.Private.Viewing.Annotators.AnnotatorCalculatorBase.Calculate(Zentevik.PmsMip.Private.Interfaces.DataAccess.DataObject.IDataObject[],Zentevik.PmsMip.Private.Interfaces.DataAccess.DataObject.IDataObject[],Zentevik.PmsMip.Private.Interfaces.Viewing.Volume.IVolume[],object[])"/>.
         /// </summary>
-        public override object[] Calculate(IDataObject[] images, IDataObject[] presentationStates, Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.IVolume[] volumes, object[] parameters)
+        public override object[] Calculate(IDataObject[] images, IDataObject[] presentationStates, Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolume[] volumes, object[] parameters)
         {
             // Values for several images are joined into one string, e.g. "Width:400 Level:40 /
             // Width:350 Level:50".
@@ -284,7 +283,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         #region IInteractiveAnnotationCaclulator Members
 
         /// <summary>
-        /// <see cref="Zentevik.EvvaVex.Private.Viewing.Annotators.AnnotatorCalculatorBase.Create(IInteractiveAnnotationModel, object[], Font)"/>.
+        /// <see cref="Zentevik.PmsMip.Private.Viewing.Annotators.AnnotatorCalculatorBase.Create(IInteractiveAnnotationModel, object[], Font)"/>.
         /// </summary>
         public override IInteractiveAnnotationView CreateEditor(IInteractiveAnnotationModel model,
             object[] initialValues, Font font)
@@ -320,11 +319,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                 // The range is widened by the preference scale factors before it bounds the
                 // numeric boxes.
-                minmaxImageInfo = NmViewerUtil.GetImageValueDomain(((Annotator)Annotator).Container as Zentevik.EvvaVex.Public.Interfaces.Viewing.IPDC.IInitialize, model.Volumes[imgIndex], LLscaleFactor, ULscaleFactor);
+                minmaxImageInfo = NmViewerUtil.GetImageValueDomain(((Annotator)Annotator).Container as Zentevik.PmsMip.Public.Interfaces.Viewing.IPDC.IInitialize, model.Volumes[imgIndex], LLscaleFactor, ULscaleFactor);
             }
             else
             {
-                minmaxImageInfo = NmViewerUtil.GetImageValueDomain(((Annotator)Annotator).Container as Zentevik.EvvaVex.Public.Interfaces.Viewing.IPDC.IInitialize, model.Images[imgIndex], LLscaleFactor, ULscaleFactor);
+                minmaxImageInfo = NmViewerUtil.GetImageValueDomain(((Annotator)Annotator).Container as Zentevik.PmsMip.Public.Interfaces.Viewing.IPDC.IInitialize, model.Images[imgIndex], LLscaleFactor, ULscaleFactor);
             }
 
             var levelType = GetLevelType(image);
@@ -459,7 +458,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         }
 
         /// <summary>
-        /// <see cref="Zentevik.EvvaVex.Private.Viewing.Annotators.AnnotatorCalculatorBase.NotifyAnnotationValueChanged"/>.
+        /// <see cref="Zentevik.PmsMip.Private.Viewing.Annotators.AnnotatorCalculatorBase.NotifyAnnotationValueChanged"/>.
         /// </summary>
         public override void NotifyAnnotationValueChanged(object sender, object value)
         {

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
-using Zentevik.EvvaVex.Private.Viewing.DisplayAdapter.Annotation;
-using Zentevik.EvvaVex.Private.Viewing.Utilities.Data;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Private.Viewing.Utilities.Data;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {

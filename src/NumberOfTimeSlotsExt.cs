@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 using Zentevik.PmsMip.Private.Viewing.Annotators;
 using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags;
 using Zentevik.PmsMip.Public.Interfaces.Viewing.RenderAgent;
 using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 using Zentevik.PmsMip.Private.Viewing.ResourceManager;

@@ -6,7 +6,6 @@ using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
 using Zentevik.PmsMip.Public.Interfaces.Viewing.RenderAgent;
 using Zentevik.PmsMip.Private.Viewing.ResourceManager;
 using Zentevik.PmsMip.Private.Viewing.Utilities;
-using Zentevik.PmsMip.Private.Interfaces.Viewing.RenderAgent;
 using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
 
 namespace Zentevik.RennoZo.Viewing.Annotators 

@@ -1,6 +1,7 @@
 using System;
 using Zentevik.PmsMip.Private.Base.Utilities.Logging;
 using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags;
 using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
 namespace Zentevik.RennoZo.Viewing.Annotators

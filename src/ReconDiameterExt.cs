@@ -6,6 +6,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
     using Zentevik.PmsMip.Private.Interfaces.Utilities;
     using Zentevik.PmsMip.Private.Viewing.ResourceManager;
     using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+    using Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags;
     using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
     /// <summary>

@@ -1,20 +1,19 @@
 using System.Collections.Generic;
 using System.Text;
-using Zentevik.DorlelioMip.Private.Interfaces.Viewing.Annotation;
-using Zentevik.DorlelioMip.Private.Viewing.Annotators.ImageInfo.Calculator.Util;
-using Zentevik.DorlelioMip.Private.Viewing.ResourceManager;
-using Zentevik.DorlelioMip.Private.Viewing.Utilities;
-using Zentevik.DorlelioMip.Public.Viewing.Foundation.GuiControls;
-using Zentevik.DorlelioMip.Public.Viewing.Foundation.GuiModels;
-using Zentevik.DorlelioMip.Public.Viewing.Foundation.Types;
-using Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models;
-using IDataObject = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
-using IHierarchicalDataObject = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
-using IInitialize = Zentevik.DorlelioMip.Public.Interfaces.Viewing.IPDC.IInitialize;
-using IViewerInteraction = Zentevik.DorlelioMip.Public.Interfaces.Viewing.IPDC.IViewerInteraction;
-using ITextManager = Zentevik.DorlelioMip.Public.Interfaces.Viewing.ResourceManager.ITextManager;
-using IGuiModelProvider = Zentevik.DorlelioMip.Public.Interfaces.Viewing.GuiModels.IGuiModelProvider;
-using IVolume = Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume.IVolume;
+using Zentevik.PmsMip.Private.Interfaces.Viewing.Annotation;
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+using Zentevik.PmsMip.Private.Viewing.Utilities;
+using Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls;
+using Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels;
+using Zentevik.PmsMip.Public.Viewing.Foundation.Types;
+using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models;
+using IDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
+using IHierarchicalDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
+using IInitialize = Zentevik.PmsMip.Public.Interfaces.Viewing.IPDC.IInitialize;
+using IViewerInteraction = Zentevik.PmsMip.Public.Interfaces.Viewing.IPDC.IViewerInteraction;
+using ITextManager = Zentevik.PmsMip.Public.Interfaces.Viewing.ResourceManager.ITextManager;
+using IGuiModelProvider = Zentevik.PmsMip.Public.Interfaces.Viewing.GuiModels.IGuiModelProvider;
+using IVolume = Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolume;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -55,14 +54,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             mprTag = "string.tag.render.average.short";
             possibleModes = new Dictionary<System.Type, string>();
             possibleActions = new Dictionary<System.Type, string> ();
-            possibleModes.Add (typeof(Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.MaximumIntensityProjectionModel), "string.tag.render.maximum.short");
-            possibleActions.Add (typeof(Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.MaximumIntensityProjectionModel), "action.view.projection.maximumintensity");
-            possibleModes.Add (typeof(Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.ShadedOpacityBlendModel), "string.tag.render.shadedopacityblend.short");
-            possibleActions.Add (typeof(Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.ShadedOpacityBlendModel), "action.view.shadedopacityblend");
-            possibleModes.Add (typeof(Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.OpacityBlendModel), "string.tag.render.opacityblend.short");
-            possibleActions.Add (typeof(Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.OpacityBlendModel), "action.view.opacityblend");
-            possibleModes.Add (typeof(Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel), "string.tag.render.iso.short");
-            possibleActions.Add (typeof(Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel), "action.view.isosurface");
+            possibleModes.Add (typeof(Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.MaximumIntensityProjectionModel), "string.tag.render.maximum.short");
+            possibleActions.Add (typeof(Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.MaximumIntensityProjectionModel), "action.view.projection.maximumintensity");
+            possibleModes.Add (typeof(Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.ShadedOpacityBlendModel), "string.tag.render.shadedopacityblend.short");
+            possibleActions.Add (typeof(Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.ShadedOpacityBlendModel), "action.view.shadedopacityblend");
+            possibleModes.Add (typeof(Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.OpacityBlendModel), "string.tag.render.opacityblend.short");
+            possibleActions.Add (typeof(Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.OpacityBlendModel), "action.view.opacityblend");
+            possibleModes.Add (typeof(Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel), "string.tag.render.iso.short");
+            possibleActions.Add (typeof(Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.IsoSurfaceModel), "action.view.isosurface");
         }
 
         //-----------------------------------------------------------------------------------------------
@@ -80,7 +79,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             IHierarchicalDataObject origImage = null;
 
             if (volume != null && presentationState != null) {
-                IDataObject scene = Zentevik.DorlelioMip.Private.Viewing.Utilities.PresentationAspectUtil.GetScene(presentationState);
+                IDataObject scene = Zentevik.PmsMip.Private.Viewing.Utilities.PresentationAspectUtil.GetScene(presentationState);
                 if (scene != null) {
                     ITextManager textManager = DisplayEnvironment.Instance.TextManager;
                     SceneModel sceneModel = DataObjectModelFactory.CreateInstance<SceneModel>(scene);
@@ -174,7 +173,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
           
             // The combo items are display texts, not keys; NotifyAnnotationValueChanged maps the
             // chosen text back to a type.
-            EditorElement renderModeElement = new EditorElement(typeof(DorlelioComboBox), "renderModeComboBox", (initialValues != null) ? initialValues[0] : "", strings.ToArray());
+            EditorElement renderModeElement = new EditorElement(typeof(PmsComboBox), "renderModeComboBox", (initialValues != null) ? initialValues[0] : "", strings.ToArray());
             IList<EditorElement> editorElementEntries = new List<EditorElement>(1);
             editorElementEntries.Add(renderModeElement);
             
@@ -197,7 +196,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             object[] values = null;
             // The interactive index chooses which presentation state supplies the scene; a null
             // result leaves values null.
-            IDataObject scene = Zentevik.DorlelioMip.Private.Viewing.Utilities.PresentationAspectUtil.GetScene(model.PresentationStates[index]);
+            IDataObject scene = Zentevik.PmsMip.Private.Viewing.Utilities.PresentationAspectUtil.GetScene(model.PresentationStates[index]);
             if (scene != null) {
                 SceneModel sceneModel = DataObjectModelFactory.CreateInstance<SceneModel>(scene);
                 string key;
@@ -218,7 +217,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             if (actionIdent != null) {
                 IGuiModelProvider provider = (viewer as IGuiModelProvider);
                 if (provider != null) {
-                    Zentevik.DorlelioMip.Public.Viewing.Foundation.GuiModels.Action action = provider.GuiModels[actionIdent] as Zentevik.DorlelioMip.Public.Viewing.Foundation.GuiModels.Action;
+                    Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels.Action action = provider.GuiModels[actionIdent] as Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels.Action;
                     if (action != null && action.Enabled) {
                         strings.Add(DisplayEnvironment.Instance.TextManager.GetText(textIdent));
                     }

@@ -1,12 +1,11 @@
 using System.Text;
-using Zentevik.DorlelioMip.Private.Interfaces.Utilities;
-using Zentevik.DorlelioMip.Private.Viewing.Annotators.ImageInfo.Calculator.Util;
-using Zentevik.DorlelioMip.Private.Viewing.ResourceManager;
-using DITag = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.DITag;
-using IDataObject = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
-using IHierarchicalDataObject = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
-using IVolume = Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume.IVolume;
-using IVolumeSet = Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume.IVolumeSet;
+using Zentevik.PmsMip.Private.Interfaces.Utilities;
+using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+using DITag = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.DITag;
+using IDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
+using IHierarchicalDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
+using IVolume = Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolume;
+using IVolumeSet = Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolumeSet;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {

@@ -1,4 +1,4 @@
-using DITag = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.DITag;
+using DITag = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.DITag;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {

@@ -1,14 +1,13 @@
 using System;
 using System.Text;
-using Zentevik.DorlelioMip.Private.Base.Utilities.DataAccess;
-using Zentevik.DorlelioMip.Private.Base.Utilities.Dicom;
-using Zentevik.DorlelioMip.Private.Interfaces.Utilities;
-using Zentevik.DorlelioMip.Private.Viewing.Annotators.ImageInfo.Calculator.Util;
-using DITag = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.DITag;
-using IDataObject = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
-using IHierarchicalDataObject = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
-using IVolume = Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume.IVolume;
-using IVolumeSet = Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume.IVolumeSet;
+using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
+using Zentevik.PmsMip.Private.Base.Utilities.Dicom;
+using Zentevik.PmsMip.Private.Interfaces.Utilities;
+using DITag = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.DITag;
+using IDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
+using IHierarchicalDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
+using IVolume = Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolume;
+using IVolumeSet = Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolumeSet;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -59,7 +58,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     result.AppendFormat("{0}: ", temp);
                 }
                 if (dObj != null) {
-                    IDataObject elem1 = Zentevik.DorlelioMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(dObj, (uint)DITag.SeriesDate);
+                    IDataObject elem1 = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(dObj, (uint)DITag.SeriesDate);
                     if (elem1 != null) {
                         string strValue = DAIUtil.GetStringRepresentationOfValue(elem1, (uint)DITag.SeriesDate);
                         if (!string.IsNullOrEmpty(strValue)) {
@@ -71,7 +70,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     }
                 }
                 if (dObj != null) {
-                    IDataObject elem1 = Zentevik.DorlelioMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(dObj, (uint)DITag.SeriesTime);
+                    IDataObject elem1 = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(dObj, (uint)DITag.SeriesTime);
                     if (elem1 != null) {
                         string strValue = DAIUtil.GetStringRepresentationOfValue(elem1, (uint)DITag.SeriesTime);
                         if (!string.IsNullOrEmpty(strValue)) {

@@ -1,13 +1,12 @@
 using System;
 using System.Text;
-using Zentevik.DorlelioMip.Private.Viewing.Annotators.ImageInfo.Calculator.Util;
-using DITag = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.DITag;
-using IDataObject = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
-using IDataObjectStreamable = Zentevik.DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable;
-using IHierarchicalDataObject = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
-using IVolume = Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume.IVolume;
-using IVolumeSet = Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume.IVolumeSet;
-using CalculatorBase = Zentevik.DorlelioMip.Private.Viewing.Annotators.ImageInfo.Calculator.CalculatorBase;
+using DITag = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.DITag;
+using IDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
+using IDataObjectStreamable = Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
+using IHierarchicalDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
+using IVolume = Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolume;
+using IVolumeSet = Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolumeSet;
+using CalculatorBase = Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator.CalculatorBase;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
@@ -38,7 +37,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public override object Calculate(IDataObject image, IDataObject presentationState, IVolume volume, params object[] parameters) {
             // The header text is read again on every call, so a change of display language shows
             // up at the next calculation; "Ser: " is the fallback.
-            SeriesNumHeader = Zentevik.DorlelioMip.Private.Viewing.ResourceManager.DisplayEnvironment.Instance.TextManager.GetText("string.annotation.seriesnumber");
+            SeriesNumHeader = Zentevik.PmsMip.Private.Viewing.ResourceManager.DisplayEnvironment.Instance.TextManager.GetText("string.annotation.seriesnumber");
             if (string.IsNullOrEmpty(seriesNumHeader)) {
                 seriesNumHeader = "Ser: ";
             }

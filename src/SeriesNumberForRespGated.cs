@@ -1,12 +1,12 @@
-using DITag = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.DITag;
+using DITag = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.DITag;
 
-using IDataObject = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
-using IDataObjectStreamable = Zentevik.DorlelioMip.Private.Interfaces.Utilities.IDataObjectStreamable;
-using IHierarchicalDataObject = Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
-using IVolume = Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume.IVolume;
-using IVolumeSet = Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume.IVolumeSet;
+using IDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject;
+using IDataObjectStreamable = Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
+using IHierarchicalDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
+using IVolume = Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolume;
+using IVolumeSet = Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolumeSet;
 
-using CalculatorBase = Zentevik.DorlelioMip.Private.Viewing.Annotators.ImageInfo.Calculator.CalculatorBase;
+using CalculatorBase = Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator.CalculatorBase;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {

@@ -2,16 +2,16 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 {
     using System.Text;
 
-    using Zentevik.DorlelioMip.Private.Base.Utilities.DataAccess;
-    using Zentevik.DorlelioMip.Private.Viewing.Annotators.ImageInfo;
-    using Zentevik.DorlelioMip.Private.Viewing.Annotators.ImageInfo.Calculator;
-    using Zentevik.DorlelioMip.Private.Viewing.ResourceManager;
-    using Zentevik.DorlelioMip.Private.Viewing.Utilities;
-    using Zentevik.DorlelioMip.Public.Interfaces.DataAccess.DataObject;
-    using Zentevik.DorlelioMip.Public.Interfaces.Viewing.IPDC;
-    using Zentevik.DorlelioMip.Public.Interfaces.Viewing.Volume;
-    using Zentevik.DorlelioMip.Public.Viewing.Foundation.Types.Geometric;
-    using Zentevik.DorlelioMip.Public.Viewing.Foundation.Utilities.Models;
+    using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
+    using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo;
+    using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
+    using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+    using Zentevik.PmsMip.Private.Viewing.Utilities;
+    using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+    using Zentevik.PmsMip.Public.Interfaces.Viewing.IPDC;
+    using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
+    using Zentevik.PmsMip.Public.Viewing.Foundation.Types.Geometric;
+    using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models;
     using Zentevik.RennoZo.Viewing.Utils;
     using Zentevik.RennoZo.Viewing.Utils.Matrix;
 
@@ -766,7 +766,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     {
                         TransformationMatrix3d internalMatrix = frameGeometryModel.ProjectionPlane.TransformationMatrix;
 
-                        Zentevik.DorlelioMip.Private.Viewing.Base.Geo3D.TransformationMatrix transformationMatrix = new Zentevik.DorlelioMip.Private.Viewing.Base.Geo3D.TransformationMatrix();
+                        Zentevik.PmsMip.Private.Viewing.Base.Geo3D.TransformationMatrix transformationMatrix = new Zentevik.PmsMip.Private.Viewing.Base.Geo3D.TransformationMatrix();
                         // The matrix is copied element by element because the Euler angle helper
                         // takes the other TransformationMatrix type.
                         transformationMatrix[0, 0] = internalMatrix[0, 0];

@@ -1,17 +1,17 @@
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
 	using System;
-	using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
-	using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-	using Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Formatters;
-	using Zentevik.EvvaVex.Public.Viewing.Foundation.Types;
-	using Zentevik.EvvaVex.Private.Interfaces;
-	using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-	using Zentevik.EvvaVex.Private.Interfaces.Applications;
-	using Zentevik.EvvaVex.Private.Viewing.ResourceManager;
-	using Zentevik.EvvaVex.Private.Interfaces.Viewing;
+	using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
+	using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+	using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Formatters;
+	using Zentevik.PmsMip.Public.Viewing.Foundation.Types;
+	using Zentevik.PmsMip.Private.Interfaces;
+	using Zentevik.PmsMip.Private.Interfaces.Utilities;
+	using Zentevik.PmsMip.Private.Interfaces.Applications;
+	using Zentevik.PmsMip.Private.Viewing.ResourceManager;
+	using Zentevik.PmsMip.Private.Interfaces.Viewing;
 
 	/// <summary>
 	///  Calculator for Image ID Annotation.

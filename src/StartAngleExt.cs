@@ -1,14 +1,14 @@
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
 	using System;
 	using System.Collections.Generic;
-	using Zentevik.EvvaVex.Private.Base.Utilities.DataAccess;
-	using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-	using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-	using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
-	using Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Formatters;
+	using Zentevik.PmsMip.Private.Base.Utilities.DataAccess;
+	using Zentevik.PmsMip.Private.Interfaces.Utilities;
+	using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+	using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
+	using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Formatters;
 	using System.Text;
 
 	/// <summary>
@@ -39,7 +39,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 		/// <param name="image">image instance</param>
 		/// <param name="parameters">addition parameters</param>
 		/// <returns>put_string value</returns>
-		public override object Calculate(IDataObject image, IDataObject presentationState, Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.IVolume volume, object[] parameters)
+		public override object Calculate(IDataObject image, IDataObject presentationState, Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolume volume, object[] parameters)
 		{
 			StringBuilder returnValue = new StringBuilder();
 
@@ -86,7 +86,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 				List<IDataObject> nestedNodes = new List<IDataObject>();
 				// The start angle may sit inside nested items rather than on the image itself, so
 				// matching nodes are gathered first.
-				Zentevik.EvvaVex.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInNestedDataObjects(dao, 0x00540200, nestedNodes);
+				Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInNestedDataObjects(dao, 0x00540200, nestedNodes);
 
 				if (nestedNodes != null && nestedNodes.Count > 0)
 				{
@@ -96,7 +96,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 						// ignored.
 						if (dataObject.HasAttribute(0x00540200))
 						{
-							retVal = AttributeFormatter.GetTextForAttribute(dataObject, 0x00540200, Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Formatters.AttributeFormat.Default);
+							retVal = AttributeFormatter.GetTextForAttribute(dataObject, 0x00540200, Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Formatters.AttributeFormat.Default);
 							break;
 						}
 					}

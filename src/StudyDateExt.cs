@@ -1,22 +1,21 @@
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
 	using System;
 	using System.Collections.Generic;
-	using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-	using Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Formatters;
+	using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+	using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Formatters;
 	using System.Text;
-	using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
-	using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-	using Zentevik.EvvaVex.Private.Interfaces.Viewing;
-	using Zentevik.EvvaVex.Private.Viewing.Utilities.Data;
-	using Zentevik.EvvaVex.Private.Interfaces.Viewing.Data;
+	using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
+	using Zentevik.PmsMip.Private.Interfaces.Utilities;
+	using Zentevik.PmsMip.Private.Interfaces.Viewing;
+	using Zentevik.PmsMip.Private.Viewing.Utilities.Data;
 
 	/// <summary>
 	/// Calculator for StudyDate value.
 	/// </summary>
-	public class NMStudyDateCalculator : Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator.DateCalculatorBase
+	public class NMStudyDateCalculator : Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator.DateCalculatorBase
 	{
 		/// <summary>
 		/// The shared date-time calculator supplies tags 0x00080020 and 0x00080030 as the date and
@@ -114,7 +113,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 	/// <summary>
 	/// A calculator class for Study date time.
 	/// </summary>
-	public class NMStudyDateTimeCalculator : Zentevik.EvvaVex.Private.Viewing.Utilities.Data.DateTimeCalculatorBase
+	public class NMStudyDateTimeCalculator : Zentevik.PmsMip.Private.Viewing.Utilities.Data.DateTimeCalculatorBase
 	{
 		/// <summary>
 		/// The list of instance level date attributes for the Study DateTime calculator.

@@ -1,20 +1,19 @@
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
-	using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-	using Zentevik.EvvaVex.Public.Viewing.Foundation.Utilities.Formatters;
+	using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+	using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Formatters;
 	using System.Text;
-	using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
-	using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-	using Zentevik.EvvaVex.Private.Interfaces.Viewing;
-	using Zentevik.EvvaVex.Private.Viewing.Utilities.Data;
-	using Zentevik.EvvaVex.Private.Interfaces.Viewing.Data;
+	using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
+	using Zentevik.PmsMip.Private.Interfaces.Utilities;
+	using Zentevik.PmsMip.Private.Interfaces.Viewing;
+	using Zentevik.PmsMip.Private.Viewing.Utilities.Data;
 
 	/// <summary>
 	/// Calculator for StudyTime value.
 	/// </summary>
-	public class NMStudyTimeCalculator : Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator.TimeCalculatorBase
+	public class NMStudyTimeCalculator : Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator.TimeCalculatorBase
 	{
 		public NMStudyTimeCalculator()
 			: base(new NMStudyDateTimeCalculator())

@@ -1,11 +1,11 @@
-using Zentevik.EvvaVex.Private.Viewing.Annotators.ImageInfo.Calculator;
+using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
 
 namespace Zentevik.RennoZo.Viewing.Annotators
 {
 	using System;
-	using Zentevik.EvvaVex.Private.Interfaces.Utilities;
-	using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-	using Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume;
+	using Zentevik.PmsMip.Private.Interfaces.Utilities;
+	using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+	using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 	using System.Text;
 
 	/// <summary>
@@ -40,7 +40,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 		/// <param name="image">image instance</param>
 		/// <param name="parameters">addition parameters</param>
 		/// <returns>put_string value</returns>
-		public override object Calculate(IDataObject image, IDataObject presentationState, Zentevik.EvvaVex.Public.Interfaces.Viewing.Volume.IVolume volume, object[] parameters)
+		public override object Calculate(IDataObject image, IDataObject presentationState, Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.IVolume volume, object[] parameters)
 		{
 			StringBuilder returnValue = new StringBuilder();
 

@@ -4,20 +4,16 @@ using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
 using Zentevik.PmsMip.Private.Interfaces.Viewing.Annotation;
 using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities;
-using Zentevik.PmsMip.Public.Viewing.Foundation.GuiModels.Scout.SpatialDisplayControls.Controls;
 using Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls;
 using Zentevik.PmsMip.Public.Interfaces.Viewing.ResourceManager;
 using Zentevik.PmsMip.Private.Viewing.ResourceManager;
 using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models;
-using Zentevik.PmsMip.Public.Interfaces.Viewing.ModelAccess;
 using Zentevik.PmsMip.Public.Viewing.Foundation.Types.Mathematical;
 using Zentevik.PmsMip.Public.Viewing.Foundation.Types.Geometric;
 using Zentevik.PmsMip.Public.Interfaces.DataAccess;
-using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataSet;
 using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo;
 using Zentevik.RennoZo.Viewing.Utils;
 using Zentevik.PmsMip.Public.Interfaces.Viewing.IPDC;
-using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.Volume;
 using Zentevik.PmsMip.Private.Interfaces.Utilities;
 
 

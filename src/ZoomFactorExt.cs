@@ -11,7 +11,6 @@ using Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls;
 using Zentevik.PmsMip.Public.Viewing.Foundation.Types.Geometric;
 using Zentevik.PmsMip.Public.Viewing.Foundation.Types.Mathematical;
 using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models;
-using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models.Volume;
 using Zentevik.PmsMip.Private.Viewing.Utilities;
 using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo;
 using Zentevik.RennoZo.Viewing.Utils;
