@@ -209,8 +209,16 @@ namespace Zentevik.PmsMip.Private.Base.DataAccess.DataObject
             {
                 value = new DataAttributeValue(values);
             }
-            attributes.RemoveAll(a => a.Tag == tag);
-            attributes.Add(new DataAttribute(tag, vr, representation, value));
+            var attribute = new DataAttribute(tag, vr, representation, value);
+            int index = attributes.FindIndex(a => a.Tag == tag);
+            if (index < 0)
+            {
+                attributes.Add(attribute);
+            }
+            else
+            {
+                attributes[index] = attribute;
+            }
         }
 
         public bool HasAttribute(uint tag)

@@ -1,0 +1,28 @@
+using Zentevik.PmsMip.Private.Base.DataAccess.DataObject;
+
+namespace Annotators.Tests
+{
+    /// <summary>Builds the data objects of a test from the lines of an attribute listing.</summary>
+    internal static class Listings
+    {
+        public static HierarchicalDataObject Parse(params string[] lines)
+        {
+            return ListingLoader.Parse(lines);
+        }
+
+        /// <summary>A patient, study and NM series with one instance and one frame; the lines given are added to the frame.</summary>
+        public static HierarchicalDataObject NmFrame(params string[] frameLines)
+        {
+            var lines = new System.Collections.Generic.List<string>
+            {
+                "Patient", "(0010,0010) PN DOE^JANE", "(0010,0020) LO PID0001", "(0010,0030) DA 19700315",
+                "Study", "(0008,0020) DA 20240315", "(0008,0050) SH ACC123",
+                "Series", "(0008,0060) CS NM", "(0020,0011) IS 5", "(0008,103E) LO Bone WB",
+                "NMImage", "(0008,0080) LO General Hospital", "(0028,0008) IS 2",
+                "NMFrame",
+            };
+            lines.AddRange(frameLines);
+            return ListingLoader.Parse(lines);
+        }
+    }
+}
