@@ -197,7 +197,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             var convertedWidth = ValueUnitAnnotationUtil.GetValueInPrefUnitForImageDisplay(windowWidth, image, prefPetUnitSystem, ref unit);
                             var convertedLevel = ValueUnitAnnotationUtil.GetValueInPrefUnitForImageDisplay(windowLevel, image, prefPetUnitSystem, ref unit);
 
-                            level = string.Format("{0} LL:{1:F2} UL:{2:F2}", unit, convertedWidth, convertedLevel);
+                            level = string.Format("{0} Width:{1:F2} Level:{2:F2}", unit, convertedWidth, convertedLevel);
                         }
                         else
                         {

@@ -175,9 +175,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             {
                 return string.Empty;
             }
-            // The text collected in sb is not part of what is returned, and exceptions also give
-            // an empty string.
-            return string.Empty;
+            // The text collected in sb is returned; exceptions give an empty string.
+            return sb.ToString();
         }
     }
 }
