@@ -9,6 +9,8 @@ using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
 using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
 using Zentevik.PmsMip.Public.Interfaces.Viewing.Annotation;
 using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
+using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Formatters;
+using Zentevik.PmsMip.Private.Viewing.Utilities;
 using Zentevik.RennoZo.Viewing.Annotators;
 
 namespace Annotate
@@ -20,6 +22,10 @@ namespace Annotate
     {
         public static int Main(string[] args)
         {
+            if (args.Contains("--colorscale"))
+            {
+                return ShowColorScale();
+            }
             int separator = Array.IndexOf(args, "--");
             if (separator < 0 || separator == args.Length - 1)
             {
@@ -63,6 +69,19 @@ namespace Annotate
             return 0;
         }
 
+        /// <summary>Asks the colour-scale annotator for its default control model and prints its attributes.</summary>
+        public static int ShowColorScale()
+        {
+            IDataObject model = new NexStarColorScaleAnnotator().DefaultControlModel;
+            Console.WriteLine(model.Type);
+            foreach (DataAttribute attribute in model.Attributes)
+            {
+                Console.WriteLine("({0:X4},{1:X4}) {2} {3}", attribute.Tag >> 16, attribute.Tag & 0xFFFF, attribute.VR,
+                    AttributeFormatter.GetTextForAttribute(model, attribute.Tag, AttributeFormat.Text));
+            }
+            return 0;
+        }
+
         /// <summary>Creates the calculator of that class name or EntryTagName.</summary>
         public static object Create(string name)
         {
@@ -101,6 +120,7 @@ namespace Annotate
             var old = calculator as IAnnotationCalculator;
             if (old != null)
             {
+                old.Annotator = new Annotator();
                 return images.Length == 1
                     ? old.Calculate(images[0], presentationStates[0], parameters)
                     : old.Calculate(images, presentationStates, parameters);
