@@ -122,9 +122,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 				{
 					//for image volume set case: take the info from presentation state
 					object reconSliceThickness = AnnoUtil.GetSlabThickness(presentationState);
-					// Written with no b1 flag, so on this path a following resolution value is
-					// appended with no separator.
 					returnValue.AppendFormat("{0}{1}", SWHeader, reconSliceThickness);
+					b1 = true;
 				}
 
 				b2 = false;

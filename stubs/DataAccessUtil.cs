@@ -125,6 +125,8 @@ namespace Zentevik.PmsMip.Private.Base.Utilities.Dicom
 
 namespace Zentevik.PmsMip.Private.Base.Utilities.DataAccess
 {
+    using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Formatters;
+
     /// <summary>Lookups of attributes in a data object, up its hierarchy and down its sequence items, and typed reads.</summary>
     public static class DAIUtil
     {
@@ -327,6 +329,11 @@ namespace Zentevik.PmsMip.Private.Base.Utilities.DataAccess
         /// <summary>The elements of a value as text, separated by a backslash.</summary>
         public static string GetStringRepresentationOfValue(IDataAttributeValue value)
         {
+            // A sequence shows the values of its items' attributes, not the items' kinds.
+            if (value is IDataObjectArray)
+            {
+                return AttributeFormatter.GetTextForAttributeValue(0, value, -1, -1, AttributeFormat.Default);
+            }
             return value == null ? null : value.ToString();
         }
 

@@ -255,8 +255,14 @@ namespace Zentevik.PmsMip.Private.Base.DataAccess.DataObject
             return value.ToArray<T>();
         }
 
+        /// <summary>The values as text; a sequence gives one text, that of its items' attribute values.</summary>
         public string[] GetString(uint tag)
         {
+            IDataObjectArray sequence = GetAttributeValue(tag) as IDataObjectArray;
+            if (sequence != null && sequence.NrOfElements > 0)
+            {
+                return new[] { Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringRepresentationOfValue(sequence) };
+            }
             return Get<string>(tag);
         }
 
