@@ -101,6 +101,8 @@ namespace Annotate
             var old = calculator as IAnnotationCalculator;
             if (old != null)
             {
+                // The host hands an older calculator its annotator before it calculates.
+                old.Annotator = new Zentevik.PmsMip.Private.Viewing.Utilities.Annotator();
                 return images.Length == 1
                     ? old.Calculate(images[0], presentationStates[0], parameters)
                     : old.Calculate(images, presentationStates, parameters);

@@ -19,8 +19,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             : base()
         {
             // The same tag is registered as a dependency and used as the tag that gets displayed.
-            AddTag(0x20010008u);
-            DicomTag = 0x20010008u;
+            AddTag(0x20011008u);
+            DicomTag = 0x20011008u;
             ValueType = PmsValueType.Int;
             LabelID = "string.annotation.phasenumber";
         }

@@ -203,7 +203,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 string seriesType = string.IsNullOrEmpty(sequenceType) ? string.Empty : sequenceType.ToLower();
                 if (seriesType == string.Empty)
                 {
-                    sequenceType = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(containerForStudyInfo, 537000608);
+                    sequenceType = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(containerForStudyInfo, 536940654);
                     seriesType = string.IsNullOrEmpty(sequenceType) ? string.Empty : sequenceType.ToLower();
                 }
 
