@@ -120,6 +120,7 @@ namespace Annotate
             var old = calculator as IAnnotationCalculator;
             if (old != null)
             {
+                // The host hands an older calculator its annotator before it calculates.
                 old.Annotator = new Annotator();
                 return images.Length == 1
                     ? old.Calculate(images[0], presentationStates[0], parameters)
