@@ -120,7 +120,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
         /// <summary>
         /// Gets the measurement value(s) for the list of specified images, PresentationStates and volume geometry.
-        /// Use base.Calculate(images[i], presentationStates[i], volumes[i]) in the loop
+        /// Uses this class's own Calculate(images[i], presentationStates[i], volumes[i], parameters) in the loop
         /// </summary>
         /// <param name="images">Image Data Objects for which values are to be calculated.</param>
         /// <param name="presentationStates">Presentation States for which values are to be calculated.</param>
@@ -159,10 +159,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     // The active view's result is moved to slot 0, which overwrites whatever an
                     // earlier view put there, and its own slot i stays null. With three images and
                     // active view 2, results end up as {view2, view1, null}.
-                    results[0] = base.Calculate(images[i], presentationStates[i], volumes[i], parameters);
+                    results[0] = Calculate(images[i], presentationStates[i], volumes[i], parameters);
                 }
                 else
-                    results[i] = base.Calculate(images[i], presentationStates[i], volumes[i], parameters);
+                    results[i] = Calculate(images[i], presentationStates[i], volumes[i], parameters);
 
             }
             return results;

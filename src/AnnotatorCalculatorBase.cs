@@ -471,7 +471,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             break;
 
                         case (int)Zentevik.PmsMip.Public.Interfaces.Viewing.Volume.ValueType.ValueTypeUnsignedLong:
-                            uint tempUInt = AnnoUtil.GetUInt32Value(imageHierarchicalDataObject, DicomTag, out gotTag);
+                            // Like the other branches: the data object first, then the volume's
+                            // original image.
+                            uint tempUInt = AnnoUtil.GetUInt32Value(resultDataObject, DicomTag, out gotTag);
+                            if (!gotTag)
+                            {
+                                tempUInt = AnnoUtil.GetUInt32Value(imageHierarchicalDataObject, DicomTag, out gotTag);
+                            }
 
                             if (gotTag)
                             {

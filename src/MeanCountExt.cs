@@ -82,13 +82,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     if (Modality.Equals("NM") || Modality.Equals("PT"))
                     {
-                        // roiStat is always null here, so this method always returns an empty
-                        // string for every modality.
+                        // The statistics of the image's pixels; null when it has none.
                         float[] roiStat
-                            = null;
+                            = AnnoUtil.ImageStatics(originalDataObject);
 
                         /////////////////////////////////////////
-                        //  float[5] = {count, NumOfPixel, mean, StdDev, Max}
+                        //  float[4] = {max, min, mean, total}
                         /////////////////////////////////////////
                         if (roiStat != null && roiStat.Length > 0)
                         {

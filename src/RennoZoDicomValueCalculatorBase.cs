@@ -166,9 +166,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         break;
 
                     case (int)CalculatorValueType.Uint32:
-                        // The Uint32 case reads only from the hierarchical object, which is null
-                        // for a plain image, so this type gives output only for volumes.
-                        UInt32 uiValue = AnnoUtil.GetUInt32Value(hierarchicalDataObject, this.tag, out isValid);
+                        // Like the other cases: the data object first, then the volume's original
+                        // image.
+                        UInt32 uiValue = AnnoUtil.GetUInt32Value(dataObject, this.tag, out isValid);
+                        if (!isValid)
+                        {
+                            uiValue = AnnoUtil.GetUInt32Value(hierarchicalDataObject, this.tag, out isValid);
+                        }
                         val = isValid ? uiValue.ToString() : string.Empty;
                         break;
 
