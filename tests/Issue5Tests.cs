@@ -61,11 +61,11 @@ namespace Annotators.Tests
         [InlineData(typeof(RotationDirectionExt), false, "Rotation: CW")]
         [InlineData(typeof(StartAngleExt), true, "Start Angle: 180")]
         [InlineData(typeof(DynamicSpectRotationExt), false, "64")]
-        [InlineData(typeof(NumberOfFramesInRotationExt), false, "")]
+        [InlineData(typeof(NumberOfFramesInRotationExt), false, "")] // its decimal read looks up the hierarchy only, not into (0054,0052)
         [InlineData(typeof(SpectCurrentRotationNumberExt), false, "Rotation: 2")]
         [InlineData(typeof(TotalBodySegmentsExt), false, "Segments: 1")]
         [InlineData(typeof(NumberOfFramesExt), false, "# Frames: 64")]
-        [InlineData(typeof(OriginalNumberOfImagesExt), false, "")]
+        [InlineData(typeof(OriginalNumberOfImagesExt), false, "")] // PET only
         public void NmAcquisitionCalculatorsShowTheGatedSpect(Type calculator, bool instance, string expected)
         {
             HierarchicalDataObject frame = Listings.Parse(GatedSpect);
