@@ -30,10 +30,8 @@ namespace Annotators.Tests
         [InlineData(typeof(SeriesNumberSliceNumber), "Series: 8,Bin: 3,Slice: 6")]
         [InlineData(typeof(SeriesNumberExt), "")]
         [InlineData(typeof(SeriesNumberForRespGated), "")]
-        // (2001,107C) is UL: the UL branch of the value base reads only volumes (jobs.md §4 #3, issue 5);
-        // once that is mended these two rows read "43" and "43 / 64".
-        [InlineData(typeof(FrameNumberExt), "")]
-        [InlineData(typeof(FrameNrAndNrOfSlicesExt), " / 64")]
+        [InlineData(typeof(FrameNumberExt), "43")]
+        [InlineData(typeof(FrameNrAndNrOfSlicesExt), "43 / 64")]
         [InlineData(typeof(FrameSliceNumberExt), "6")]
         [InlineData(typeof(FrameTimeSlotNumberExt), "3")]
         [InlineData(typeof(FramePhaseNumberExt), "Phase: 3")]
