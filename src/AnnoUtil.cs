@@ -281,9 +281,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
             string modal = AnnoUtil.GetModality(obj);
 
-            if (string.IsNullOrEmpty(modal)) {
+            if (string.IsNullOrEmpty(modal) || modal.Equals("VOLUME")) {
 
-                if (modal.Equals("VOLUME")) {
+                if ("VOLUME".Equals(modal)) {
 
 
                     modal = DataTypeUtil.GetModality(image);

@@ -42,6 +42,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public override object Calculate(IDataObject image, IDataObject presentationState, IVolume volume, object[] parameters)
         {
             StringBuilder sb = new StringBuilder();
+            IHierarchicalDataObject imageHierarchicalDataObject = null;
             
             if (image == null && volume != null)
             {
@@ -53,7 +54,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     dataObjectStream.StreamToDataObject();
                 }
 
-                var imageHierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;        
+                imageHierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;        
             }
 
             try
@@ -63,6 +64,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 NMAcquisitionDateCalculator acquisitionDateCalc = new NMAcquisitionDateCalculator();
                 // Unlike NMAcquisitionDate, there is no study-date fallback and no label; a null
                 // result gives an empty string.
+                Modality = AnnoUtil.GetModality(image, imageHierarchicalDataObject);
                 object valueStudy = acquisitionDateCalc.Calculate(image, presentationState, volume, parameters);
                       
                 if (valueStudy != null)

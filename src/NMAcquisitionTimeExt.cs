@@ -47,6 +47,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             object[] parameters)
         {
             StringBuilder sb = new StringBuilder();
+            IHierarchicalDataObject imageHierarchicalDataObject = null;
 
             if (image == null && volume != null)
             {
@@ -58,7 +59,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     dataObjectStream.StreamToDataObject();
                 }
 
-                var imageHierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;       
+                imageHierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;       
             
             }
 
@@ -69,6 +70,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 NMAcquisitionTimeCalculator acquisitionTimeCalc = new NMAcquisitionTimeCalculator();
                 // There is no study-time fallback and no label; a null result gives an empty
                 // string.
+                Modality = AnnoUtil.GetModality(image, imageHierarchicalDataObject);
                 object valueStudy = acquisitionTimeCalc.Calculate(image, presentationState, volume, parameters);
 
                 if (valueStudy != null)

@@ -96,6 +96,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 					displayingDao = ((IHierarchicalDataObject)(displayingDao)).Children[0] as IDataObject;
 				}
 
+				Modality = AnnoUtil.GetModality(displayingDao, seriesDataObject);
 				// A null result leaves the text empty rather than failing.
 				object studyDate = calculator.Calculate(displayingDao, presentationState, volume, parameters);
 				if (studyDate != null)

@@ -88,6 +88,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 					displayingDao = ((IHierarchicalDataObject)(displayingDao)).Children[0] as IDataObject;
 				}
 
+				Modality = AnnoUtil.GetModality(displayingDao, null);
 				object studyTime = calculator.Calculate(displayingDao, presentationState, volume, parameters);
 				if (studyTime != null)
 					returnValue.Append(studyTime.ToString());
