@@ -151,7 +151,8 @@ namespace Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags
         public const uint ReconstructionDiameter = 0x00181100;
         public const uint ParallelAcquisitionTechnique = 0x00189078;
         public const uint MetaboliteMapDescription = 0x00189080;
-        public const uint MSPCPreparationSequence = 0x00189199;
+        // Not a standard attribute: a private sequence of the stand-in's choosing.
+        public const uint MSPCPreparationSequence = 0x20051080;
         public const uint NumberOfFrames = 0x00280008;
         public const uint SmallestPixelValueInSeries = 0x00280108;
         public const uint NumberOfFramesInRotation = 0x00540053;

@@ -30,7 +30,7 @@ namespace Annotators.Tests
             "(0018,9125) SQ", "  Item", "    (0018,9058) US 256", "    (0018,9231) US 224",
             "(0018,9117) SQ", "  Item", "    (0018,9075) CS ISOTROPIC", "    (0018,9087) FD 1000",
             "(0018,9084) SQ", "  Item", "    (0018,9082) FD 4.7",
-            "(0018,9199) SQ", "  Item", "    (0018,9080) ST NAA",
+            "(2005,1080) SQ", "  Item", "    (0018,9080) ST NAA",
         };
 
         private static readonly string[] SlabLines = { "PresentationState", "(2001,9001) CS FRAME", "(2001,9003) FD -6.175\\6.175" };
@@ -130,7 +130,7 @@ namespace Annotators.Tests
         [InlineData(typeof(ImagePositionInfoExt), new[] { "(0020,0032) DS -250\\-250\\0" }, "Position: ")]
         [InlineData(typeof(KvpExposureExt), new[] { "(0018,1152) IS 50" }, "50 mAs")]
         [InlineData(typeof(RepetitionEchoTimeExt), new[] { "(0018,0080) DS 500" }, "TR: 500")]
-        [InlineData(typeof(MetaboliteMapDescriptionExt), new[] { "(0018,9199) SQ", "  Item", "    (0018,9082) FD 4.7" }, "")]
+        [InlineData(typeof(MetaboliteMapDescriptionExt), new[] { "(2005,1080) SQ", "  Item", "    (0018,9082) FD 4.7" }, "")]
         public void MissingOrZeroValueIsLeftOut(Type calculator, string[] imageLines, string expected)
         {
             Assert.Equal(expected, Run(calculator, Ct(imageLines)));
