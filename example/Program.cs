@@ -156,7 +156,8 @@ namespace Annotate
                 var box = boxes[i] as Forms.NumericUpDown;
                 if (box != null)
                 {
-                    box.Value = decimal.Parse(values[i], System.Globalization.CultureInfo.InvariantCulture);
+                    // As a user's typing, a value outside the box's range is clamped into it.
+                    box.Value = Math.Min(Math.Max(decimal.Parse(values[i], System.Globalization.CultureInfo.InvariantCulture), box.Minimum), box.Maximum);
                 }
                 else
                 {

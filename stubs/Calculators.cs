@@ -78,15 +78,16 @@ namespace Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator
         }
 
         /// <summary>
-        /// DICOM tags by name. Standard attributes carry their standard tag; the names that are no standard
-        /// attribute carry the (private) tag read at the same place by the parallel slice-number code.
+        /// DICOM tags by name. Standard attributes carry their standard tag; NumberOfPhases (read as the shown PET
+        /// frame) and the names that are no standard attribute carry the (private) tag read at the same place by
+        /// the parallel slice-number code.
         /// </summary>
         public enum DicomTagEnum : uint
         {
             ImageNumber = 0x00200013,
             EchoNumbers = 0x00180086,
             SliceLocation = 0x00201041,
-            NumberOfPhases = 0x00540031,
+            NumberOfPhases = 0x200110DD,
             SliceNumber = 0x00200013,
             NuclearMedicineGatePhaseNumber = 0x200110DC,
             SpectroscopyAcquisitionFrequencyUnit = 0x20051020,

@@ -560,7 +560,7 @@ namespace Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models
     /// <list type="table">
     /// <listheader><term>Attribute</term><description>Model value</description></listheader>
     /// <item><term>(0010,0020) LO, (0010,0010) PN</term><description>PatientModel.PatientID, .PatientName (null when absent).</description></item>
-    /// <item><term>(0008,0060) CS</term><description>SeriesModel.Modality (null when absent).</description></item>
+    /// <item><term>(0008,0060) CS</term><description>SeriesModel.Modality ("" when absent).</description></item>
     /// <item><term>(0054,1000) CS, else (2001,106E)</term><description>SeriesModel.SeriesType: the first value, e.g. STATIC, DYNAMIC, GATED (null when absent).</description></item>
     /// <item><term>(0020,0013) IS</term><description>MrImageModel.InstanceNumber (0 when absent).</description></item>
     /// <item><term>(2001,100A) IS</term><description>MrImageModel.ImagePlaneNumber; when absent, the 1-based place of the image's plane among the distinct planes of its series (by position along the normal), 0 when that is unknown.</description></item>
@@ -812,7 +812,7 @@ namespace Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models
 
         public string Modality
         {
-            get { return ReadFirstString(DataObjectModelFactory.ModalityTag); }
+            get { return ReadFirstString(DataObjectModelFactory.ModalityTag) ?? string.Empty; }
         }
 
         /// <summary>The first value of Series Type (0054,1000), else of the private (2001,106E); null when neither.</summary>

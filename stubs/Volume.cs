@@ -163,9 +163,10 @@ namespace Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags
 
 namespace Zentevik.PmsMip.Private.Interfaces
 {
+    /// <summary>NumberOfSlices is read as the shown PET slice: the private (2001,10DE), as the parallel slice-number code reads it.</summary>
     public enum DASStandardTags : uint
     {
-        NumberOfSlices = 0x00540081,
+        NumberOfSlices = 0x200110DE,
         NumberOfTimeSlices = 0x00540101,
         NumberOfMRSpectroscopyGroups = 0x20011014
     }

@@ -84,6 +84,17 @@ namespace Annotators.Tests
             Assert.Equal(new object[] { info, ext, old }, Numbering(null, image));
         }
 
+        /// <summary>The PET report shows the image's own frame (or bin) and slice, not the series totals.</summary>
+        [Theory]
+        [InlineData("DYNAMIC\\IMAGE", "(2001,10DD) US 3", " / Frame: 3 / Slice: 21")]
+        [InlineData("GATED\\IMAGE", "(2001,10DC) US 3", " / Bin: 3 / Slice: 21")]
+        public void PetImageShowsItsOwnFrameAndSlice(string seriesType, string frame, string expected)
+        {
+            var image = Listings.Parse("Series", "(0008,0060) CS PT", "(0054,1000) CS " + seriesType,
+                "PETImage", frame, "(2001,10DE) US 21", "(0054,0081) US 47");
+            Assert.Equal(expected, Run(new SliceNumberInfoExt(), null, image));
+        }
+
         [Fact]
         public void SeveralViewportsShowTheChosenOneAndTheFirstDecidesRespGating()
         {

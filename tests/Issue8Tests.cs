@@ -76,6 +76,28 @@ namespace Annotators.Tests
             Assert.Equal(expected, viewport.Show(calc));
         }
 
+        [Fact]
+        public void VolumeOfASeriesWithoutModalityShowsItsValues()
+        {
+            string[] image = { "Patient", "(0010,0010) PN KOWALSKI^MAREK", "Series", "(0020,0011) IS 4", "CTImage", "(0018,0050) DS 0.6", "(0018,0060) DS 140", "(0020,0013) IS 57" };
+            var viewport = new Viewport(image, "(2001,9000) CS MIP|(2001,9001) CS FRAME|(2001,9002) CS PROJECTION|(2001,9003) FD 5\\25", true);
+            Assert.Equal(new object[] { "MIP", "SW: 20 mm", "kV: 140" },
+                new AnnotatorCalculatorBase[] { new RenderModeExt(), new SlabThicknessExt(), new KvpExt() }.Select(viewport.Show).ToArray());
+        }
+
+        [Fact]
+        public void EditorLaysEachNumberBoxOutToShowItsValue()
+        {
+            using (Form editor = new Viewport(PetImage, PetPresentationState, false).Edit(new NMWindowLevel()))
+            {
+                foreach (NumericUpDown box in Boxes(editor))
+                {
+                    Size text = TextRenderer.MeasureText(box.Text, box.Font);
+                    Assert.True(box.Width >= text.Width && box.Height >= text.Height, box.Text + " in " + box.Size);
+                }
+            }
+        }
+
         /// <summary>The preferences file gives PET lower/upper levels, CT and NM width/level (NM in counts).</summary>
         [Theory]
         [InlineData("Series|(0008,0060) CS CT|CTImage", "Width:400 Level:40")]
