@@ -12,7 +12,7 @@ using Zentevik.RennoZo.Viewing.Annotators;
 namespace Annotators.Tests
 {
     /// <summary>Geometry (F7), MR (F8) and CT exposure (F9) calculators.</summary>
-    public class Issue6Tests
+    public class GeometryMrCtTests
     {
         private static readonly string[] CtLines =
         {
@@ -137,14 +137,14 @@ namespace Annotators.Tests
         }
     }
 
-    [CollectionDefinition("Issue6 texts", DisableParallelization = true)]
-    public class Issue6TextsCollection
+    [CollectionDefinition("GeometryMrCt texts", DisableParallelization = true)]
+    public class GeometryMrCtTextsCollection
     {
     }
 
     /// <summary>The millimetre unit when the host has no texts: some calculators fall back on "mm", some show none.</summary>
-    [Collection("Issue6 texts")]
-    public class Issue6UnitTests
+    [Collection("GeometryMrCt texts")]
+    public class GeometryMrCtUnitTests
     {
         [Theory]
         [InlineData(typeof(SliceThicknessExt), false, "SW: 2.50 ")]

@@ -11,7 +11,7 @@ using Zentevik.RennoZo.Viewing.Annotators;
 namespace Annotators.Tests
 {
     /// <summary>Slice, frame and series numbering (family F10).</summary>
-    public class Issue7Tests
+    public class NumberingTests
     {
         /// <summary>An NM gated SPECT series; the image is view 6, time slot (phase) 3 of instance 1.</summary>
         private static readonly string[] GatedSpect =

@@ -9,7 +9,7 @@ using Zentevik.RennoZo.Viewing.Annotators;
 namespace Annotators.Tests
 {
     /// <summary>NM acquisition, count statistics and reconstruction (issue 5).</summary>
-    public class Issue5Tests
+    public class NmAcquisitionCountsReconTests
     {
         /// <summary>A gated SPECT instance with two frames (as example/nm_acq_gated_spect.txt); the second frame is returned.</summary>
         private static readonly string[] GatedSpect =

@@ -9,7 +9,7 @@ using Zentevik.RennoZo.Viewing.Annotators;
 namespace Annotators.Tests
 {
     /// <summary>Oblique labels, the colour scale's default model and the blank line.</summary>
-    public class Issue9Tests
+    public class ObliqueColourScaleBlankLineTests
     {
         private const uint TicksTag = 0x00711003;
 

@@ -12,7 +12,7 @@ using Zentevik.RennoZo.Viewing.Annotators;
 namespace Annotators.Tests
 {
     /// <summary>Identity, description, dates and times (issue 4), on the example listings example/identity-dates-*.txt.</summary>
-    public class Issue4Tests
+    public class IdentityAndDatesTests
     {
         /// <summary>
         /// The image of example/identity-dates-NAME.txt ("nm" is the frame, "nm instance" its parent). Each edit
