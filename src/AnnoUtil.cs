@@ -638,6 +638,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
             string radiostartDateTime = string.Empty;
             System.DateTime startTime = new DateTime();
             ArrayList radioInjectionTimeVec = new ArrayList();
+            ArrayList radioInjectionTextVec = new ArrayList();
             ArrayList delay_startList = new ArrayList();
             string radioInjectionTime = string.Empty;
 
@@ -681,6 +682,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
                             if (!string.IsNullOrEmpty(radioInjectionTime)) {
                                 radioInjectionTimeVec.Add(DateTimeFormatter.DicomDateTimeToDateTime(radioInjectionTime));
+                                radioInjectionTextVec.Add(radioInjectionTime);
                             }
                         }
                     }
@@ -699,10 +701,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                         // components. The day correction below is only applied for positive days.
                         TimeSpan delayTime = startTime - (DateTime)radioInjectionTimeVec[i];
 
-                        // The text shown is the last injection value read in the loop, not the
-                        // value at index i. Each entry therefore shows the same timestamp text
-                        // with its own delay.
-                        infoSeriesInfo.AppendFormat("{0}", DateTimeFormatter.DicomDateTimeToString(radioInjectionTime));
+                        // Each entry shows its own injection time with its own delay.
+                        infoSeriesInfo.AppendFormat("{0}", DateTimeFormatter.DicomDateTimeToString((string)radioInjectionTextVec[i]));
 
                         int hours = 0;
 

@@ -150,10 +150,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     slabThickness = AnnoUtil.GetSlabThickness(presentationState);
                     if (slabThickness != null)
                     {
-                        sb.AppendFormat(" / ");
-                    }
+                        if (found)
+                        {
+                            sb.AppendFormat(" / ");
+                        }
 
-                    sb.AppendFormat("{0}{1}", slicethkness, slabThickness);
+                        sb.AppendFormat("{0}{1}", slicethkness, slabThickness);
+                    }
                 }
 
                 string value1 = sb.ToString();

@@ -126,6 +126,30 @@ namespace Annotators.Tests
         }
 
         [Fact]
+        public void EachInjectionShowsItsOwnTimeWithItsDelay()
+        {
+            HierarchicalDataObject frame = Listings.Parse(
+                "Series", "(0008,0060) CS NM", "NMImage", "(0008,0022) DA 20240405", "(0008,0032) TM 103000",
+                "(0054,0016) SQ", "  Item", "    (0018,1078) DT 20240405070000",
+                "    (0054,0300) SQ", "      Item", "        (0008,0104) LO Thallium Tl-201",
+                "  Item", "    (0018,1078) DT 20240405100000",
+                "    (0054,0300) SQ", "      Item", "        (0008,0104) LO Technetium Tc-99m", "NMFrame");
+            Assert.Equal("2024-04-05 07:00:00, (03:30:00), Thallium Tl-201", Run(typeof(ActivityDelayStartTimeExt), frame));
+        }
+
+        /// <summary>A volume shows its diameter, its slab, or both split by " / ", as an image does.</summary>
+        [Fact]
+        public void VolumeShowsDiameterAndSlabEachOnlyWhenPresent()
+        {
+            var calculator = new ReconDiameterSliceThicknessExt();
+            IDataObject slab = Listings.Parse("PresentationState", "(2001,9001) CS FRAME", "(2001,9003) FD -6.175\\6.175");
+            Func<string, IVolume> volume = lines => new Volume(new IDataObject[] { Listings.Parse(("Series|(0008,0060) CS PT|PETImage|" + lines).Split('|')) });
+
+            Assert.Equal("RD: 650.00 mm", calculator.Calculate(null, null, volume("(0018,1100) DS 650"), null));
+            Assert.Equal("SW: 12.35 mm", calculator.Calculate(null, slab, volume("(0020,0013) IS 1"), null));
+        }
+
+        [Fact]
         public void RotationComesFromTheSpectInstanceNotFromAStaticOne()
         {
             HierarchicalDataObject gated = Listings.Parse(GatedSpect);
