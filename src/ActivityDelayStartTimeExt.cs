@@ -156,9 +156,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             { 
                 if (i == activeViewNo)
                 {
-                    // The active view's result is moved to slot 0, which overwrites whatever an
-                    // earlier view put there, and its own slot i stays null. With three images and
-                    // active view 2, results end up as {view2, view1, null}.
+                    // The active view's result goes to slot 0 and view 0's result to the active
+                    // view's slot. With three images and active view 2, results end up as
+                    // {view2, view1, view0}.
+                    results[i] = results[0];
                     results[0] = Calculate(images[i], presentationStates[i], volumes[i], parameters);
                 }
                 else

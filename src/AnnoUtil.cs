@@ -1718,7 +1718,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
         /// <summary>
         /// Searches the parent of the image, so sibling images are searched too, and the first
         /// readable value wins. The hierarchy above the image is used only when the parent holds no
-        /// nested match. The image must be hierarchical, because its Parent is dereferenced.
+        /// nested match; modalities other than NM and PT give 0. The image must be hierarchical,
+        /// because its Parent is dereferenced.
         /// </summary>
         public static int CountsAccumulated(IDataObject image, uint dicomTag, out bool present) {
             present = false;
@@ -1728,7 +1729,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                 return nResult;
             }
 
-            if ((!AnnoUtil.GetModality(image).ToUpper().Equals("NM") && !AnnoUtil.GetModality(image).ToUpper().Equals("PT")) && null == image) {
+            if ((!AnnoUtil.GetModality(image).ToUpper().Equals("NM") && !AnnoUtil.GetModality(image).ToUpper().Equals("PT")) || null == image) {
                 return nResult;
             }
 
@@ -1831,7 +1832,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                     stats[0] = (float)(pixelStatistics.Maximum * rescaleSlope + rescaleIntercept);
                     stats[1] = (float)(pixelStatistics.Minimum * rescaleSlope + rescaleIntercept);
                     stats[2] = (float)(pixelStatistics.Mean * rescaleSlope + rescaleIntercept);
-                    stats[3] = (float)(pixelStatistics.Total * rescaleSlope + rescaleIntercept);
+                    stats[3] = (float)(pixelStatistics.Total * rescaleSlope + rescaleIntercept * displayPixels.Length);
 
                     PetUnits petUnits = default(PetUnits);
                     if (DataTypeUtil.IsSuvImage(imageFrame)) {
@@ -1855,13 +1856,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
         /// <summary>
         /// True when the parent's Series Type (0054,1000) begins with "gated" or "dynamic",
-        /// ignoring case. The string read must not be null, since ToLower is called on it directly.
+        /// ignoring case; false when the parent has none.
         /// </summary>
         public static bool IsSeriesTypeDynamicOrGated(IDataObject image) {
             bool result = false;
 
 
-            string seriesType = DAIUtil.GetStringValue(DataUtil.SafeGetParent(image), 0x00541000u).ToLower();
+            string seriesType = (DAIUtil.GetStringValue(DataUtil.SafeGetParent(image), 0x00541000u) ?? string.Empty).ToLower();
 
             if (seriesType.StartsWith("gated") || seriesType.StartsWith("dynamic")) {
                 result = true;

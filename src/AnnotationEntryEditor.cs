@@ -106,22 +106,22 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
         private void OnEditFormLeave(object sender, EventArgs e)
         {
-            // Only the first combo box or spinner found is unhooked, because the loop breaks after
-            // one. Any later editors keep their handlers until the form closes.
+            // Every combo box and spinner is unhooked, so none raises a value change while the
+            // form closes.
             foreach (Control control in childrenPanel.Controls)
             {
                 PmsComboBox comboBox = control as PmsComboBox;
                 if (comboBox != null)
                 {
                     comboBox.SelectedValueChanged -= OnComboBoxValueChanged;
-                    break;
+                    continue;
                 }
 
                 PmsNumericUpDown nmeric = control as PmsNumericUpDown;
                 if (nmeric != null)
                 {
                     nmeric.ValueChanged -= OnNumericUpDownValueChanged;
-                    break;
+                    continue;
                 }
             }
 

@@ -575,9 +575,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     {
                         // They are the same, therefore show it only once.
                         SingleOutput = true;
-                        // Only viewport 0 shows a shared value, so it is not repeated in every
-                        // cell.
-                        if (parameterValue == 0)
+                        // Only viewport 0, or a request naming no viewport, shows a shared value,
+                        // so it is not repeated in every cell.
+                        if (parameterValue <= 0)
                         {
                             result[0] = FormatResult(0, studyStrings[0]);
                         }   // We don't have to do anything.  It will be empty already.

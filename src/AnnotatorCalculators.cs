@@ -111,13 +111,17 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
 
                 // In a grid with several images, the text is rebuilt with the modality in front,
-                // e.g. "CT: UID: 1.2.3". Without a header the result is an empty string.
+                // e.g. "CT: UID: 1.2.3". Without a header the text stays as it is.
                 if (this.MultiDataViews)
                 {
                     text = new System.Text.StringBuilder();
                     if (this.IncludeHeader)
                     {
                         text.AppendFormat("{0}: {1}", modality, strValue);
+                    }
+                    else
+                    {
+                        text.Append(strValue);
                     }
                 }
             }
@@ -400,8 +404,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         protected virtual void OnEditFormLeave(object sender, EventArgs e)
         {
-            // Stops after detaching the first combo box or up-down found. Later editors keep their
-            // handlers until the form is disposed.
+            // Detaches every combo box and up-down, so none raises a value change while the form
+            // closes.
             foreach (System.Windows.Forms.Control control in this.childrenPanel.Controls)
             {
                 Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls.PmsComboBox pmsComboBox = control as Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls.PmsComboBox;
@@ -409,7 +413,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 if (pmsComboBox != null)
                 {
                     pmsComboBox.SelectedValueChanged -= this.OnComboBoxValueChanged;
-                    break;
+                    continue;
                 }
 
                 Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls.PmsNumericUpDown numericUpDown = control as Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls.PmsNumericUpDown;
@@ -417,7 +421,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 if (numericUpDown != null)
                 {
                     numericUpDown.ValueChanged -= this.OnNumericUpDownValueChanged;
-                    break;
+                    continue;
                 }
             }
 
@@ -632,8 +636,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             TextBox textBox = sender as TextBox;
 
-            // Range checks use the last created up-down, whichever control raised the event.
-            decimal value = numericUpDown.Minimum;
+            // Range checks use the up-down that holds the text box, else the last created one.
+            var upDown = (textBox != null ? textBox.Parent as Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls.PmsNumericUpDown : null) ?? this.numericUpDown;
+            decimal value = upDown.Minimum;
 
             if (textBox != null)
             {
@@ -645,7 +650,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
             }
 
-            if (this.IsValid(value, this.numericUpDown.Minimum, this.numericUpDown.Maximum) &&
+            if (this.IsValid(value, upDown.Minimum, upDown.Maximum) &&
                 textBox.Parent != null)
             {
                 // The parent of the edit box is the up-down itself, so its name identifies which

@@ -60,9 +60,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             else if (volume != null)
             {
 
-                // Unlike the other calculators, this casts directly, so a null or non-streamable
-                // volume set throws outside the try.
-                IDataObject patientOverlayDataObject = ((Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)volume.VolumeSet).StreamToDataObject();
+                // A null or non-streamable volume set gives no object, and an empty result.
+                var volumeSetStreamable = volume.VolumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
+                IDataObject patientOverlayDataObject = volumeSetStreamable != null ? volumeSetStreamable.StreamToDataObject() : null;
                 if (patientOverlayDataObject != null)
                 {
                     var ovDob = patientOverlayDataObject as IHierarchicalDataObject;
@@ -70,8 +70,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     {
                         dataObject = ovDob.Parent;
                     }
+                    hierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
                 }
-                hierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
             if (dataObject == null)
             {

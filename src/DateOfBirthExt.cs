@@ -104,15 +104,17 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             }
             else if (volume != null)
             {
-                // Unlike other calculators, the volume set is not checked for null here, so a
-                // missing set throws before the try.
+                // A null or non-streamable volume set gives no object, and an empty result.
                 IVolumeSet volSet = volume.VolumeSet;
                 Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetStreamable = volSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
                 if (volSetStreamable != null)
                 {
                     dataObject = volSetStreamable.StreamToDataObject();
                 }
-                hierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                if (dataObject != null)
+                {
+                    hierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                }
             }
             string dicomPatientBirthDate;
             try

@@ -60,9 +60,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     dataObject = objectStreamable.StreamToDataObject();
                 }
 
-                // Needs at least one volume with one original image, or this throws before the
+                // Read only when the set streamed an object, so a null or empty set reaches the
                 // check below.
-                dharch = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                if (dataObject != null)
+                {
+                    dharch = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                }
             }
 
             // Frame comments are not shown for volumes: the result is always an empty string

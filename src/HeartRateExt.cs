@@ -53,7 +53,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // Only null falls back; an empty resource string leaves the header empty.
                 if (heartRateHeader == null)
                 {
-                    heartRateHeader = "Beats Per Minute: ";
+                    heartRateHeader = "Beats Per Minute";
                 }
             }
 

@@ -74,13 +74,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // from Calibration APP (this is done to have the same annotation value in case
                 // of SHARED annotation) thus StreamDataObject is called twice on data streamer.
                 // IDataObject returned by first call to StreamToDataObject is used here while
-                // second call returns a null IDataObject which breaks this method!
+                // second call returns a null IDataObject, so a null keeps the object passed in.
                 IVolumeSet volumeSet = volume.VolumeSet;
 
                 Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable volSetDataObjectStreamable = volumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
                 if (volSetDataObjectStreamable != null)
                 {
-                    dataObject = volSetDataObjectStreamable.StreamToDataObject();
+                    dataObject = volSetDataObjectStreamable.StreamToDataObject() ?? dataObject;
                 }
 
                 // An unstreamable set with a null input object stops here with an empty string,

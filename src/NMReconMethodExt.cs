@@ -65,8 +65,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         string result = DAIUtil.GetStringValue(tag, valTag, ref foundTag);
                         if (foundTag)
                         {
-                            if (IncludeHeader)
-                                sBuilder.Append(Header + ": ");
+                            if (IncludeHeader && !string.IsNullOrEmpty(Header))
+                                sBuilder.Append(Header.TrimEnd(new char[] { ':', ' ' }) + ": ");
                             sBuilder.Append(result);
                         }
                     }

@@ -192,7 +192,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                                 level = string.Format("{0} Width:{1:F2} Level:{2:F2}", unit, convertedWidth, convertedLevel);
                             }
                         }
-                        else if (image.IsKindOfType("NMFrame") || image.IsKindOfType("NMNormalisedFrame"))
+                        else if (image != null && (image.IsKindOfType("NMFrame") || image.IsKindOfType("NMNormalisedFrame")))
                         {
                             var convertedWidth = ValueUnitAnnotationUtil.GetValueInPrefUnitForImageDisplay(windowWidth, image, prefPetUnitSystem, ref unit);
                             var convertedLevel = ValueUnitAnnotationUtil.GetValueInPrefUnitForImageDisplay(windowLevel, image, prefPetUnitSystem, ref unit);
@@ -251,21 +251,20 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
             for (var i = 0; i < imageNumbers.Length; i++)
             {
+                var imageNumber = imageNumbers[i];
+
+                // Image numbers beyond the image array, and entries without text, are skipped
+                // with their separator.
+                var text = imageNumber < images.Length ? Calculate(images[imageNumber], presentationStates[imageNumber], volumes[imageNumber], parameters) as string : null;
+
                 // The separator goes before each entry but the first, so it never leads the
                 // string.
-                if (calcuatedValue.Length > 0)
+                if (calcuatedValue.Length > 0 && !string.IsNullOrEmpty(text))
                 {
                     calcuatedValue.Append(" / ");
                 }
 
-                var imageNumber = imageNumbers[i];
-
-                // Image numbers beyond the image array are skipped, but the separator for them has
-                // already been added.
-                if (imageNumber < images.Length)
-                {
-                    calcuatedValue.Append(Calculate(images[imageNumber], presentationStates[imageNumber], volumes[imageNumber], parameters));
-                }
+                calcuatedValue.Append(text);
             }
 
             // One combined string is returned, not one entry per image.

@@ -58,8 +58,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
             System.Reflection.Assembly thisExe = System.Reflection.Assembly.GetExecutingAssembly();
             if (thisExe != null) {
                 // get the stream for the default control model file
-                System.IO.Stream file = thisExe.GetManifestResourceStream("Zentevik.RennoZo.Viewing.Annotators.ColorScaleControlModel.xml");
-                loadedColorScaleControlModel = StreamerUtil.ReadDataObjectFromXMLStream(file, viewingDictionary);
+                using (System.IO.Stream file = thisExe.GetManifestResourceStream("Zentevik.RennoZo.Viewing.Annotators.ColorScaleControlModel.xml")) {
+                    loadedColorScaleControlModel = StreamerUtil.ReadDataObjectFromXMLStream(file, viewingDictionary);
+                }
             }
             return loadedColorScaleControlModel;
         }

@@ -73,9 +73,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
 
                 // The first original image of the first volume serves as the hierarchy used to
-                // look up the modality.
-                hierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0]
-                    as IHierarchicalDataObject;
+                // look up the modality; a null or non-streamable set gives no object.
+                if (dataObject != null)
+                {
+                    hierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0]
+                        as IHierarchicalDataObject;
+                }
             }
 
             if (dataObject != null)
@@ -296,9 +299,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     return output;
                 }
 
-                // Reached when either of the first two ages is empty. It relies on primaryIndex
-                // having been parsed, since -1 would throw here.
-                output[0] = patientAges[primaryIndex];
+                // Reached when either of the first two ages is empty: the parsed view, else view 0.
+                output[0] = patientAges[index];
                 return output;
             }
 

@@ -73,8 +73,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     {
                         pmsScaleFactorArray = ((IDataObjectReadAccess)pmsProcessingDescSequences[0]).GetDouble(0x00409225u);
                         // Only the first value is shown, and it is formatted with the current
-                        // culture.
-                        result = pmsScaleFactorArray[0].ToString();
+                        // culture; an item without one gives no value.
+                        if (pmsScaleFactorArray != null && pmsScaleFactorArray.Length > 0)
+                        {
+                            result = pmsScaleFactorArray[0].ToString();
+                        }
                     }
                 }
 

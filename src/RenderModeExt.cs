@@ -151,9 +151,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             ITextManager textManager = DisplayEnvironment.Instance.TextManager;
 
             List<string> strings = new List<string>(possibleModes.Values.Count);
-            // initialValues is read before the null check further down, so a null array throws
-            // here.
-            string initialValue = initialValues[0] as string;
+            // No initial values (a visual that is not in the map) give no initial value.
+            string initialValue = initialValues != null ? initialValues[0] as string : null;
             string mpr = DisplayEnvironment.Instance.TextManager.GetText(RenderModeExt.mprTag);
             foreach(System.Type type in possibleModes.Keys) {
                 // A mode is listed only when its action exists on the viewer and is enabled, so

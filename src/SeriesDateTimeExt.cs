@@ -100,8 +100,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         // Input           : IDataObject[], IDataObject[], IVolume[], object[]
         public override object[] Calculate(IDataObject[] images, IDataObject[] presentationStates, IVolume[] volumes, params object[] parameters) {
             // Every view is calculated and the result has one element per image. The view whose
-            // index was parsed from the parameters is written to slot 0, overwriting that slot,
-            // while its own slot stays null.
+            // index was parsed from the parameters is written to slot 0, and view 0's result to
+            // that view's slot.
             MultiDataViews = images.Length > 1;
             object[] resultArr = new object[images.Length];
             int existingIndexOfInterest = -1;
@@ -117,6 +117,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             }            
             for (int i = 0; i < images.Length; i++) {
                 if (i == existingIndexOfInterest) {
+                    resultArr[i] = resultArr[0];
                     resultArr[0] = Calculate(images[i], presentationStates[i], volumes[i], parameters);
                 }
                 else

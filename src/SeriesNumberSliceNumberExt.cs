@@ -804,9 +804,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     {
                         int slice = 0;
                         double lengthOfProjectionSlab = frameGeometryModel.SlabLowerUpper.Length;
-                        // The slice spacing comes from the first two original images, so the
-                        // volume must hold at least two.
-                        double geoMetricSliceThickness = ViewGeometryUtil.GetSliceSpacing(firstImage, volume.OriginalImages[1]);
+                        // The slice spacing comes from the first two original images; a volume of
+                        // one image has none.
+                        double geoMetricSliceThickness = volume.OriginalImages.Length > 1 ? ViewGeometryUtil.GetSliceSpacing(firstImage, volume.OriginalImages[1]) : 0;
 
                         double slicethickness = DAIUtil.GetDoubleValue(firstImage, 0x00180050);
                         // A zero or absent slice thickness tag falls back to the geometric spacing

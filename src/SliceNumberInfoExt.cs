@@ -492,10 +492,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         uint numberOfSliceChildren = noOfInstances / numberOfSlices;
                         if (numberOfSliceChildren != 0)
                         {
-                            // An instance number above the instance count wraps the unsigned
-                            // subtraction, so the displayed slice no longer follows the example
-                            // above.
-                            uint rem = (noOfInstances - instanceNumber) % numberOfSliceChildren;
+                            // An instance number above the instance count (a clipped series)
+                            // counts on modulo the same number of slices.
+                            uint rem = (uint)((((long)noOfInstances - instanceNumber) % numberOfSliceChildren + numberOfSliceChildren) % numberOfSliceChildren);
                             dynSliceSel = (ushort)(numberOfSliceChildren - rem);
                         }
                     }
@@ -531,7 +530,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         uint numberOfSliceChildren = noOfInstances / numberOfSlices;
                         if (numberOfSliceChildren != 0)
                         {
-                            uint rem = (noOfInstances - instanceNumber) % numberOfSliceChildren;
+                            uint rem = (uint)((((long)noOfInstances - instanceNumber) % numberOfSliceChildren + numberOfSliceChildren) % numberOfSliceChildren);
                             dynSlicesLeftClip = (ushort)(numberOfSliceChildren - rem);
                         }
                     }

@@ -122,8 +122,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 				{
 					//for image volume set case: take the info from presentation state
 					object reconSliceThickness = AnnoUtil.GetSlabThickness(presentationState);
-					returnValue.AppendFormat("{0}{1}", SWHeader, reconSliceThickness);
-					b1 = true;
+					if (reconSliceThickness != null)
+					{
+						returnValue.AppendFormat("{0}{1}", SWHeader, reconSliceThickness);
+						b1 = true;
+					}
 				}
 
 				b2 = false;

@@ -90,9 +90,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 				{
 					return string.Empty;
 				}
-				// The formatted text is used as a format string, so braces in the value throw and
-				// the catch returns an empty string.
-				returnValue.AppendFormat(FormatOutput(retVal));
+				returnValue.Append(FormatOutput(retVal));
 			}
 			catch (Exception)
 			{

@@ -71,17 +71,16 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 					displayingDao = fusionSourceDataObjectStreamable.StreamToDataObject();
 				}
 
-				// This series object is never used; the displayed object comes only from the
-				// stream or the image.
+				// The series object stands in when the set streams no object.
 				IHierarchicalDataObject seriesDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+				displayingDao = displayingDao ?? seriesDataObject;
 			}
 
 			try
 			{
 				NMStudyTimeCalculator calculator = new NMStudyTimeCalculator();
 
-				// A null object from a volume that is not streamable throws here, and the catch
-				// returns an empty string.
+				// A null object throws here, and the catch returns an empty string.
 				if (displayingDao.IsKindOfType("Study"))
 				{
 					displayingDao = ((IHierarchicalDataObject)(displayingDao)).Children[0] as IDataObject;

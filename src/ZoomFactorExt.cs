@@ -260,8 +260,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     // Every pinned view is changed, not only the selected one, so all views keep
                     // the same relative zoom.
-                    scenes[i] = states[i].Scene;
-                    geometries[i] = scenes[i].ViewGeometry;
+                    scenes[i] = states[i] != null ? states[i].Scene : null;
+                    geometries[i] = scenes[i] != null ? scenes[i].ViewGeometry : null;
                     if (geometries[i] is FrameGeometryModel)
                     {
                         FrameGeometryModel fgeom = geometries[i] as FrameGeometryModel;
@@ -327,7 +327,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         private PresentationStateModel[] GetPresentationStates(ViewerModel viewerModel)
         {
             // One state is built per pin at the selected point; a pin with no state gives a null
-            // entry, and the loop above throws on it when it reads the scene.
+            // entry, which the loop above leaves as it is.
             string[] pins = viewerModel.DataViewsModel.Pins;
 
             PresentationStateModel [] states = new PresentationStateModel[pins.Length];

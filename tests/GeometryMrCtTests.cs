@@ -115,9 +115,11 @@ namespace Annotators.Tests
         [InlineData(typeof(SliceThicknessSpatialResolutionExt), "(2001,9002) CS VALIDVIEW", "SW: Entire Volume / Res: 0.80 mm")]
         [InlineData(typeof(SliceThicknessExt), "(2001,9001) CS CONE", "SW: 12.35 mm")]
         [InlineData(typeof(ImagePositionInfoExt), "(2001,9002) CS Projection", "")]
+        [InlineData(typeof(SliceThicknessSpatialResolutionExt), null, "Res: 0.80 mm")]
         public void VolumePathShowsTheSlabOfTheScene(Type calculator, string sceneLine, string expected)
         {
-            var presentationState = Listings.Parse(SlabLines.Concat(new[] { sceneLine }).ToArray());
+            // No scene line: no presentation state, so no slab.
+            var presentationState = sceneLine == null ? null : Listings.Parse(SlabLines.Concat(new[] { sceneLine }).ToArray());
             var volume = new Volume(new IDataObject[] { Ct(CtLines) });
             Assert.Equal(expected, Run(calculator, null, presentationState, volume));
         }

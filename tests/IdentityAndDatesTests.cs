@@ -159,11 +159,41 @@ namespace Annotators.Tests
         [InlineData("NMStudyDateExt", "ct", "0", "NM: 2024-03-15")]
         [InlineData("NMAcquisitionTimeExt", "ct", "1", "CT: 08:45:00")]
         [InlineData("PatientAgeExt", "ct", null, "NM: 54 Y ; CT: 44 y")]
+        [InlineData("PatientNameExt", "nm", null, "Patient Name: DOE^JANE")]
         public void SeveralViewportsShowAnAgreedValueOnceAndPrefixDifferentOnes(string calculator, string second, string viewport, string expected)
         {
             object[] result = Create(calculator).Calculate(
                 new[] { Image("nm"), Image(second) }, new IDataObject[2], new IVolume[2], viewport == null ? null : new object[] { viewport });
             Assert.Equal(new object[] { expected }, result);
+        }
+
+        [Fact]
+        public void AgeOnlyTheFirstViewportHasShowsWithoutAViewportParameter()
+        {
+            object[] result = Create("PatientAgeExt").Calculate(
+                new[] { Image("nm"), Image("ct", "(0008,0022)") }, new IDataObject[2], new IVolume[2], null);
+            Assert.Equal(new object[] { "54 Y" }, result);
+        }
+
+        [Fact]
+        public void SelectedViewportGoesFirstAndTheFirstTakesItsSlot()
+        {
+            IDataObject[] images = { Image("nm"), Image("ct"), Image("volume") };
+            object[] each = Create("SeriesDateTimeExt").Calculate(images, new IDataObject[3], new IVolume[3], null);
+            object[] selected = Create("SeriesDateTimeExt").Calculate(images, new IDataObject[3], new IVolume[3], new object[] { "2" });
+            Assert.Equal(new[] { each[2], each[1], each[0] }, selected);
+        }
+
+        /// <summary>A volume whose set is missing or streams nothing: no error, and the study time is read from its image.</summary>
+        [Theory]
+        [InlineData("DateOfBirthExt", false, "")]
+        [InlineData("PatientAgeExt", false, null)]
+        [InlineData("FrameCommentsExt", false, "")]
+        [InlineData("CollimatorInfoExt", false, "")]
+        [InlineData("NMStudyTimeExt", true, "09:15:00")]
+        public void VolumeThatStreamsNoObject(string calculator, bool hasSet, string expected)
+        {
+            Assert.Equal(expected, Create(calculator).Calculate(null, null, new VolumeWithoutStream(Image("nm"), hasSet), null));
         }
 
         [Theory]

@@ -1,4 +1,7 @@
 using Zentevik.PmsMip.Private.Base.DataAccess.DataObject;
+using Zentevik.PmsMip.Private.Interfaces.Utilities;
+using Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 
 namespace Annotators.Tests
 {
@@ -23,6 +26,35 @@ namespace Annotators.Tests
             };
             lines.AddRange(frameLines);
             return ListingLoader.Parse(lines);
+        }
+    }
+
+    /// <summary>A volume of one original image whose set streams to nothing, or that has no set at all.</summary>
+    internal sealed class VolumeWithoutStream : IVolume, IVolumeSet, IDataObjectStreamable
+    {
+        private readonly bool hasSet;
+
+        public VolumeWithoutStream(IDataObject originalImage, bool hasSet)
+        {
+            OriginalImages = new[] { originalImage };
+            this.hasSet = hasSet;
+        }
+
+        public IDataObject[] OriginalImages { get; private set; }
+
+        public IVolumeSet VolumeSet
+        {
+            get { return hasSet ? this : null; }
+        }
+
+        public IVolume[] Volumes
+        {
+            get { return new IVolume[] { this }; }
+        }
+
+        public IDataObject StreamToDataObject()
+        {
+            return null;
         }
     }
 }

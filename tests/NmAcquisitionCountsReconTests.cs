@@ -121,8 +121,8 @@ namespace Annotators.Tests
             string gatedText = "NM: 2024-03-16 08:45:00, (01:30:00), Technetium Tc-99m";
 
             Assert.Equal(new object[] { staticText, gatedText }, calculator.Calculate(images, new IDataObject[2], new IVolume[2], null));
-            // The selected viewport's text goes to slot 0.
-            Assert.Equal(new object[] { gatedText, null }, calculator.Calculate(images, new IDataObject[2], new IVolume[2], new object[] { "1" }));
+            // The selected viewport's text goes to slot 0, and viewport 0's to its slot.
+            Assert.Equal(new object[] { gatedText, staticText }, calculator.Calculate(images, new IDataObject[2], new IVolume[2], new object[] { "1" }));
         }
 
         [Fact]
@@ -184,14 +184,17 @@ namespace Annotators.Tests
             HierarchicalDataObject noMapping = Listings.Parse(
                 "Series", "(0008,0060) CS NM", "NMImage", "(0040,9094) SQ", "  Item", "    (0040,9096) SQ", "NMFrame");
             Assert.Null(Run(typeof(ReconScaleFactorExt), noMapping));
+            HierarchicalDataObject noSlope = Listings.Parse(
+                "Series", "(0008,0060) CS NM", "NMImage", "(0040,9094) SQ", "  Item", "    (0040,9096) SQ", "      Item", "        (0040,9210) SH X", "NMFrame");
+            Assert.Null(Run(typeof(ReconScaleFactorExt), noSlope));
         }
 
         [Fact]
         public void StatisticsOfASmallPixelBlockAreRescaled()
         {
-            // Frame 2 of the static instance: 10, 20, 30, 40, slope 2, intercept 1.
+            // Frame 2 of the static instance: 10, 20, 30, 40, slope 2, intercept 1 (on each of the 4 pixels of the total).
             float[] stats = AnnoUtil.ImageStatics(StaticFrame());
-            Assert.Equal(new[] { 81f, 21f, 51f }, stats.Take(3));
+            Assert.Equal(new[] { 81f, 21f, 51f, 204f }, stats);
 
             // Frame 3 of an 8-bit dynamic instance: 0 and 1; a mean below 1 keeps its leading zero.
             HierarchicalDataObject dynamicFrame = Listings.Parse(

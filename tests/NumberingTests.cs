@@ -96,6 +96,20 @@ namespace Annotators.Tests
         }
 
         [Fact]
+        public void VolumeOfOneImageShowsTheSlabPosition()
+        {
+            var presentationState = Listings.Parse("PresentationState", "(2001,9000) CS MIP", "(2001,9001) CS FRAME", "(2001,9002) CS Projection", "(2001,9003) FD -6.175\\6.175");
+            var image = Listings.Parse("Series", "(0008,0060) CS CT", "(0020,0011) IS 5", "CTImage", "(0018,0050) DS 2.5", "(0020,0032) DS -250\\-250\\-125.5");
+            Assert.Equal("Pos: 0.00", new SeriesNumberSliceNumberExt().Calculate(null, presentationState, new Volume(new IDataObject[] { image }), null));
+        }
+
+        [Fact]
+        public void PetImageOfASeriesWithoutSeriesTypeIsNumberedByItsInstance()
+        {
+            Assert.Equal(137, AnnoUtil.GetImageNumber(Listings.Parse("Series", "(0008,0060) CS PT", "PETImage", "(0020,0013) IS 137")));
+        }
+
+        [Fact]
         public void SeveralViewportsShowTheChosenOneAndTheFirstDecidesRespGating()
         {
             IDataObject ct = Listings.Parse("Series", "(0008,0060) CS CT", "(0020,0011) IS 5", "CTImage", "(0020,0013) IS 12");

@@ -8,6 +8,7 @@ using Zentevik.PmsMip.Private.Interfaces.Viewing.Annotation;
 using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo;
 using Zentevik.PmsMip.Private.Viewing.Annotators.ImageInfo.Calculator;
 using Zentevik.PmsMip.Private.Viewing.Utilities;
+using Zentevik.PmsMip.Public.Interfaces.Viewing.IPDC;
 using Zentevik.PmsMip.Public.Interfaces.Viewing.Volume;
 using Zentevik.PmsMip.Public.Viewing.Foundation.GuiControls;
 using Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models;
@@ -74,6 +75,39 @@ namespace Annotators.Tests
                 }
             }
             Assert.Equal(expected, viewport.Show(calc));
+        }
+
+        [Fact]
+        public void ViewingStateShowsWithoutImageOrStreamedObject()
+        {
+            // Width and level with neither image nor volume.
+            var ct = new Viewport(CtImage, CtPresentationState, false);
+            Assert.Equal("Width:400 Level:40", new NMWindowLevel().Calculate(null, ct.PresentationState, null, null));
+
+            // The threshold of the image passed in, when the volume set streams nothing (the host's second pass).
+            var iso = new Viewport(CtImage, "(2001,9000) CS ISOSURFACE|(2001,9012) FD 120", false);
+            Assert.Equal("Threshold: 120", new IsoSurfaceThresholdExt().Calculate(iso.Image, iso.PresentationState, new VolumeWithoutStream(iso.Image, true), null));
+        }
+
+        [Fact]
+        public void EditorsOpenAndApplyWhenAValueOrViewIsMissing()
+        {
+            // A visual the render-mode editor cannot name still opens it with the modes the viewer offers.
+            using (Form editor = new Viewport(CtImage, "(2001,9000) CS MINIP|(2001,9002) CS PROJECTION", true).Edit(new RenderModeExt()))
+            {
+                Assert.Contains("ISO", ((ComboBox)Boxes(editor)[0]).Items.Cast<object>());
+            }
+
+            // A second data view without a scene is left out of the zoom.
+            var viewport = new Viewport(CtImage, CtPresentationState, true);
+            ViewerModel.GetViewerModel((IInitialize)viewport.Model.Viewer).DataViewsModel
+                .SetPresentationState("SUPERIMPOSED", Listings.Parse("PresentationState", "(0028,1050) DS 40"));
+            var zoom = new ZoomFactorExt();
+            using (Form editor = viewport.Edit(zoom))
+            {
+                ((NumericUpDown)Boxes(editor)[0]).Value = 2.5m;
+            }
+            Assert.Equal("Zoom: 2.500", viewport.Show(zoom));
         }
 
         [Fact]
