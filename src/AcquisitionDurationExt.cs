@@ -57,8 +57,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     dataObjectStream.StreamToDataObject();
                 }
 
-                imageHierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
-                Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject[] sourceImages = volume.VolumeSet.Volumes[0].OriginalImages;
+                imageHierarchicalDataObject = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject[] sourceImages = volume.VolumeSet?.Volumes[0].OriginalImages;
             }
 
             try

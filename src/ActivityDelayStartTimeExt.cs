@@ -55,7 +55,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // Without an image, the project comes from the streamed volume set. The first
                 // original image of the first volume stands in for the series, so the volume set
                 // must hold at least one volume with one image.
-                var item = ((IDataObjectStreamable)volume.VolumeSet).StreamToDataObject();
+                var item = (volume.VolumeSet as IDataObjectStreamable)?.StreamToDataObject();
                 if ((item != null))
                 {
                     var itemImage = item as IHierarchicalDataObject;

@@ -65,7 +65,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
                 // Runs before the 3D early return, so a volume with no images throws here even
                 // though the 3D path always returns empty.
-                originalImage = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                originalImage = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
 
             // Validate extraction conditions

@@ -74,7 +74,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     dataObject = dataObjectStream.StreamToDataObject();
                 }
 
-                imageHierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                imageHierarchicalDataObject = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
             try
             {

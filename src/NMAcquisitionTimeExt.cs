@@ -59,7 +59,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     dataObjectStream.StreamToDataObject();
                 }
 
-                imageHierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;       
+                imageHierarchicalDataObject = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;       
             
             }
 

@@ -43,7 +43,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     imgDO = convertor.StreamToDataObject();
                 }
-                tempHDO = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                tempHDO = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
             try
             {

@@ -80,7 +80,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             else if (volume != null)
             {
                 // For volumes, the tag is read from the first original image of the first volume.
-                dataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                dataObject = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
 
             if (dataObject != null)

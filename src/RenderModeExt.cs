@@ -95,7 +95,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             // The first original image of the first volume supplies the modality; an empty Volumes
             // or OriginalImages list would throw here.
             if (volume != null) {
-                origImage = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                origImage = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
             // Get Modality
             Modality = AnnoUtil.GetModality(dataObject, origImage).ToUpper();			

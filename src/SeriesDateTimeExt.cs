@@ -46,7 +46,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
                 // Unlike the other calculators, a null dObj from the volume does not return early;
                 // the date and time checks are skipped and only the modality part can be written.
-                origImage = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                origImage = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
             try {
                 string temp = AnnoUtil.GetModality(dObj, origImage).ToUpper();

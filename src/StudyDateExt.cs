@@ -80,7 +80,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
 				// The series object from the original images replaces any streamed data object, so
 				// the streamed one is never used here.
-				seriesDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+				seriesDataObject = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
 				displayingDao = seriesDataObject;
 			}
 

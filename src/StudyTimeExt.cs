@@ -72,7 +72,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 				}
 
 				// The series object stands in when the set streams no object.
-				IHierarchicalDataObject seriesDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+				IHierarchicalDataObject seriesDataObject = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
 				displayingDao = displayingDao ?? seriesDataObject;
 			}
 

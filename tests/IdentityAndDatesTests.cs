@@ -191,6 +191,21 @@ namespace Annotators.Tests
         [InlineData("FrameCommentsExt", false, "")]
         [InlineData("CollimatorInfoExt", false, "")]
         [InlineData("NMStudyTimeExt", true, "09:15:00")]
+        [InlineData("AcquisitionDurationExt", false, "")]
+        [InlineData("ActivityDelayStartTimeExt", false, null)]
+        [InlineData("ActualFrameDurationExt", false, "")]
+        [InlineData("ImageCommentsExt", false, "")]
+        [InlineData("NMAcquisitionDate", false, "Acquisition Date: 2024-03-15")]
+        [InlineData("NMAcquisitionDateExt", false, "2024-03-15")]
+        [InlineData("NMAcquisitionTime", false, "Acquisition Time: 10:20:00")]
+        [InlineData("NMAcquisitionTimeExt", false, "10:20:00")]
+        [InlineData("NMReconMethodExt", false, "")]
+        [InlineData("PatientIDExt", false, "")]
+        [InlineData("PatientNameExt", false, "")]
+        [InlineData("RenderModeExt", false, "")]
+        [InlineData("SeriesDateTimeExt", false, "")]
+        [InlineData("NMStudyDateExt", false, "")]
+        [InlineData("NMStudyTimeExt", false, "")]
         public void VolumeThatStreamsNoObject(string calculator, bool hasSet, string expected)
         {
             Assert.Equal(expected, Create(calculator).Calculate(null, null, new VolumeWithoutStream(Image("nm"), hasSet), null));
