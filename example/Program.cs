@@ -1,4 +1,4 @@
-// The start: a short program that plays the viewer host's part and no more. It loads the attribute
+// An example program that plays the viewer host's part and no more. It loads the attribute
 // listings, creates the calculators named on the command line, calls Calculate and prints the text.
 using System;
 using System.Collections.Generic;

@@ -11,7 +11,7 @@ using Zentevik.RennoZo.Viewing.Annotators;
 
 namespace Annotators.Tests
 {
-    /// <summary>Geometry (F7), MR (F8) and CT exposure (F9) calculators.</summary>
+    /// <summary>Geometry, MR and CT exposure calculators.</summary>
     public class GeometryMrCtTests
     {
         private static readonly string[] CtLines =

@@ -11,7 +11,7 @@ using Zentevik.RennoZo.Viewing.Annotators;
 
 namespace Annotators.Tests
 {
-    /// <summary>Identity, description, dates and times (issue 4), on the example listings example/identity-dates-*.txt.</summary>
+    /// <summary>Identity, description, dates and times, on the example listings example/identity-dates-*.txt.</summary>
     public class IdentityAndDatesTests
     {
         /// <summary>

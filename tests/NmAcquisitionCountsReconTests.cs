@@ -8,7 +8,7 @@ using Zentevik.RennoZo.Viewing.Annotators;
 
 namespace Annotators.Tests
 {
-    /// <summary>NM acquisition, count statistics and reconstruction (issue 5).</summary>
+    /// <summary>NM acquisition, count statistics and reconstruction.</summary>
     public class NmAcquisitionCountsReconTests
     {
         /// <summary>A gated SPECT instance with two frames (as example/nm_acq_gated_spect.txt); the second frame is returned.</summary>

@@ -10,7 +10,7 @@ using Zentevik.RennoZo.Viewing.Annotators;
 
 namespace Annotators.Tests
 {
-    /// <summary>Slice, frame and series numbering (family F10).</summary>
+    /// <summary>Slice, frame and series numbering.</summary>
     public class NumberingTests
     {
         /// <summary>An NM gated SPECT series; the image is view 6, time slot (phase) 3 of instance 1.</summary>

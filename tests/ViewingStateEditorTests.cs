@@ -18,7 +18,7 @@ using IDataObject = Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDat
 
 namespace Annotators.Tests
 {
-    /// <summary>Issue 8: the viewing state (window, zoom, render mode, slab, opacity, threshold) shown and edited.</summary>
+    /// <summary>The viewing state (window, zoom, render mode, slab, opacity, threshold) shown and edited.</summary>
     public class ViewingStateEditorTests
     {
         private const string CtPresentationState = "(0028,1050) DS 40|(0028,1051) DS 400|(0070,0103) FL 1.25|(2001,9000) CS MIP|(2001,9002) CS PROJECTION|(2001,9003) FD 10\\22.35";
