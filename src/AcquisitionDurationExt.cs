@@ -77,7 +77,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
                 else
                 {
-                    dobj = DAIUtil.FindTagInHierarchy((IDataObject)imageHierarchicalDataObject, Constants.ActualFrameDurationTag);
+                    dobj = DAIUtil.FindTagInHierarchy(imageHierarchicalDataObject, Constants.ActualFrameDurationTag);
                 }
 
                 if (dobj != null)
@@ -101,7 +101,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     }
                     else
                     {
-                        dobj = DAIUtil.FindTagInHierarchy((IDataObject)imageHierarchicalDataObject, 0x00189073);
+                        dobj = DAIUtil.FindTagInHierarchy(imageHierarchicalDataObject, 0x00189073);
                     }
 
                     if (dobj != null)

@@ -79,7 +79,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
                 else
                 {
-                    dobj = DAIUtil.FindTagInHierarchy((IDataObject)imageHierarchicalDataObject, Constants.ActualFrameDurationTag);
+                    dobj = DAIUtil.FindTagInHierarchy(imageHierarchicalDataObject, Constants.ActualFrameDurationTag);
                 }
 
                 if (dobj != null)

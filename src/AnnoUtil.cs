@@ -912,7 +912,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
             if (obj != null) {
                 // Stored representation 3 is read as UInt16 and 1 as Int16. Any other value reads
                 // nothing.
-                int vr = (int)Representation.GetStoredPMSRepresentation(obj, tag);
+                int vr = Representation.GetStoredPMSRepresentation(obj, tag);
 
                 switch (vr) {
                     case 3:

@@ -146,7 +146,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             return null;
                         }
 
-                        ViewerModel viewerModel = ViewerModel.GetViewerModel((annotator as Zentevik.PmsMip.Private.Viewing.Utilities.Annotator).Container as IInitialize);
+                        ViewerModel viewerModel = ViewerModel.GetViewerModel(annotator.Container as IInitialize);
                         if (viewerModel == null)
                         {
                             return null;
@@ -229,13 +229,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             if (image.HasAttribute(0x200110D9))
             {
                 ushort BinNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D9);
-                ushort NumOFBins = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(((image as IHierarchicalDataObject).Parent as IDataObject), 0x00540071);
+                ushort NumOFBins = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value((image as IHierarchicalDataObject).Parent, 0x00540071);
                 result.AppendFormat("[{0} / {1}]", BinNumber, NumOFBins);
             }
             if (image.HasAttribute(0x200110D6))
             {
                 ushort BinNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D6);
-                ushort NumOFBins = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(((image as IHierarchicalDataObject).Parent as IDataObject), 0x00540071);
+                ushort NumOFBins = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value((image as IHierarchicalDataObject).Parent, 0x00540071);
                 result.AppendFormat("[{0} / {1}]", BinNumber, NumOFBins);
             }
             return result.ToString();

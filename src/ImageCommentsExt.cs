@@ -91,7 +91,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     var sopClassUidDataObject = DAIUtil.FindTagInHierarchy(calcImage, 0x00080016);
                     if (sopClassUidDataObject != null)
                     {
-                        sopClassUID = (string)DAIUtil.GetStringValue(sopClassUidDataObject, 0x00080016);
+                        sopClassUID = DAIUtil.GetStringValue(sopClassUidDataObject, 0x00080016);
                         switch (sopClassUID)
                         {
                             // For the listed class UIDs the frame number is read from the private
@@ -161,7 +161,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         {
                             if ((null != imageComments) && (imageComments.Length > 0))
                             {
-                                for (int arraySize = 0; arraySize < (int)frameNumbersList.Length; arraySize++)
+                                for (int arraySize = 0; arraySize < frameNumbersList.Length; arraySize++)
                                 {
                                     // Every matching entry is appended with no separator, so
                                     // duplicate frame numbers concatenate their comments. If the

@@ -146,7 +146,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     }
                     int frame_numberNm = (int)DAIUtil.GetUInt32Value(image, 0x2001107C);
                     ushort imageOrientationRotationNmIndex = DAIUtil.GetUInt16Value(image, 0x200110D7);
-                    int backgroundImageCountNmIndex = DAIUtil.GetInt32Value(((IHierarchicalDataObject)image).Parent as IDataObject, 0x00200013);
+                    int backgroundImageCountNmIndex = DAIUtil.GetInt32Value(((IHierarchicalDataObject)image).Parent, 0x00200013);
                     if (isPrimary || primaryImageType)
                     {
                         // This is assumed to be an original image.
@@ -173,12 +173,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         }
                         // Build the result.
                         result.AppendFormat("{0}", headerText);
-                        for (int i = 0; i < (int)imagePosition.Length; i++)
+                        for (int i = 0; i < imagePosition.Length; i++)
                         {
                             // The f2 format uses the current culture, unlike the CT/PT and MR
                             // branches, which use the culture from GetCultureInfo.
                             result.AppendFormat(" {0:f2}", imagePosition[i]);
-                            if (i < (int)imagePosition.Length - 1)
+                            if (i < imagePosition.Length - 1)
                             {
                                 result.AppendFormat(" /");
                             }
@@ -192,10 +192,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         {
                             // Build the result.
                             result.AppendFormat("{0}", headerText);
-                            for (int i = 0; i < (int)imagePosition.Length; i++)
+                            for (int i = 0; i < imagePosition.Length; i++)
                             {
                                 result.AppendFormat(" {0:f2}", imagePosition[i]);
-                                if (i < (int)imagePosition.Length - 1)
+                                if (i < imagePosition.Length - 1)
                                 {
                                     result.AppendFormat(" /");
                                 }
@@ -240,10 +240,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         {
                             result.Append(headerText);
                         }
-                        for (int i = 0; i < (int)imagePosition.Length; i++)
+                        for (int i = 0; i < imagePosition.Length; i++)
                         {
                             result.Append(" " + imagePosition[i].ToString("#.##", dataContext.NumberFormat));
-                            if (i < (int)imagePosition.Length - 1)
+                            if (i < imagePosition.Length - 1)
                             {
                                 result.AppendFormat(" /");
                             }

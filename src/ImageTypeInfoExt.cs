@@ -76,7 +76,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                 string[] imageTypeInfo = AnnoUtil.GetStringArrayValue(
                         originalDataObject, firstFrame,
-                        (uint)Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.ImageType);
+                        Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.ImageType);
                 bool added = false;
 
                 if (Modality.ToUpper().Equals("NM") || Modality.ToUpper().Equals("PT"))

@@ -27,8 +27,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             // Registers the tag for the base calculator, which builds the value since this class
             // has no Calculate of its own.
-            AddTag((uint)Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.InstitutionName);
-            DicomTag = (uint)Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.InstitutionName;
+            AddTag(Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.InstitutionName);
+            DicomTag = Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.InstitutionName;
             this.ValueType = Zentevik.PmsMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
         }
     }

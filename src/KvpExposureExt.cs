@@ -96,7 +96,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 bool added = false;
 
                 maxKvp = AnnoUtil.GetDoubleValue(
-                    originalDataObject, firstFrame, (uint)DicomTags.KVP, out found);
+                    originalDataObject, firstFrame, DicomTags.KVP, out found);
                 if (found)
                 {
                     // Two decimals: 120 gives "120.00 kV".

@@ -22,8 +22,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             // Value taken from the KVP tag; the label key is shared with the kV unit in
             // KvpExposureExt.
-            AddTag((uint)DicomTags.KVP);
-            DicomTag = (uint)DicomTags.KVP;
+            AddTag(DicomTags.KVP);
+            DicomTag = DicomTags.KVP;
             this.ValueType = AnnotationValueType.StringDoubleArrayCouple;
             this.LabelID = "string.annotation.kvpexposure";
         }

@@ -19,8 +19,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public MetaboliteMapDescriptionExt()
             : base()
         {
-            AddTag((uint)DicomTags.MetaboliteMapDescription);
-            DicomTag = (uint)DicomTags.MetaboliteMapDescription;
+            AddTag(DicomTags.MetaboliteMapDescription);
+            DicomTag = DicomTags.MetaboliteMapDescription;
             ValueType = Zentevik.PmsMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
             LabelID = "string.annotation.metabolitemapdscp";
         }
@@ -80,7 +80,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 Modality = AnnoUtil.GetModality(originalDataObject, firstFrame).ToUpper();
                 // The attribute is read from originalDataObject only, never from firstFrame; a
                 // null object throws and yields null.
-                IDataAttribute mspcAttr = originalDataObject.GetAttribute((uint)DicomTags.MSPCPreparationSequence);
+                IDataAttribute mspcAttr = originalDataObject.GetAttribute(DicomTags.MSPCPreparationSequence);
                 IDataObject mspcPreparartionSequence = null;
 
                 if (mspcAttr != null)
@@ -93,9 +93,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         for (int i = 0; i < metaboliteMapDataArray.NrOfElements; i++)
                         {
                             mspcPreparartionSequence = metaboliteMapDataArray.get_Element(i);
-                            if (mspcPreparartionSequence != null && mspcPreparartionSequence.HasAttribute((uint)DicomTags.MetaboliteMapDescription))
+                            if (mspcPreparartionSequence != null && mspcPreparartionSequence.HasAttribute(DicomTags.MetaboliteMapDescription))
                             {
-                                IDataAttribute metaboliteMapAttr = mspcPreparartionSequence.GetAttribute((uint)DicomTags.MetaboliteMapDescription);
+                                IDataAttribute metaboliteMapAttr = mspcPreparartionSequence.GetAttribute(DicomTags.MetaboliteMapDescription);
                                 addSuccessful = true;
                                 builder.AppendFormat("{0}{1}", headerStr, Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringRepresentationOfValue(metaboliteMapAttr.Value));
                                 break;

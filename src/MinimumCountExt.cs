@@ -41,7 +41,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             // value.
             uint tagNM = 0x00280106u;
             uint tagMRorPT =
-                (uint)DicomTags.SmallestPixelValueInSeries;
+                DicomTags.SmallestPixelValueInSeries;
 
             if (image != null)
             {

@@ -20,8 +20,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public ModalityExt()
             : base()
         {
-            AddTag((uint)Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.Modality);
-            DicomTag = (uint)Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.Modality;
+            AddTag(Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.Modality);
+            DicomTag = Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.Modality;
             this.ValueType = Zentevik.PmsMip.Public.Interfaces.Viewing.Annotation.AnnotationValueType.String;
         }
 

@@ -115,7 +115,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     int numFrames = AnnoUtil.NumberOfFrames(dataObject,out tagExistInDataObj);
                     //Modality based no of Frames value 
                     if (!tagExistInDataObj)
-                        numFrames = AnnoUtil.NumberOfFrames((IDataObject)volumedataObj, out tagExistInDataObj);
+                        numFrames = AnnoUtil.NumberOfFrames(volumedataObj, out tagExistInDataObj);
 
 
                     //if no valid tags available then show nothing

@@ -574,7 +574,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     {
                         // Split the series' image count into slices using the per-slice frame
                         // count. Example: 60 images at 20 frames per slice give 3 slices.
-                        uint numberSlices = (uint)numberImages / framesPerSlice;
+                        uint numberSlices = numberImages / framesPerSlice;
                         if (numberSlices != 0)
                         {
                             // The slice is derived from how far the parent's number is from the
@@ -615,7 +615,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         // Same slice derivation as the dynamic branch. Example: 40 images at 10
                         // frames per slice, parent number 38: 40 - 38 = 2, 2 % 4 = 2, and 4 - 2 =
                         // 2.
-                        uint numberSlices = (uint)numberImages / framesPerSlice;
+                        uint numberSlices = numberImages / framesPerSlice;
                         if (numberSlices != 0)
                         {
                             uint slice = numberImages - frames;

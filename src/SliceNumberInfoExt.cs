@@ -178,7 +178,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
             try
             {
-                string modality = AnnoUtil.GetModality(image4Info, containerForStudyInfo).ToString().ToUpper();
+                string modality = AnnoUtil.GetModality(image4Info, containerForStudyInfo).ToUpper();
                 // In a view with several data sets the modality prefix tells the viewer which
                 // image the number belongs to, for example "CT: ".
                 if (this.MultiDataViews && this.IncludeHeader)

@@ -84,7 +84,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
             // Modality is read outside the try block, so an error here reaches the caller instead
             // of returning null.
-            string modality = AnnoUtil.GetModality(image4Info, containerForStudyInfo).ToString().ToUpper();
+            string modality = AnnoUtil.GetModality(image4Info, containerForStudyInfo).ToUpper();
             if (this.MultiDataViews && this.IncludeHeader)
             {
                 calculatedValue.AppendFormat("{0}: ", modality);

@@ -235,13 +235,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             ViewerModel viewerModel = GetViewerModel(model);
 
             double existingZoomFactor = GetZoomFactor(viewerModel);
-            double zoomFactor = 1;
+            double zoomRatio = 1;
             if (!double.IsNaN(existingZoomFactor))
             {
                 // The new value is applied as a ratio to the current zoom, e.g. current 2.0 and
                 // entry 3.0 give 1.5, and every extent is divided by 1.5. When the current zoom is
                 // unknown the ratio is 1 and nothing changes.
-                zoomFactor = value / existingZoomFactor;
+                zoomRatio = value / existingZoomFactor;
             }
 
             PresentationStateModel[] states = GetPresentationStates(viewerModel);
@@ -265,31 +265,29 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     if (geometries[i] is FrameGeometryModel)
                     {
                         FrameGeometryModel fgeom = geometries[i] as FrameGeometryModel;
-                        extents[i] = ((FrameGeometryModel)geometries[i]).Extent;
+                        extents[i] = fgeom.Extent;
                         // A smaller visible extent means a larger image on screen, e.g. extent 400
                         // at ratio 2 becomes 200.
-                        Size2d newExtent = extents[i] / zoomFactor;
-                        fgeom.Extent = newExtent;
+                        fgeom.Extent = extents[i] / zoomRatio;
                     }
                     else if (geometries[i] is ConeGeometryModel)
                     {
                         ConeGeometryModel cgeom = geometries[i] as ConeGeometryModel;
-                        viewDistances[i] = ((ConeGeometryModel)geometries[i]).ViewDistance;
+                        viewDistances[i] = cgeom.ViewDistance;
                         Range slabRange = cgeom.SlabLowerUpper;
                         // The slab bounds are kept as offsets from the current view distance so
                         // the slab stays at the same depth when the eye moves.
                         double lowerSlab = slabRange.Lower - Math.Abs(cgeom.ViewDistance);
-                        Range slabRange2 = cgeom.SlabLowerUpper;
-                        double upperSlab = slabRange2.Upper - Math.Abs(cgeom.ViewDistance);
-                        double vd = viewDistances[i] / zoomFactor;
+                        double upperSlab = slabRange.Upper - Math.Abs(cgeom.ViewDistance);
+                        double vd = viewDistances[i] / zoomRatio;
                         // The bounds are given upper-offset first; the Range built from the array
                         // is trusted to put them in order.
-                        Range slabRange3 = new Range(new double[] { Math.Abs(vd) + upperSlab, Math.Abs(vd) + lowerSlab });
+                        Range newSlabRange = new Range(new double[] { Math.Abs(vd) + upperSlab, Math.Abs(vd) + lowerSlab });
                         
                         // Slab and distance are changed inside one update so listeners never see a
                         // slab that belongs to the old distance.
                         cgeom.BeginUpdate();
-                        cgeom.SlabLowerUpper = slabRange3;
+                        cgeom.SlabLowerUpper = newSlabRange;
                         // The sign of the distance is kept, while the slab uses its absolute
                         // value, matching how the offsets were taken.
                         cgeom.ViewDistance = vd;
@@ -298,14 +296,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     else if (geometries[i] is RibbonGeometryModel)
                     {
                         RibbonGeometryModel rgeom = geometries[i] as RibbonGeometryModel;
-                        ranges[i] = ((RibbonGeometryModel)geometries[i]).YExtent;
-                        viewDistances[i] = ((RibbonGeometryModel)geometries[i]).XExtent;
+                        ranges[i] = rgeom.YExtent;
+                        viewDistances[i] = rgeom.XExtent;
                         rgeom.BeginUpdate();
-                        rgeom.XExtent = viewDistances[i] / zoomFactor;
+                        rgeom.XExtent = viewDistances[i] / zoomRatio;
                         // The Y range shrinks about its own center, so the middle of the ribbon
                         // stays in place. For example, length 100 at ratio 2 gives length 50 with
                         // the same center.
-                        rgeom.YExtent = Range.FromLengthAndCenter(ranges[i].Length / zoomFactor, ranges[i].Center);
+                        rgeom.YExtent = Range.FromLengthAndCenter(ranges[i].Length / zoomRatio, ranges[i].Center);
                         rgeom.EndUpdate();
                     }
                 }

@@ -435,7 +435,7 @@ namespace Zentevik.PmsMip.Private.Viewing.Utilities
 
             double weight = DAIUtil.GetDoubleValue(DAIUtil.FindTagInHierarchy(imageFrame, PatientWeightTag), PatientWeightTag);
             IDataObject item = DAIUtil.GetDataObjectValue(
-                DAIUtil.FindTagInHierarchy(imageFrame, RadiopharmaceuticalInformationSequenceTag), RadiopharmaceuticalInformationSequenceTag, (IDataObject)null);
+                DAIUtil.FindTagInHierarchy(imageFrame, RadiopharmaceuticalInformationSequenceTag), RadiopharmaceuticalInformationSequenceTag, null);
             if (!(weight > 0.0) || item == null)
             {
                 return double.NaN;
@@ -1677,7 +1677,7 @@ namespace Zentevik.PmsMip.Public.Viewing.Foundation.Utilities.Models
 
             string suffix = string.Empty;
             string pin = null;
-            string baseIdent = actionIdent;
+            string baseIdent;
             if (actionIdent.EndsWith(".underlay", StringComparison.Ordinal))
             {
                 suffix = ".underlay";

@@ -38,7 +38,7 @@ namespace Annotators.Tests
                 }
             }
             HierarchicalDataObject image = ListingLoader.Parse(lines);
-            return instance ? (IDataObject)image.Parent : image;
+            return instance ? image.Parent : image;
         }
 
         private static CalculatorBase Create(string name)

@@ -64,7 +64,7 @@ namespace Annotators.Tests
             var blankLineExt = new BlankLineExt();
             object ext = viewports == 1
                 ? blankLineExt.Calculate(images[0], null, null, null)
-                : ((object[])blankLineExt.Calculate(images, new IDataObject[viewports], new IVolume[viewports], null))[0];
+                : blankLineExt.Calculate(images, new IDataObject[viewports], new IVolume[viewports], null)[0];
             object old = viewports == 1 ? blankLine.Calculate(images[0], null, null) : blankLine.Calculate(images, new IDataObject[viewports], null);
 
             Assert.Equal(" ", ext);
