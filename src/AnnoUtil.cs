@@ -773,9 +773,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                     IList seriesAttributes = series.Attributes;
                     foreach (IDataAttribute atr in seriesAttributes) {
 
-                        // Representation 17 is the value this code treats as a nested object
-                        // array, and only such attributes are searched.
-                        if (atr.DICOMRepresentation == 17) {
+                        // Only sequences, whose value is a nested object array, are searched.
+                        if (atr.DICOMRepresentation == Representation.Sequence) {
 
                             childImageArray = atr.Value as IDataObjectArray;
 
@@ -910,16 +909,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
             IDataObject obj = DAIUtil.FindTagInHierarchy(dataObject, tag);
             if (obj != null) {
-                // Stored representation 3 is read as UInt16 and 1 as Int16. Any other value reads
-                // nothing.
+                // A stored UInt16 or Int16 is read; any other representation reads nothing.
                 int vr = Representation.GetStoredPMSRepresentation(obj, tag);
 
                 switch (vr) {
-                    case 3:
+                    case Representation.UInt16:
                         result = DAIUtil.GetUInt16Value(obj, tag, ref present);
                         break;
 
-                    case 1:
+                    case Representation.Int16:
                         result = DAIUtil.GetInt16Value(obj, tag, ref present);
                         break;
                     default:

@@ -18,7 +18,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public const string EntryTagName = "DicomUIDExt";
 
         // DICOM tag (0040, A124)
-        private uint dicomTag = 4235556u;
+        private uint dicomTag = 0x0040A124u;
 
         /// <summary>
         /// constructor of the DicomUIDExt class.
@@ -193,7 +193,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public DiffusionSequenceExt()
         {
             // DICOM dictionary tag (0018, 9117)
-            const uint newTag = 1610007u;
+            const uint newTag = 0x00189117u;
             // Registers the tag with the base class. The base class reads the value from DicomTag
             // using ValueType and labels it with LabelID.
             this.AddTag(newTag);
@@ -1008,7 +1008,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public EquipmentNameExt()
         {
             // DICOM dictionary tag (0008, 1090)
-            const uint newTag = 528528u;
+            const uint newTag = 0x00081090u;
             // Value reading and display are left to the base class. No LabelID is set here.
             this.AddTag(newTag);
 
@@ -1032,7 +1032,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public ExposureExt()
         {
             // DICOM dictionary tag (0018, 1152)
-            const uint newTag = 1577298u;
+            const uint newTag = 0x00181152u;
             this.AddTag(newTag);
 
             this.DicomTag = newTag;
@@ -1056,7 +1056,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public FieldOfViewExt()
         {
             // DICOM dictionary tag (0018, 1149)
-            const uint newTag = 1577289u;
+            const uint newTag = 0x00181149u;
             // ValueType is not set, because the override below reads the value itself.
             this.AddTag(newTag);
 
@@ -1180,7 +1180,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public FlipAngleExt()
         {
             // existing DICOM dictionary tag (0018, 1314)            
-            const uint newTag = 1577748u;
+            const uint newTag = 0x00181314u;
             this.AddTag(newTag);
 
             this.DicomTag = newTag;

@@ -23,7 +23,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public FrameCommentsExt()
         {
             // existing DICOM dictionary tag (0028, 6022)
-            const uint newTag = 2646050u;
+            const uint newTag = 0x00286022u;
             this.AddTag(newTag);
 
             this.DicomTag = newTag;
@@ -87,11 +87,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     bool needGetSopClassSpecificFrameNumber = false;
                     string sopInstanceUID = string.Empty;
 
-                    IDataObject sopInstanceUIDDo = DAIUtil.FindTagInHierarchy(image, 524310u);
+                    IDataObject sopInstanceUIDDo = DAIUtil.FindTagInHierarchy(image, 0x00080016u);
 
                     if (sopInstanceUIDDo != null)
                     {
-                        sopInstanceUID = DAIUtil.GetStringValue(sopInstanceUIDDo, 524310u);
+                        sopInstanceUID = DAIUtil.GetStringValue(sopInstanceUIDDo, 0x00080016u);
 
                         // Only the first group of values triggers reading a frame number. The
                         // second group and any other value keep 0.
@@ -115,17 +115,17 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                     if (needGetSopClassSpecificFrameNumber)
                     {
-                        sopClassSpecificFrameNumber = (int)DAIUtil.GetUInt32Value(image, 536940668u);
+                        sopClassSpecificFrameNumber = (int)DAIUtil.GetUInt32Value(image, 0x2001107Cu);
                     }
 
-                    IDataObject frameCommentsDo = DAIUtil.FindTagInHierarchy(dataObject, 2646048u);
+                    IDataObject frameCommentsDo = DAIUtil.FindTagInHierarchy(dataObject, 0x00286020u);
 
                     if (frameCommentsDo != null)
                     {
                         //// read multi-valued US
-                        ushort[] frameNumbers = DAIUtil.GetUInt16ArrayValue(frameCommentsDo, 2646048u);
+                        ushort[] frameNumbers = DAIUtil.GetUInt16ArrayValue(frameCommentsDo, 0x00286020u);
                         //// read multi-valued comments
-                        string[] frameComments = DAIUtil.GetStringArrayValue(frameCommentsDo, 2646050u);
+                        string[] frameComments = DAIUtil.GetStringArrayValue(frameCommentsDo, 0x00286022u);
 
                         if (frameNumbers != null && frameNumbers.Length > 0 && frameComments != null && frameComments.Length > 0)
                         {

@@ -24,7 +24,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             // displayed.
             AddTag(0x00180083u);
             DicomTag = 0x00180083u;
-            ValueType = 13;
+            ValueType = PmsValueType.Float;
             // Text resource key for the label shown next to the value.
             LabelID = "string.annotation.numberofaverages";
         }

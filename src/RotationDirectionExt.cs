@@ -29,13 +29,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         //-----------------------------------------------------------------------------------------------
         public RotationDirectionExt()
         {           
-            // The base class reads this tag and formats it as value type 15 with the given label;
+            // The base class reads this tag and formats it as a string with the given label;
             // this class only configures it.
             this.AddTag((uint)(DITag.RotationDirection));
             DicomTag    = (uint)(DITag.RotationDirection);
-            // ValueType 15 is passed to the base formatter as is, here the same as for the other
-            // text tags.
-            ValueType   = 15;
+            // The string value type is passed to the base formatter as is, as for the other text
+            // tags.
+            ValueType   = PmsValueType.String;
             LabelID     = "string.annotation.RotationDirection";                      
         }
 

@@ -15,10 +15,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
        
         public RtImagePlaneExt()
         {
-            // The base class shows this tag with value type 15 under the rtimageplane label.
+            // The base class shows this tag as a string under the rtimageplane label.
             this.AddTag((uint)DITag.RtImagePlane);
             DicomTag = (uint)(DITag.RtImagePlane);
-            ValueType = 15;
+            ValueType = PmsValueType.String;
             LabelID = "string.annotation.rtimageplane";   
         }
     }

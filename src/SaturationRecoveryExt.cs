@@ -10,16 +10,16 @@ namespace Zentevik.RennoZo.Viewing.Annotators
     public class SaturationRecoveryExt : AnnotatorCalculatorBase
     {
         /// <summary>
-        /// The tag is given as a raw number, not through DITag, and the base class shows it with
-        /// value type 15.
+        /// The tag is given as a raw number, not through DITag, and the base class shows it as a
+        /// string.
         /// </summary>
-        private const uint DicomTagGEValue = 0x00189024;
+        private const uint SaturationRecoveryTag = 0x00189024;
         public const string EntryTagName = "SaturationRecoveryExt";
         public SaturationRecoveryExt()
         {
-            this.AddTag(DicomTagGEValue);
-            DicomTag = DicomTagGEValue;
-            ValueType = 15;
+            this.AddTag(SaturationRecoveryTag);
+            DicomTag = SaturationRecoveryTag;
+            ValueType = PmsValueType.String;
             LabelID = "string.annotation.saturationrecovery";
         }
     }

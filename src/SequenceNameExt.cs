@@ -15,11 +15,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         
         public SequenceNameExt()
         {
-            // The base class shows the sequence name with value type 15 under the sequencename
+            // The base class shows the sequence name as a string under the sequencename
             // label.
             this.AddTag((uint)DITag.SequenceName);
             DicomTag = (uint)(DITag.SequenceName);
-            ValueType = 15;
+            ValueType = PmsValueType.String;
             LabelID = "string.annotation.sequencename";
         }
     }

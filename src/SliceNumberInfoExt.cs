@@ -55,10 +55,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// </summary>
         public SliceNumberInfoExt()
         {
-            // The overlay is tied to one tag number, given as a plain integer; the other numeric
-            // tags in this class are used the same way, so they must match what the data access
-            // layer expects.
-            this.AddTag(2097171);
+            // The overlay is tied to the image number tag.
+            this.AddTag((uint)DicomTagEnum.ImageNumber);
         }
 
         /// <summary>
@@ -199,11 +197,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // The series type is read from one tag first and from a second tag only when the
                 // first is missing or empty; the result is lower case so the "dynamic" and "gated"
                 // prefix checks are case-insensitive.
-                string sequenceType = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(containerForStudyInfo, 5509120);
+                string sequenceType = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(containerForStudyInfo, 0x00541000);
                 string seriesType = string.IsNullOrEmpty(sequenceType) ? string.Empty : sequenceType.ToLower();
                 if (seriesType == string.Empty)
                 {
-                    sequenceType = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(containerForStudyInfo, 536940654);
+                    sequenceType = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(containerForStudyInfo, 0x2001106E);
                     seriesType = string.IsNullOrEmpty(sequenceType) ? string.Empty : sequenceType.ToLower();
                 }
 
@@ -375,12 +373,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             bool hasRRInfo = false;
             // Bin information takes precedence: an image with both attributes is only treated as
             // having bins.
-            if (image.HasAttribute(536940761))
+            if (image.HasAttribute(0x200110D9))
             {
                 // Various Bins
                 hasBinInfo = true;
             }
-            else if (image.HasAttribute(536940758))
+            else if (image.HasAttribute(0x200110D6))
             {
                 // Current Scan RR Interval
                 hasRRInfo = true;
@@ -393,7 +391,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // Dynamic (Planar or Tomo, Stepping or Continuous)
                 
                 // Frame Number
-                uint dynFrame = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt32Value(image, 536940668);
+                uint dynFrame = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt32Value(image, 0x2001107C);
                 int dynFrameCount = AnnoUtil.NumberOfFrames((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent);
 
                 if (this.IncludeHeader)
@@ -415,7 +413,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // Not Dynamic
 
                 // Frame Number
-                uint frame = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt32Value(image, 536940668);
+                uint frame = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt32Value(image, 0x2001107C);
                 int frameCount = AnnoUtil.NumberOfFrames((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent);
 
                 if (this.IncludeHeader)
@@ -435,7 +433,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // Not Tomo
 
                 // Frame Number
-                uint frame = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt32Value(image, 536940668);
+                uint frame = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt32Value(image, 0x2001107C);
                 int frameCount = AnnoUtil.NumberOfFrames((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent);
 
                 if (this.IncludeHeader)
@@ -474,11 +472,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 seriesType.StartsWith("dynamic"))
             {
                 // The slice number is recalculated, as the data received may be of the original series when it was clipped.
-                ushort dynSliceSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 536940759);
+                ushort dynSliceSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D7);
 
-                ushort frameSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 536940761);
+                ushort frameSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D9);
 
-                uint instanceNumber = (uint)Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value(((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent) as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject, 2097171);
+                uint instanceNumber = (uint)Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent, (uint)DicomTagEnum.ImageNumber);
 
                 uint noOfInstances = (uint)((series as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).NumberOfChildren);
 
@@ -514,11 +512,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 seriesType.StartsWith("gated"))
             {
                 // The slice number is recalculated, as the data received may be of the original series when it was clipped.
-                ushort dynSlicesLeftClip = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 536940759);
+                ushort dynSlicesLeftClip = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D7);
 
-                ushort rrSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 536940758);
+                ushort rrSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D6);
 
-                uint instanceNumber = (uint)Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value(((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent) as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject, 2097171);
+                uint instanceNumber = (uint)Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent, (uint)DicomTagEnum.ImageNumber);
 
                 uint noOfInstances = (uint)((series as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).NumberOfChildren);
 
@@ -548,9 +546,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             }
             else
             {
-                uint gateSliceSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt32Value(image, 536940668);
+                uint gateSliceSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt32Value(image, 0x2001107C);
 
-                uint instanceNumber = (uint)Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value(((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent) as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject, 2097171);
+                uint instanceNumber = (uint)Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent, (uint)DicomTagEnum.ImageNumber);
 
                 int noOfInstances = ((series as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).NumberOfChildren);
                 bool clipingOpt = false;
@@ -778,14 +776,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             if (AnnoUtil.IsMultiFramesImage(image))
             {
                 //get "number of frames"from scimage
-                imageWithSliceInfo = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(image, 536940668);
-                sliceNumber = (int)Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt32Value(imageWithSliceInfo, 536940668);
+                imageWithSliceInfo = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(image, 0x2001107C);
+                sliceNumber = (int)Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt32Value(imageWithSliceInfo, 0x2001107C);
             }
             else
             {
                 //get instance number from sc image.
-                 imageWithSliceInfo = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(image, 2097171);
-                 sliceNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value(imageWithSliceInfo, 2097171);
+                 imageWithSliceInfo = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(image, (uint)DicomTagEnum.ImageNumber);
+                 sliceNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value(imageWithSliceInfo, (uint)DicomTagEnum.ImageNumber);
             }
             calculatedResult.AppendFormat("{0}{1:D}", this.SliceNumHeader, sliceNumber);    
 

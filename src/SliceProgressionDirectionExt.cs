@@ -17,10 +17,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             // The same tag is registered for lookup and set as the displayed tag, so the value is
             // shown straight from the data without a custom calculation.
-            this.AddTag(5506304);
-            this.DicomTag = 5506304;
+            this.AddTag(0x00540500);
+            this.DicomTag = 0x00540500;
             // The value type and label id are set in the base class, which formats the value.
-            this.ValueType = 15;
+            this.ValueType = PmsValueType.String;
             this.LabelID = "string.annotation.SliceProgressionDirection";
         }
     }

@@ -18,7 +18,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// </summary>
         public SliceThicknessExt()
         {
-            this.AddTag(1572944);
+            this.AddTag(Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.SliceThickness);
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     // Image level content
                     bool ok;
-                    double spacingBetweenSlices = AnnoUtil.GetDoubleValue(image4Info, containerForStudyInfo, 1572944, out ok);
+                    double spacingBetweenSlices = AnnoUtil.GetDoubleValue(image4Info, containerForStudyInfo, Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.SliceThickness, out ok);
 
                     // A missing thickness returns null rather than an empty string, so the overlay
                     // can tell "no value" from an empty label.
