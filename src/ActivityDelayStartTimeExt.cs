@@ -139,7 +139,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             MultiDataViews = images.Length > 1 ? true : false;
             var results = new object[images.Length];
             int activeViewNo = -1;
-            int curViewNo = 0;
             if (parameters != null && parameters.Length > 0)
             {
                 try
@@ -147,10 +146,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     // The view number is read from the last parameter only. A non-numeric or
                     // non-string value leaves activeViewNo at -1, so no view is treated as active
                     // and every result keeps its own index.
-                    curViewNo = int.Parse(((string)parameters[parameters.Length - 1]));
-                    activeViewNo = curViewNo;
+                    activeViewNo = int.Parse((string)parameters[parameters.Length - 1]);
                 }
-                catch { curViewNo = 0; }
+                catch { }
             }
             for (int i = 0; i < images.Length; i++)
             { 

@@ -60,7 +60,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
 
                 imageHierarchicalDataObject = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
-                Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject[] sourceImages = volume.VolumeSet?.Volumes[0].OriginalImages;
             }
 
             try

@@ -475,7 +475,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
             bool found = false;
             bool found1 = false;
-            string rph = string.Empty;
             try {
                 // The object collected here is at Image level even though the local is named
                 // seriesObj. The sequence is looked up on that image object.
@@ -524,8 +523,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                 if (found1) {
                     // Component separators '^' become spaces for display. For example,
                     // "Tc-99m^MDP" becomes "Tc-99m MDP".
-                    rph = radPharm.Replace('^', ' ');
-                    return rph;
+                    return radPharm.Replace('^', ' ');
                 }
             }
             catch (Exception) {
@@ -720,16 +718,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                     }
                 }
 
-                string[] infoSeriesInfoArray = delay_startList.ToArray(typeof(string)) as string[];
-
-                return infoSeriesInfoArray;
+                return delay_startList.ToArray(typeof(string)) as string[];
 
             }
             catch (Exception) {
 
-                string[] str = new string[1];
-
-                return str;
+                return new string[1];
             }
 
         }
@@ -1606,9 +1600,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
         public static ushort NumberOfFramesInRotation(IDataObject image) {
             bool found = false;
-            ushort numRst = NumberOfFramesInRotation(image, out found);
-
-            return numRst;
+            return NumberOfFramesInRotation(image, out found);
         }
         /// <summary>
         /// Reads Number of Frames in Rotation (0054,0053). The hierarchy is consulted only when no
@@ -1708,9 +1700,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                 searchObj = (image as IHierarchicalDataObject).Parent;
             }
 
-            int nRst = NumberOfFramesInRotation(searchObj, out present);
-
-            return nRst;
+            return NumberOfFramesInRotation(searchObj, out present);
         }
 
         /// <summary>
@@ -2203,8 +2193,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
 
         public static string GetImageComments(IDataObject dataObject) {
-            string radioStartTime = string.Empty;
-            return radioStartTime;
+            return string.Empty;
         }
 
         /// <summary>

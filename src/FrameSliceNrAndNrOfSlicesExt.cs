@@ -104,8 +104,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                 // The bin lookup in the 3D report reads attributes from this first original image.
                 image = CalculatorBase.GetFirstOriginalImage(volume);
-                var value = this.FrameNumberReport3D(image, volume, presentationState);
-                return value;
+                return this.FrameNumberReport3D(image, volume, presentationState);
             }
 
             return null;

@@ -35,9 +35,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// <returns>calculated value</returns>
         public override object[] Calculate(IDataObject[] images, IDataObject[] presentationStates, IVolume[] volumes, object[] parameters)
         {
-#pragma warning disable 219
-            StringBuilder builder = new StringBuilder();
-#pragma warning restore 219
             object[] retval = null;
 
             int frame = 0;

@@ -88,8 +88,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             {
                                 // Trailing colons and spaces are removed so that a header such as
                                 // "Recon: " still shows as "Recon: " and not "Recon: : ".
-                                string optionalHeaderString = Header.TrimEnd(new char[] { ':', ' ' });
-                                sBuilder.Append(optionalHeaderString + ": ");
+                                sBuilder.Append(Header.TrimEnd(new char[] { ':', ' ' }) + ": ");
                             }
                             for (int i = 0; i < result.Length; i++)
                             {

@@ -105,9 +105,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             // instead of numbers.
             if (PresentationTools.HasDynamicLinearVoi(presentationState))
             {
-                level = string.Empty;
-                level = "DynamicLinearVoi";
-                return level;
+                return "DynamicLinearVoi";
             }
 
             // Color images have no grey-level window, so the annotation is blank rather than null.
@@ -520,7 +518,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             // Returns width then level, the order CreateEditor reads them in.
             var imgIndex = GetInteractiveIndex(model);
-            var topLeftPart = DisplayEnvironment.Instance.TextManager;
             object[] levelsContainer = null;
 
             var levelAndWidth = GetLevelAndWidth(model.PresentationStates[imgIndex]);
@@ -570,8 +567,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 var windowWidth = linearVoiGlPresentationState.WindowWidth;
                 var windowLevel = linearVoiGlPresentationState.WindowCenter;
 
-                var levelAndWidth = new[] { windowWidth, windowLevel };
-                return levelAndWidth;
+                return new[] { windowWidth, windowLevel };
             }
 
             return null;

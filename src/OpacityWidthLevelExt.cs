@@ -99,8 +99,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             //If we are rendering multiple data sets, Modality will be tagged with its abreviation
             MultiDataViews = (images.Length > 1);
             
-            StringBuilder labelBuffer = new StringBuilder();
-            
             object[] annoValues = null;
             
             // Interactive index
@@ -156,7 +154,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
         public override object[] CalculateEditorAnnotationValues(IInteractiveAnnotationModel model)
         {
-            ITextManager translator = DisplayEnvironment.Instance.TextManager;
             object[] values = null;
             double ol = GetOpacityLevel(model.PresentationStates[GetInteractiveIndex(model)]);
             double ow = GetOpacityWidth(model.PresentationStates[GetInteractiveIndex(model)]);

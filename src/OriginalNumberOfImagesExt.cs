@@ -90,9 +90,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         noOfImages = volume.VolumeSet.Volumes[0].OriginalImages.Length;
                     }
 
-                    string strOriginalNoOfImages = String.Format("{0}", noOfImages);
-
-                    buf.Append(FormatOutput(strOriginalNoOfImages));
+                    buf.Append(FormatOutput(String.Format("{0}", noOfImages)));
                 }
             }
             catch

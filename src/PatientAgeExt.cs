@@ -171,7 +171,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         int age;
                         string ageFormat = "y";
                         string ageStr = string.Empty;
-                        string formatStr = string.Empty;
                         patientAge = DAIUtil.GetStringValue(displayElement, DicomTags.PatientAge, ref isNull);
                         char[] patientAgeIdentfier = patientAge.ToCharArray();
                         int i=0;

@@ -115,7 +115,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             // The last parameter is the view index as a string; a missing or non-numeric value
             // falls back to view 0.
             MultiDataViews = images.Length > 1;
-            StringBuilder result = new StringBuilder();
             object[] resultArr = null;
             int indexOfInterest = 0;
             if (parameters != null && parameters.Length > 0) {
@@ -148,8 +147,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         //-----------------------------------------------------------------------------------------------
         public override IInteractiveAnnotationView CreateEditor(IInteractiveAnnotationModel model, object[] initialValues, System.Drawing.Font font)
         {
-            ITextManager textManager = DisplayEnvironment.Instance.TextManager;
-
             List<string> strings = new List<string>(possibleModes.Values.Count);
             // No initial values (a visual that is not in the map) give no initial value.
             string initialValue = initialValues != null ? initialValues[0] as string : null;
@@ -176,8 +173,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             IList<EditorElement> editorElementEntries = new List<EditorElement>(1);
             editorElementEntries.Add(renderModeElement);
             
-            AnnotationEntryEditor editor = new AnnotationEntryEditor(model, editorElementEntries, font);
-            return editor;
+            return new AnnotationEntryEditor(model, editorElementEntries, font);
         }
 
         //-----------------------------------------------------------------------------------------------

@@ -65,8 +65,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         result.AppendFormat("{0}: ", temp);
                     }
                 }
-                string rValue = AnnoUtil.GetStringValue(dObj, origImage, (uint)DITag.SeriesDescription);
-                result.AppendFormat("{0}", rValue);
+                result.AppendFormat("{0}", AnnoUtil.GetStringValue(dObj, origImage, (uint)DITag.SeriesDescription));
             } catch (System.Exception) {
                 return null;
             }
@@ -75,7 +74,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         
         public override object[] Calculate(IDataObject[] images, IDataObject[] presentationStates, IVolume[] volumes, params object[] parameters) {
             MultiDataViews = images.Length > 1;
-            StringBuilder result = new StringBuilder();
             object[] resultArr = null;
             int indexOfInterest = 0;
             if (parameters != null && parameters.Length > 0) {

@@ -795,9 +795,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         {
                             // The sign is inverted so the displayed angle runs opposite to the
                             // third Euler angle.
-                            double dignorder = -rotdeg[2];
-
-                            sb.AppendFormat("{0}{1:N0}", this.AngleHeader, dignorder); 
+                            sb.AppendFormat("{0}{1:N0}", this.AngleHeader, -rotdeg[2]); 
                         }
                     }
                     else

@@ -119,8 +119,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     // Otherwise series. Overlay can't guarantee having anything other than the series level content, so we need to build the string here.
                     // For NM volume, it is from the spacing information.
                     // For other 3D volume, it is from the slab thickness.
-                    object retDef = AnnoUtil.GetSlabThickness(presentationState);
-                    calculatedValue.AppendFormat("{0}{1}", slicethickness, retDef);
+                    calculatedValue.AppendFormat("{0}{1}", slicethickness, AnnoUtil.GetSlabThickness(presentationState));
                 }
             }
             catch (System.Exception)

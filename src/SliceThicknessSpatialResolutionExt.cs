@@ -46,7 +46,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 			{
 				unit = "mm";
 			}
-			string unitValue = string.Copy(unit);
 
 			IDataObject dao = image;
 			IHierarchicalDataObject seriesDataObject = null;
@@ -114,7 +113,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 					if (b2)
 					{
 						valueSW = valueSW / conversionFactor;
-						returnValue.AppendFormat("{0}{1:F2} {2}", SWHeader, valueSW, unitValue);
+						returnValue.AppendFormat("{0}{1:F2} {2}", SWHeader, valueSW, unit);
 						b1 = true;
 					}
 				}
@@ -137,8 +136,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 					{
 						returnValue.AppendFormat(" / ");
 					}
-					// Uses unit, not unitValue; both hold the same text because unitValue is a
-					// copy taken after the fallback.
 					returnValue.AppendFormat("{0}{1:F2} {2}", SResHeader, valueSRes, unit);
 				}
 

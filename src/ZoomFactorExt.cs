@@ -99,7 +99,6 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             //
             MultiDataViews = (images.Length > 1);
 
-            StringBuilder stringBuilder = new StringBuilder();
             object[] values = null;
             int index = 0;
             if (parameters != null && parameters.Length > 0)
