@@ -106,7 +106,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     if (dobj != null)
                     {
                         // The cast truncates to whole seconds: 12.7 gives 12.
-                        long tempInt = (long)AnnoUtil.GetDoubleValue(dobj, 0x00189073, out gotTag); // s
+                        long durationSeconds = (long)AnnoUtil.GetDoubleValue(dobj, 0x00189073, out gotTag); // s
                         if (gotTag)
                         {
                             string stringSeconds = DisplayEnvironment.Instance.TextManager.GetText("string.tac.seconds");
@@ -114,11 +114,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             // text is not empty, e.g. "Acquisition Duration: 12 s".
                             if (IncludeHeader && !string.IsNullOrEmpty(Header))
                             {
-                                sb.AppendFormat("{0}: {1} {2}", Header, tempInt, stringSeconds);
+                                sb.AppendFormat("{0}: {1} {2}", Header, durationSeconds, stringSeconds);
                             }
                             else
                             {
-                                sb.AppendFormat("{0} {1}", tempInt, stringSeconds);
+                                sb.AppendFormat("{0} {1}", durationSeconds, stringSeconds);
                             }
                         }
                     }

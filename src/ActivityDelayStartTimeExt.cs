@@ -41,53 +41,53 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public override object Calculate(IDataObject image, IDataObject presentationState, IVolume volume, object[] parameters)
         {
             var sb = new StringBuilder();
-            IHierarchicalDataObject imageProject = null;
+            IHierarchicalDataObject imageParent = null;
             IHierarchicalDataObject imageItem = null;
 
             if ((image != null))
             {
                 IHierarchicalDataObject itemImage = image as IHierarchicalDataObject;
                 if (itemImage != null)
-                    imageProject = itemImage.Parent;
+                    imageParent = itemImage.Parent;
             }
             else if ((volume != null))
             {
-                // Without an image, the project comes from the streamed volume set. The first
-                // original image of the first volume stands in for the series, so the volume set
+                // Without an image, the parent comes from the streamed volume set. The first
+                // original image of the first volume stands in for the image, so the volume set
                 // must hold at least one volume with one image.
                 var item = (volume.VolumeSet as IDataObjectStreamable)?.StreamToDataObject();
                 if ((item != null))
                 {
                     var itemImage = item as IHierarchicalDataObject;
                     if (itemImage != null)
-                        imageProject = itemImage.Parent;
+                        imageParent = itemImage.Parent;
 
                     imageItem = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
                 }
             }
             // A null result means there is nothing to annotate, which is different from an empty
             // string.
-            if (imageProject == null)
+            if (imageParent == null)
                 return null;
 
-            // Parse Project DICOM Tags with protected.
+            // Read the parent's DICOM tags.
             try
             {
                 // Any failure while reading tags, including a null modality before ToUpper, makes
                 // the annotation null instead of throwing.
-                string modality = AnnoUtil.GetModality(imageProject, imageItem).ToUpper();
-                IHierarchicalDataObject seriesObject = null;
+                string modality = AnnoUtil.GetModality(imageParent, imageItem).ToUpper();
+                IHierarchicalDataObject imageObject = null;
                 if (image != null)
                 {
-                    seriesObject = (IHierarchicalDataObject)image;
+                    imageObject = (IHierarchicalDataObject)image;
                 }
                 else
                 {
-                    seriesObject = imageItem;
+                    imageObject = imageItem;
                 }
-                if (seriesObject != null)
+                if (imageObject != null)
                 {
-                    string isotopeSymbol = AnnoUtil.GetIsotope(seriesObject);
+                    string isotopeSymbol = AnnoUtil.GetIsotope(imageObject);
 
                     // Without an isotope the result is an empty string, even when a delay time
                     // exists and the header is enabled.
@@ -98,7 +98,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             sb.AppendFormat("{0}: ", modality);
                         }
 
-                        var info = AnnoUtil.GetDoseDelayTime(seriesObject);
+                        var info = AnnoUtil.GetDoseDelayTime(imageObject);
                         if (info.Length > 0)
                         {
                             // Only the first delay value is shown, followed by the isotope, for

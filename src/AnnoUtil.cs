@@ -134,7 +134,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
             // Starting at Length, one past the last index, means no position matches until a
             // superimposed layer is found. With transparency left at 0.5, this value is never used
             // to pick an entry.
-            int mostTransparentIndex = presentationStates.Length;
+            int superimposedIndex = presentationStates.Length;
 
             for (int i = 0; i < presentationStates.Length; i++) {
                 IDataObject[] refImages = DAIUtil.GetDataObjectArrayValue(presentationStates[i], 0x00700402u);
@@ -148,7 +148,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                             if (layType.ToUpper().Equals("SUPERIMPOSED")) {
 
                                 transparency = DAIUtil.GetSingleValue(refImg, 0x00700403u);
-                                mostTransparentIndex = i;
+                                superimposedIndex = i;
                                 // Stops at the first superimposed layer, so later presentation
                                 // states never change the transparency or the chosen index.
                                 break;
@@ -162,12 +162,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
             // states and the layer at index 1, the result is {false, true, false}.
             if (transparency == 0f || transparency.Equals(0.0f)) {
                 for (int i = 0; i < presentationStates.Length; i++) {
-                    skips[i] = i == mostTransparentIndex ? true : false;
+                    skips[i] = i == superimposedIndex ? true : false;
                 }
             }
             else if (transparency == 1f || transparency.Equals(1f)) {
                 for (int i = 0; i < presentationStates.Length; i++) {
-                    skips[i] = (i != mostTransparentIndex) ? true : false;
+                    skips[i] = (i != superimposedIndex) ? true : false;
                 }
             }
             else {
@@ -177,12 +177,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
             }
         }
         /// <summary>
-        /// Despite the local name, true means the first referenced item has a layer type other than
+        /// True means the first referenced item has a layer type other than
         /// SUPERIMPOSED. When the layer type is absent or null, the result is false.
         /// </summary>
         public static bool IsUnderlyingDataView(IDataObject presentationState) {
 
-            bool skip = false;
+            bool isUnderlying = false;
 
             IDataObject[] refImages = DAIUtil.GetDataObjectArrayValue(presentationState, 0x00700402u);
 
@@ -205,14 +205,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
                         if (!layType.ToUpper().Equals("SUPERIMPOSED")) {
 
-                            skip = true;
+                            isUnderlying = true;
 
                         }
                     }
                 }
             }
 
-            return skip;
+            return isUnderlying;
 
         }
         /// <summary>
@@ -474,53 +474,53 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
 
             bool found = false;
-            bool found1 = false;
+            bool isotopeFound = false;
             try {
-                // The object collected here is at Image level even though the local is named
-                // seriesObj. The sequence is looked up on that image object.
-                IDataObject seriesObj = DataCollectUtil.CollectFirst(new IDataObject[] { hdobj }, ObjectTypeLevel.Image);
+                // The object collected here is at Image level. The sequence is looked up on that
+                // image object.
+                IDataObject imageObj = DataCollectUtil.CollectFirst(new IDataObject[] { hdobj }, ObjectTypeLevel.Image);
 
                 string radPharm = string.Empty;
-                IDataObject[] rps = DAIUtil.GetDataObjectArrayValue(seriesObj, 0x00540016u, ref found);
+                IDataObject[] rps = DAIUtil.GetDataObjectArrayValue(imageObj, 0x00540016u, ref found);
 
                 if (found && rps != null) {
-                    for (int i = 0; !found1 && i < rps.Length; i++) {
+                    for (int i = 0; !isotopeFound && i < rps.Length; i++) {
                         // The same found flag is reused for each lookup. Its value after the last
                         // call decides whether the loops go on.
                         IDataObject[] rcs = DAIUtil.GetDataObjectArrayValue(rps[i], 0x00540300u, ref found);
                         if (found && rcs != null) {
-                            for (int j = 0; !found1 && j < rcs.Length; j++) {
+                            for (int j = 0; !isotopeFound && j < rcs.Length; j++) {
                                 radPharm = DAIUtil.GetStringValue(rcs[j], 0x00080104u, ref found);
                                 if (found) {
-                                    found1 = true;
+                                    isotopeFound = true;
                                     break;
                                 }
                             }
                         }
-                        if (!found1) {
+                        if (!isotopeFound) {
                             IDataObject[] racds = DAIUtil.GetDataObjectArrayValue(rps[i], 0x00540304u, ref found);
                             if (found && racds != null) {
-                                for (int j = 0; !found1 && j < racds.Length; j++) {
+                                for (int j = 0; !isotopeFound && j < racds.Length; j++) {
                                     radPharm = DAIUtil.GetStringValue(racds[j], 0x00080104u, ref found);
                                     if (found) {
-                                        found1 = true;
+                                        isotopeFound = true;
                                         break;
                                     }
                                 }
                             }
                         }
-                        if (!found1) {
+                        if (!isotopeFound) {
                             radPharm = DAIUtil.GetStringValue(rps[i], 0x00180031u, ref found);
                         }
                         // Here found reflects the most recent lookup. A text value found in this
                         // item ends the search, and otherwise the next sequence item is tried.
                         if (found) {
-                            found1 = true;
+                            isotopeFound = true;
                             break;
                         }
                     }
                 }
-                if (found1) {
+                if (isotopeFound) {
                     // Component separators '^' become spaces for display. For example,
                     // "Tc-99m^MDP" becomes "Tc-99m MDP".
                     return radPharm.Replace('^', ' ');
@@ -538,25 +538,25 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
         /// </summary>
         public static double GetTotalDose(IHierarchicalDataObject hdobj) {
             bool found = false;
-            bool found1 = false;
+            bool doseFound = false;
             double radioTotalDose = 0.0;
             try {
-                IDataObject seriesObj = DataCollectUtil.CollectFirst(new IDataObject[] { hdobj }, ObjectTypeLevel.Image);
+                IDataObject imageObj = DataCollectUtil.CollectFirst(new IDataObject[] { hdobj }, ObjectTypeLevel.Image);
 
-                IDataObject[] rps = DAIUtil.GetDataObjectArrayValue(seriesObj, 0x00540016u, ref found);
+                IDataObject[] rps = DAIUtil.GetDataObjectArrayValue(imageObj, 0x00540016u, ref found);
 
                 if (found && rps != null) {
-                    for (int i = 0; !found1 && i < rps.Length; i++) {
+                    for (int i = 0; !doseFound && i < rps.Length; i++) {
                         radioTotalDose = DAIUtil.GetDoubleValue(rps[i], 0x00181074u, ref found);
 
                         if (found) {
-                            found1 = true;
+                            doseFound = true;
                             break;
                         }
                     }
                 }
 
-                if (found1) {
+                if (doseFound) {
                     return radioTotalDose;
                 }
 
@@ -577,34 +577,34 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
         /// </summary>
         public static string GetDoseStartTime(IHierarchicalDataObject hdobj) {
             bool found = false;
-            bool found1 = false;
+            bool startTimeFound = false;
             StringBuilder builderStartTime = new StringBuilder();
 
             string radioStartTime = string.Empty;
             try {
-                IDataObject seriesObj = DataCollectUtil.CollectFirst(new IDataObject[] { hdobj }, ObjectTypeLevel.Image);
+                IDataObject imageObj = DataCollectUtil.CollectFirst(new IDataObject[] { hdobj }, ObjectTypeLevel.Image);
 
                 radioStartTime = string.Empty;
 
 
-                IDataObject[] rps = DAIUtil.GetDataObjectArrayValue(seriesObj, 0x00540016u, ref found);
+                IDataObject[] rps = DAIUtil.GetDataObjectArrayValue(imageObj, 0x00540016u, ref found);
 
                 if (found && rps != null) {
-                    for (int i = 0; !found1 && i < rps.Length; i++) {
+                    for (int i = 0; !startTimeFound && i < rps.Length; i++) {
                         radioStartTime = DAIUtil.GetStringValue(rps[i], 0x00181072u, ref found);
                         if (found) {
 
                             if (!String.IsNullOrEmpty(radioStartTime)) {
                                 builderStartTime.AppendFormat("{0}", DateTimeFormatter.DicomTimeToString(radioStartTime, true));
                             }
-                            found1 = true;
+                            startTimeFound = true;
                             break;
                         }
                         // This check only repeats the one above, which has already broken out of
                         // the loop.
                         if (found) {
 
-                            found1 = true;
+                            startTimeFound = true;
                             break;
 
                         }
@@ -612,7 +612,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                     }
                 }
 
-                if (found1) {
+                if (startTimeFound) {
                     return builderStartTime.ToString();
                 }
 
@@ -633,7 +633,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
             bool found = false;
             bool found1 = false;
 
-            string radiostartDateTime = string.Empty;
+            string acquisitionDateTime = string.Empty;
             System.DateTime startTime = new DateTime();
             ArrayList radioInjectionTimeVec = new ArrayList();
             ArrayList radioInjectionTextVec = new ArrayList();
@@ -641,30 +641,30 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
             string radioInjectionTime = string.Empty;
 
             try {
-                IDataObject seriesObj = DataCollectUtil.CollectFirst(new IDataObject[] { hdobj }, ObjectTypeLevel.Image);
+                IDataObject imageObj = DataCollectUtil.CollectFirst(new IDataObject[] { hdobj }, ObjectTypeLevel.Image);
 
                 radioInjectionTime = string.Empty;
 
 
-                IDataObject[] rps = DAIUtil.GetDataObjectArrayValue(seriesObj, 0x00540016u, ref found);
+                IDataObject[] rps = DAIUtil.GetDataObjectArrayValue(imageObj, 0x00540016u, ref found);
 
                 // The acquisition start prefers Acquisition DateTime (0008,002A). Only when it is
                 // absent does the code join Acquisition Date (0008,0022) and Acquisition Time
                 // (0008,0032), and both must be present.
-                if (!seriesObj.HasAttribute(0x0008002Au)) {
-                    if (seriesObj.HasAttribute(0x00080022u) && seriesObj.HasAttribute(0x00080032u)) {
-                        string date = DAIUtil.GetStringRepresentationOfValue(seriesObj, 0x00080022u);
-                        string time = DAIUtil.GetStringRepresentationOfValue(seriesObj, 0x00080032u);
-                        radiostartDateTime = date + time;
+                if (!imageObj.HasAttribute(0x0008002Au)) {
+                    if (imageObj.HasAttribute(0x00080022u) && imageObj.HasAttribute(0x00080032u)) {
+                        string date = DAIUtil.GetStringRepresentationOfValue(imageObj, 0x00080022u);
+                        string time = DAIUtil.GetStringRepresentationOfValue(imageObj, 0x00080032u);
+                        acquisitionDateTime = date + time;
                     }
                 }
                 else {
-                    radiostartDateTime = DAIUtil.GetStringRepresentationOfValue(seriesObj, 0x0008002Au);
+                    acquisitionDateTime = DAIUtil.GetStringRepresentationOfValue(imageObj, 0x0008002Au);
 
                 }
 
-                if (!string.IsNullOrEmpty(radiostartDateTime)) {
-                    startTime = DateTimeFormatter.DicomDateTimeToDateTime(radiostartDateTime);
+                if (!string.IsNullOrEmpty(acquisitionDateTime)) {
+                    startTime = DateTimeFormatter.DicomDateTimeToDateTime(acquisitionDateTime);
                     // Setting found here makes the loop below depend on the start time having been
                     // read, not on the sequence lookup alone.
                     found = true;
@@ -690,7 +690,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
                 // Without an acquisition start there is no delay to compute, so the method returns
                 // an empty array rather than null.
-                if (!string.IsNullOrEmpty(radiostartDateTime)) {
+                if (!string.IsNullOrEmpty(acquisitionDateTime)) {
                     for (int i = 0; i < radioInjectionTimeVec.Count; i++) {
 
                         StringBuilder infoSeriesInfo = new StringBuilder();
@@ -1260,29 +1260,29 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
         /// </summary>
         public static string GetStringValue(IDataObject dataObject, IHierarchicalDataObject hdobj, uint tag) {
 
-            string nRst = string.Empty;
+            string result = string.Empty;
 
 
             if (dataObject != null) {
                 IDataObject childObj = DAIUtil.FindTagInHierarchy(dataObject, tag);
                 if (childObj != null) {
-                    nRst = GetStringValue(childObj, tag);
+                    result = GetStringValue(childObj, tag);
                 }
             }
 
-            if (!string.IsNullOrEmpty(nRst)) {
-                return nRst;
+            if (!string.IsNullOrEmpty(result)) {
+                return result;
             }
 
             if (hdobj != null) {
                 IDataObject childObj = DAIUtil.FindTagInHierarchy(hdobj, tag);
                 if (childObj != null) {
-                    nRst = GetStringValue(childObj, tag);
+                    result = GetStringValue(childObj, tag);
                 }
             }
 
-            if (!string.IsNullOrEmpty(nRst)) {
-                return nRst;
+            if (!string.IsNullOrEmpty(result)) {
+                return result;
             }
 
             //Search at much deeper inside.
@@ -1291,10 +1291,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
             if (foundObject != null && foundObject.Count > 0) {
                 foreach (IDataObject obj in foundObject) {
-                    nRst = GetStringValue(obj, tag);
-                    if (!string.IsNullOrEmpty(nRst)) {
+                    result = GetStringValue(obj, tag);
+                    if (!string.IsNullOrEmpty(result)) {
 
-                        return nRst;
+                        return result;
                     }
                 }
             }
@@ -1304,16 +1304,16 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
             if (foundObject != null && foundObject.Count > 0) {
                 foreach (IDataObject obj in foundObject) {
-                    nRst = GetStringValue(obj, tag);
-                    if (!string.IsNullOrEmpty(nRst)) {
+                    result = GetStringValue(obj, tag);
+                    if (!string.IsNullOrEmpty(result)) {
 
-                        return nRst;
+                        return result;
                     }
                 }
             }
 
 
-            return nRst;
+            return result;
         }
 
         /// <summary>
@@ -1322,7 +1322,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
         /// hierarchy is used only when the nested joins produced nothing.
         /// </summary>
         public static string GetDicomValueAsString(IDataObject dataObject, IHierarchicalDataObject hdobj, uint tag) {
-            string nRst = string.Empty;
+            string result = string.Empty;
             IDataObject obj = null;
             if (dataObject != null) {
                 obj = DAIUtil.FindTagInHierarchy(dataObject, tag);
@@ -1335,7 +1335,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                 DAIUtil.FindTagInNestedDataObjects(dataObject, tag, foundObject);
                 if ((foundObject != null) && (foundObject.Count > 0)) {
                     foreach (IDataObject d in foundObject) {
-                        nRst += DAIUtil.GetStringRepresentationOfValue(d, tag);
+                        result += DAIUtil.GetStringRepresentationOfValue(d, tag);
                     }
                 }
             }
@@ -1344,15 +1344,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
                 DAIUtil.FindTagInNestedDataObjects(hdobj, tag, foundObject);
                 if ((foundObject != null) && (foundObject.Count > 0)) {
                     foreach (IDataObject d in foundObject) {
-                        nRst += DAIUtil.GetStringRepresentationOfValue(d, tag);
+                        result += DAIUtil.GetStringRepresentationOfValue(d, tag);
                     }
                 }
             }
 
-            if (string.IsNullOrEmpty(nRst) && (obj != null)) {
-                nRst = DAIUtil.GetStringRepresentationOfValue(obj, tag);
+            if (string.IsNullOrEmpty(result) && (obj != null)) {
+                result = DAIUtil.GetStringRepresentationOfValue(obj, tag);
             }
-            return nRst;
+            return result;
         }
 
         public static string[] GetStringArrayValue(IDataObject dataObject, uint tag) {
@@ -1563,19 +1563,19 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
             uint searchTag = 0x00280008u;
 
-            List<IDataObject> gifs = new List<IDataObject>();
+            List<IDataObject> holders = new List<IDataObject>();
 
-            DAIUtil.FindTagInNestedDataObjects(image, searchTag, gifs);
+            DAIUtil.FindTagInNestedDataObjects(image, searchTag, holders);
 
             present = false;
 
             int nRst = 0;
 
-            if (gifs != null && gifs.Count > 0) {
+            if (holders != null && holders.Count > 0) {
 
 
 
-                foreach (IDataObject d in gifs) {
+                foreach (IDataObject d in holders) {
 
                     nRst = GetInt32Value(d, searchTag, out present);
 
@@ -1587,12 +1587,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
             }
 
 
-            IDataObject gif = DAIUtil.FindTagInHierarchy(image, searchTag);
+            IDataObject holder = DAIUtil.FindTagInHierarchy(image, searchTag);
 
-            if (gif != null) {
+            if (holder != null) {
 
 
-                nRst = DAIUtil.GetInt32Value(gif, searchTag, ref present);
+                nRst = DAIUtil.GetInt32Value(holder, searchTag, ref present);
             }
 
             return nRst;
@@ -1610,15 +1610,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
         public static ushort NumberOfFramesInRotation(IDataObject image, out bool present) {
             uint searchTag = 0x00540053u;
 
-            List<IDataObject> gifs = new List<IDataObject>();
-            DAIUtil.FindTagInNestedDataObjects(image, searchTag, gifs);
+            List<IDataObject> holders = new List<IDataObject>();
+            DAIUtil.FindTagInNestedDataObjects(image, searchTag, holders);
             present = false;
             ushort numRst = 0;
 
 
 
-            if (gifs != null && gifs.Count > 0) {
-                foreach (IDataObject d in gifs) {
+            if (holders != null && holders.Count > 0) {
+                foreach (IDataObject d in holders) {
                     numRst = GetUInt16Value(d, searchTag, out present);
                     if (present) {
                         return numRst;
@@ -1627,11 +1627,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
             }
             else {
-                IDataObject gif = DAIUtil.FindTagInHierarchy(image, searchTag);
+                IDataObject holder = DAIUtil.FindTagInHierarchy(image, searchTag);
 
-                if (gif != null) {
+                if (holder != null) {
 
-                    numRst = GetUInt16Value(gif, searchTag, out present);
+                    numRst = GetUInt16Value(holder, searchTag, out present);
                     if (present) {
                         return numRst;
                     }
@@ -1653,16 +1653,16 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
             uint searchTag = 0x200110D8u;
 
-            List<IDataObject> gifs = new List<IDataObject>();
-            DAIUtil.FindTagInNestedDataObjects(image, searchTag, gifs);
+            List<IDataObject> holders = new List<IDataObject>();
+            DAIUtil.FindTagInNestedDataObjects(image, searchTag, holders);
 
             bool present = false;
             ushort nRst = 0;
 
 
 
-            if (gifs != null && gifs.Count > 0) {
-                foreach (IDataObject d in gifs) {
+            if (holders != null && holders.Count > 0) {
+                foreach (IDataObject d in holders) {
                     nRst = GetUInt16Value(d, searchTag, out present);
                     if (present) {
                         return nRst;
@@ -1673,10 +1673,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
             }
             else {
-                IDataObject gif = DAIUtil.FindTagInHierarchy(image, searchTag);
+                IDataObject holder = DAIUtil.FindTagInHierarchy(image, searchTag);
 
-                if (gif != null) {
-                    nRst = GetUInt16Value(gif, searchTag, out present);
+                if (holder != null) {
+                    nRst = GetUInt16Value(holder, searchTag, out present);
                     if (present) {
                         return nRst;
                     }
@@ -1762,12 +1762,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
         /// missing.
         /// </summary>
         public static string ImageSize(IDataObject dataObject) {
-            uint tabRows = 0x00280010u;
+            uint tagRows = 0x00280010u;
             uint tagColumns = 0x00280011u;
             IDataObject childObj = DAIUtil.FindTagInHierarchy(dataObject, 0x00280010u);
             if (childObj != null) {
                 bool present = false;
-                ushort sRow = GetUInt16Value(childObj, tabRows, out present);
+                ushort sRow = GetUInt16Value(childObj, tagRows, out present);
                 ushort sCol = GetUInt16Value(childObj, tagColumns, out present);
                 return sRow + " x " + sCol;
             }
@@ -1796,13 +1796,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
             if (null != pixels) {
                 // The pixel array is changed in place, and pixels and displayPixels refer to the
                 // same codec array.
-                ushort[] waveform = pixels as ushort[];
+                ushort[] ushortPixels = pixels as ushort[];
                 if (shouldSubtractOffset) {
                     for (int i = 0; i < pixels.Length; i++) {
-                        ushort val = waveform[i];
-                        waveform[i] = (ushort)(val - imageOffset);
+                        ushort val = ushortPixels[i];
+                        ushortPixels[i] = (ushort)(val - imageOffset);
                     }
-                    displayPixels = waveform;
+                    displayPixels = ushortPixels;
                 }
 
                 PixMap pixMap = new PixMap(codec.Size.Width, codec.Size.Height,
@@ -1925,9 +1925,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
         /// </summary>
         public static double GetStartAngle(IHierarchicalDataObject hdobj) {
 
-            uint angularViewVectorTag = 0x00540052u;
+            uint rotationInfoSequenceTag = 0x00540052u;
 
-            uint preStartAngleTag = 0x00540200u;
+            uint startAngleTag = 0x00540200u;
 
             bool found = false;
 
@@ -1935,25 +1935,25 @@ namespace Zentevik.RennoZo.Viewing.Annotators {
 
             // The result of this search is not used. Only the attribute on hdobj itself is
             // examined below.
-            DAIUtil.FindTagInHierarchy(hdobj, angularViewVectorTag);
+            DAIUtil.FindTagInHierarchy(hdobj, rotationInfoSequenceTag);
 
-            if (hdobj.HasAttribute(angularViewVectorTag)) {
+            if (hdobj.HasAttribute(rotationInfoSequenceTag)) {
 
 
-                IDataAttribute anglarViewVectorTagValue = hdobj.GetAttribute(angularViewVectorTag);
+                IDataAttribute rotationInfoAttribute = hdobj.GetAttribute(rotationInfoSequenceTag);
 
-                IDataObjectArray arrayObj = anglarViewVectorTagValue.Value as IDataObjectArray;
+                IDataObjectArray arrayObj = rotationInfoAttribute.Value as IDataObjectArray;
 
                 if (arrayObj != null) {
 
                     // The loop walks backward, so the last item with a start angle wins.
                     for (int i = arrayObj.NrOfElements - 1; i >= 0; i--) {
 
-                        if (arrayObj.get_Element(i).HasAttribute(preStartAngleTag)) {
+                        if (arrayObj.get_Element(i).HasAttribute(startAngleTag)) {
 
-                            angle = DAIUtil.GetDoubleValue(arrayObj.get_Element(i), (preStartAngleTag));
+                            angle = DAIUtil.GetDoubleValue(arrayObj.get_Element(i), (startAngleTag));
 
-                            angle = DAIUtil.GetDoubleValue(arrayObj.get_Element(i), preStartAngleTag, ref found);
+                            angle = DAIUtil.GetDoubleValue(arrayObj.get_Element(i), startAngleTag, ref found);
                             break;
                         }
 

@@ -117,10 +117,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     continue;
                 }
 
-                PmsNumericUpDown nmeric = control as PmsNumericUpDown;
-                if (nmeric != null)
+                PmsNumericUpDown numericUpDown = control as PmsNumericUpDown;
+                if (numericUpDown != null)
                 {
-                    nmeric.ValueChanged -= OnNumericUpDownValueChanged;
+                    numericUpDown.ValueChanged -= OnNumericUpDownValueChanged;
                     continue;
                 }
             }
@@ -209,28 +209,28 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoOptimization)]
         private void CreateNumericUpDown(string name, object value, object minimumValue, object maximumValue, int decimalPlaces, decimal increment)
         {
-            PmsNumericUpDown numericUpDwon = new PmsNumericUpDown();
-            numericUpDwon.Name = name;
+            PmsNumericUpDown numericUpDown = new PmsNumericUpDown();
+            numericUpDown.Name = name;
             // Maximum is set before Minimum. A new minimum above the default maximum would
             // otherwise be raised by the control's own range checks.
-            numericUpDwon.Maximum = Convert.ToDecimal(maximumValue);
-            numericUpDwon.Minimum = Convert.ToDecimal(minimumValue);
-            numericUpDwon.AutoSize = true;
+            numericUpDown.Maximum = Convert.ToDecimal(maximumValue);
+            numericUpDown.Minimum = Convert.ToDecimal(minimumValue);
+            numericUpDown.AutoSize = true;
 
-            numericUpDwon.DecimalPlaces = decimalPlaces;
-            numericUpDwon.Increment = increment;
+            numericUpDown.DecimalPlaces = decimalPlaces;
+            numericUpDown.Increment = increment;
 
-            numericUpDwon.Anchor = AnchorStyles.Left | AnchorStyles.Right;
+            numericUpDown.Anchor = AnchorStyles.Left | AnchorStyles.Right;
 
             decimal currentValue = Convert.ToDecimal(value);
             // The start value is clamped into [Minimum, Maximum] because assigning Value outside
             // that range throws. For example, 150 with range 0–100 becomes 100.
-            decimal restrictedValue = Math.Min(Math.Max(currentValue, numericUpDwon.Minimum), numericUpDwon.Maximum);
-            numericUpDwon.Value = restrictedValue;
+            decimal restrictedValue = Math.Min(Math.Max(currentValue, numericUpDown.Minimum), numericUpDown.Maximum);
+            numericUpDown.Value = restrictedValue;
             // The handler is attached after the initial value is set, so setting up the spinner
             // never raises ValueChanged.
-            numericUpDwon.ValueChanged += OnNumericUpDownValueChanged;
-            childrenPanel.Controls.Add(numericUpDwon);
+            numericUpDown.ValueChanged += OnNumericUpDownValueChanged;
+            childrenPanel.Controls.Add(numericUpDown);
         }
 
         private void CreateLabel(object value)

@@ -402,7 +402,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // through and returns an empty string.
                 if (ModalityList == null || (ModalityList != null && ModalityList.Contains(Modality)))
                 {
-                    CultureInfo dicomCulture = GetCultureInfo();
+                    CultureInfo culture = GetCultureInfo();
 
                     switch (valueType)
                     {
@@ -413,7 +413,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             {
                                 // "#.##" rounds to two decimals and drops trailing zeros: 12.345
                                 // gives "12.35", 0.5 gives ".5", and 0 gives an empty string.
-                                result = tempDouble.ToString("#.##", dicomCulture.NumberFormat);
+                                result = tempDouble.ToString("#.##", culture.NumberFormat);
                             }
 
                             break;
@@ -425,7 +425,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             {
                                 // "D" prints plain digits with no group separators, so 12345 stays
                                 // "12345".
-                                result = tempInt.ToString("D", dicomCulture.NumberFormat);
+                                result = tempInt.ToString("D", culture.NumberFormat);
                             }
 
                             break;
@@ -465,7 +465,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                             if (gotTag)
                             {
-                                result = tempUShort.ToString("D", dicomCulture.NumberFormat);
+                                result = tempUShort.ToString("D", culture.NumberFormat);
                             }
 
                             break;
@@ -481,7 +481,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                             if (gotTag)
                             {
-                                result = tempUInt.ToString("D", dicomCulture.NumberFormat);
+                                result = tempUInt.ToString("D", culture.NumberFormat);
                             }
 
                             break;
@@ -769,10 +769,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// This is the formatting method for the string.  It prefixes the result
         /// with the modality when several different views are shown.
         /// </summary>
-        /// <param name="idex">Index to the modality list for multi viewports.</param>
+        /// <param name="index">Index to the modality list for multi viewports.</param>
         /// <param name="result">The value returned from the DICOM tag.</param>
         /// <returns>A formatted string.</returns>
-        protected virtual string FormatResult(int idex, string result)
+        protected virtual string FormatResult(int index, string result)
         {
             if (string.IsNullOrEmpty(result))
             {
@@ -792,7 +792,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // "PT: 12345".
                 if (MultiDataViews && (!SingleOutput))
                 {
-                    sb.AppendFormat("{0}: ", modalities[idex]);
+                    sb.AppendFormat("{0}: ", modalities[index]);
                 }
 
                 sb.AppendFormat("{0}", result);

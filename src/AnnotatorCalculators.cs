@@ -797,13 +797,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 this.Modality = AnnoUtil.GetModality(dataObject, dharch).ToUpper();
 
                 bool tagExists = false;
-                int getNumberOfRotations = AnnoUtil.GetDynamicSpectRotation(dataObject, out tagExists);
+                int numberOfRotations = AnnoUtil.GetDynamicSpectRotation(dataObject, out tagExists);
 
                 // The number is shown only when the tag is present, so an absent tag gives an
                 // empty string rather than "0".
                 if (tagExists)
                 {                    
-                    text.AppendFormat("{0}", getNumberOfRotations);
+                    text.AppendFormat("{0}", numberOfRotations);
                 }
             }
             catch (Exception)
@@ -1109,18 +1109,18 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 this.Modality = AnnoUtil.GetModality(dataObject, dharch).ToUpper();
                 
                 // Looks in the image first, then the fallback image taken from the volume.
-                Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject tag = AnnoUtil.FindTagAnywhere(image, DicomTag);
-                if(tag == null)
+                Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IDataObject tagHolder = AnnoUtil.FindTagAnywhere(image, DicomTag);
+                if(tagHolder == null)
                 {
-                    tag = AnnoUtil.FindTagAnywhere(dharch, DicomTag);
+                    tagHolder = AnnoUtil.FindTagAnywhere(dharch, DicomTag);
                 }
                           
-                if (tag != null)
+                if (tagHolder != null)
                 {
                     bool tagExists = false;
 
                     //read multi-valued IS
-                    int[] vals = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32ArrayValue(tag, DicomTag, ref tagExists);
+                    int[] vals = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32ArrayValue(tagHolder, DicomTag, ref tagExists);
                     
                     if (vals != null)
                     {
