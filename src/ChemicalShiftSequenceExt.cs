@@ -44,7 +44,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public override object Calculate(IDataObject image, IDataObject presentationState, IVolume volume, object[] parameters)
         {
             string val = string.Empty;
-            StringBuilder acqDtime = new StringBuilder();
+            StringBuilder chemicalShiftText = new StringBuilder();
 
             IDataObject dataObject = image;
 
@@ -85,13 +85,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     // the calculators that hide the line with null.
                     return string.Empty;
                 }
-                acqDtime.Append(FormatOutput(val));
+                chemicalShiftText.Append(FormatOutput(val));
             }
             catch (System.Exception)
             {
                 return string.Empty;
             }
-            return acqDtime.ToString();
+            return chemicalShiftText.ToString();
         }
     }
 }

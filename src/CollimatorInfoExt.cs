@@ -44,17 +44,17 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// <returns>Collimator information</returns>
         public override object Calculate(IDataObject image, IDataObject presentationState, IVolume volume, object[] parameters)
         {
-            StringBuilder patientHeight = new StringBuilder();
+            StringBuilder collimatorText = new StringBuilder();
             IHierarchicalDataObject dataObject = null;
             IHierarchicalDataObject hierarchicalDataObject = null;
             if (image != null)
             {
-                var tmp = image as IHierarchicalDataObject;
-                if (tmp != null)
+                var hierarchicalImage = image as IHierarchicalDataObject;
+                if (hierarchicalImage != null)
                 {
                     // Collimator data is read from the image's parent in the hierarchy, not the
                     // image itself; a non-hierarchical image yields an empty result.
-                    dataObject = tmp.Parent;
+                    dataObject = hierarchicalImage.Parent;
                 }
             }
             else if (volume != null)
@@ -62,58 +62,58 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                 // A null or non-streamable volume set gives no object, and an empty result.
                 var volumeSetStreamable = volume.VolumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable;
-                IDataObject patientOverlayDataObject = volumeSetStreamable != null ? volumeSetStreamable.StreamToDataObject() : null;
-                if (patientOverlayDataObject != null)
+                IDataObject streamedDataObject = volumeSetStreamable != null ? volumeSetStreamable.StreamToDataObject() : null;
+                if (streamedDataObject != null)
                 {
-                    var ovDob = patientOverlayDataObject as IHierarchicalDataObject;
-                    if (ovDob != null)
+                    var hierarchicalStreamed = streamedDataObject as IHierarchicalDataObject;
+                    if (hierarchicalStreamed != null)
                     {
-                        dataObject = ovDob.Parent;
+                        dataObject = hierarchicalStreamed.Parent;
                     }
                     hierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
                 }
             }
             if (dataObject == null)
             {
-                return (patientHeight.ToString());
+                return (collimatorText.ToString());
             }
             try
             {
                 Modality = AnnoUtil.GetModality(dataObject, hierarchicalDataObject).ToUpper();
                 string strValue = string.Empty;
-                bool val = false;
+                bool found = false;
                 // NM keeps the collimator type inside the detector information items, while PT
                 // reads it directly from the parent; any other modality yields an empty result.
                 if (Modality.Equals("NM"))
                 {
 
-                    IDataObject[] objs = DAIUtil.GetDataObjectArrayValue(dataObject, DataElementTags.DetectorInformationSequence, ref val);
+                    IDataObject[] objs = DAIUtil.GetDataObjectArrayValue(dataObject, DataElementTags.DetectorInformationSequence, ref found);
 
-                    if (val && objs != null)
+                    if (found && objs != null)
                     {
                         // The first detector item with a collimator type wins, so with two
                         // detectors only the first value is shown.
                         for (int i = 0; i < objs.Length; ++i)
                         {
-                            strValue = DAIUtil.GetStringValue(objs[i], DataElementTags.CollimatorType, ref val);
-                            if (val)
+                            strValue = DAIUtil.GetStringValue(objs[i], DataElementTags.CollimatorType, ref found);
+                            if (found)
                             {
                                 break;
                             }
                         }
-                        if (val)
+                        if (found)
                         {
-                            patientHeight.AppendFormat("{0}", strValue);
+                            collimatorText.AppendFormat("{0}", strValue);
                         }
 
                     }
                 }
                 else if (Modality.Equals("PT"))
                 {
-                    strValue = DAIUtil.GetStringValue(dataObject, DataElementTags.CollimatorType, ref val);
-                    if (val)
+                    strValue = DAIUtil.GetStringValue(dataObject, DataElementTags.CollimatorType, ref found);
+                    if (found)
                     {
-                        patientHeight.AppendFormat("{0}", strValue);
+                        collimatorText.AppendFormat("{0}", strValue);
                     }
                 }
             }
@@ -121,7 +121,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             {
                 return string.Empty;
             }
-            return patientHeight.ToString();
+            return collimatorText.ToString();
         }
     }
 }

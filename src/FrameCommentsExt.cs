@@ -85,17 +85,17 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     // frame number 0 then match.
                     int sopClassSpecificFrameNumber = 0;
                     bool needGetSopClassSpecificFrameNumber = false;
-                    string sopInstanceUID = string.Empty;
+                    string sopClassUID = string.Empty;
 
-                    IDataObject sopInstanceUIDDo = DAIUtil.FindTagInHierarchy(image, 0x00080016u);
+                    IDataObject sopClassUIDDo = DAIUtil.FindTagInHierarchy(image, 0x00080016u);
 
-                    if (sopInstanceUIDDo != null)
+                    if (sopClassUIDDo != null)
                     {
-                        sopInstanceUID = DAIUtil.GetStringValue(sopInstanceUIDDo, 0x00080016u);
+                        sopClassUID = DAIUtil.GetStringValue(sopClassUIDDo, 0x00080016u);
 
                         // Only the first group of values triggers reading a frame number. The
                         // second group and any other value keep 0.
-                        switch (sopInstanceUID)
+                        switch (sopClassUID)
                         {
                             case "1.2.840.10008.5.1.4.1.1.20":
                             case "1.2.840.10008.5.1.4.1.1.128":

@@ -15,8 +15,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// </summary>
         public const string EntryTagName = "FrameNrAndNrOfSlicesExt";
 
-        private FrameNumberExt frameNum;
-        private NumberOfSlicesExt numOfSlices;
+        private FrameNumberExt frameNumberCalculator;
+        private NumberOfSlicesExt numberOfSlicesCalculator;
 
         /// <summary>
         /// FrameNrAndNrOfSlicesExt
@@ -25,11 +25,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             // Both parts reuse the standalone calculators, so the frame and slice values are read
             // and formatted exactly as those calculators do on their own.
-            this.frameNum = new FrameNumberExt();
-            this.numOfSlices = new NumberOfSlicesExt();
+            this.frameNumberCalculator = new FrameNumberExt();
+            this.numberOfSlicesCalculator = new NumberOfSlicesExt();
             // Suppressed so that the count after the slash carries no label text and reads like "3
             // / 64".
-            this.numOfSlices.IncludeHeader = false;
+            this.numberOfSlicesCalculator.IncludeHeader = false;
         }
 
         /// <summary>
@@ -44,8 +44,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             // The casts assume both inner calculators return strings; a non-string result throws
             // here.
-            string frameNum = (string)this.frameNum.Calculate(image, presentationState, volume, parameters);
-            string numOfSlices = (string)this.numOfSlices.Calculate(image, presentationState, volume, parameters);
+            string frameNum = (string)this.frameNumberCalculator.Calculate(image, presentationState, volume, parameters);
+            string numOfSlices = (string)this.numberOfSlicesCalculator.Calculate(image, presentationState, volume, parameters);
 
             // A null part is formatted as empty text, giving for example " / 64" when the frame
             // number is missing.

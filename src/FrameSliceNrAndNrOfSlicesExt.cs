@@ -29,8 +29,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
         #region PrivateMembers
 
-        private FrameSliceNumberExt frameSliceNum;
-        private NumberOfSlicesExt numOfSlices;
+        private FrameSliceNumberExt frameSliceNumberCalculator;
+        private NumberOfSlicesExt numberOfSlicesCalculator;
         private string angleHeader = string.Empty;
         /// <summary>
         /// Angles within 0.1 degrees of the target count as matching in the MIP orientation check.
@@ -53,10 +53,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         /// </summary>
         public FrameSliceNrAndNrOfSlicesExt()
         {
-            this.frameSliceNum = new FrameSliceNumberExt();
-            this.numOfSlices = new NumberOfSlicesExt();
+            this.frameSliceNumberCalculator = new FrameSliceNumberExt();
+            this.numberOfSlicesCalculator = new NumberOfSlicesExt();
             // Without this the slice count would carry its own label inside the brackets.
-            this.numOfSlices.IncludeHeader = false;
+            this.numberOfSlicesCalculator.IncludeHeader = false;
 
             this.AngleHeader = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.angle");
             // Falls back to a fixed label when the text resource is missing or empty.
@@ -81,16 +81,16 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             {
                 StringBuilder result = new StringBuilder();
 
-                string frameSliceNum = (string)this.frameSliceNum.Calculate(image, presentationState, volume, parameters);
-                string numOfSlices = (string)this.numOfSlices.Calculate(image, presentationState, volume, parameters);
+                string frameSliceNum = (string)this.frameSliceNumberCalculator.Calculate(image, presentationState, volume, parameters);
+                string numOfSlices = (string)this.numberOfSlicesCalculator.Calculate(image, presentationState, volume, parameters);
                 // For example, frame 3 of 64 slices gives "[3 / 64]", and any bin text is appended
                 // directly after with no separator.
                 result.AppendFormat("[{0} / {1}]", frameSliceNum, numOfSlices);
 
-                string numOfBins = this.GetBinNumber(image);
-                if (!string.IsNullOrEmpty(numOfBins))
+                string binText = this.GetBinNumber(image);
+                if (!string.IsNullOrEmpty(binText))
                 {
-                    result.AppendFormat("{0}", numOfBins);
+                    result.AppendFormat("{0}", binText);
                 }
 
                 return result.ToString();
@@ -204,10 +204,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                         result.AppendFormat("[{0} / {1}]", sliceNumGeo, nSliceGeo);
 
-                        string numOfBins = this.GetBinNumber(image);
-                        if (!string.IsNullOrEmpty(numOfBins))
+                        string binText = this.GetBinNumber(image);
+                        if (!string.IsNullOrEmpty(binText))
                         {
-                            result.AppendFormat("{0}", numOfBins);
+                            result.AppendFormat("{0}", binText);
                         }
                     }
                 }
@@ -227,15 +227,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             // Both blocks use the same total from the parent's attribute.
             if (image.HasAttribute(0x200110D9))
             {
-                ushort BinNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D9);
-                ushort NumOFBins = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value((image as IHierarchicalDataObject).Parent, 0x00540071);
-                result.AppendFormat("[{0} / {1}]", BinNumber, NumOFBins);
+                ushort binNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D9);
+                ushort numberOfBins = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value((image as IHierarchicalDataObject).Parent, 0x00540071);
+                result.AppendFormat("[{0} / {1}]", binNumber, numberOfBins);
             }
             if (image.HasAttribute(0x200110D6))
             {
-                ushort BinNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D6);
-                ushort NumOFBins = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value((image as IHierarchicalDataObject).Parent, 0x00540071);
-                result.AppendFormat("[{0} / {1}]", BinNumber, NumOFBins);
+                ushort binNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D6);
+                ushort numberOfBins = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value((image as IHierarchicalDataObject).Parent, 0x00540071);
+                result.AppendFormat("[{0} / {1}]", binNumber, numberOfBins);
             }
             return result.ToString();
         }

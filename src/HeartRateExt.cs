@@ -68,12 +68,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             else if (volume != null)
             {
                 //Obtain the image object.
-                var factorySeries = volume.VolumeSet;
+                var volumeSet = volume.VolumeSet;
                 // A volume set that cannot stream to a data object leaves calcImage null, and the
                 // method returns null.
-                if (factorySeries is Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)
+                if (volumeSet is Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)
                 {
-                    calcImage = (factorySeries as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
+                    calcImage = (volumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
                 }
                 if (calcImage == null)
                 {

@@ -58,10 +58,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // Indicate we are dealing with a 3d image.
                 is3D = true;
                 //Obtain the image object.
-                var factorySeries = volume.VolumeSet;
-                if (factorySeries is Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)
+                var volumeSet = volume.VolumeSet;
+                if (volumeSet is Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)
                 {
-                    calcImage = (factorySeries as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
+                    calcImage = (volumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
                 }
                 // Runs before the 3D early return, so a volume with no images throws here even
                 // though the 3D path always returns empty.
@@ -161,15 +161,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         {
                             if ((null != imageComments) && (imageComments.Length > 0))
                             {
-                                for (int arraySize = 0; arraySize < frameNumbersList.Length; arraySize++)
+                                for (int index = 0; index < frameNumbersList.Length; index++)
                                 {
                                     // Every matching entry is appended with no separator, so
                                     // duplicate frame numbers concatenate their comments. If the
                                     // comments array is shorter than the frame list, the indexing
                                     // throws and the method returns null.
-                                    if (frameNumbersList[arraySize] == frameNumber)
+                                    if (frameNumbersList[index] == frameNumber)
                                     {
-                                        result.AppendFormat("{0}", imageComments[arraySize]);
+                                        result.AppendFormat("{0}", imageComments[index]);
                                     }
                                 }
                             }

@@ -64,10 +64,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     return modalitySeriesType.ToString();
                 }
                 //Image objects from volume
-                var factorySeries = volume.VolumeSet;
-                if (factorySeries is Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)
+                var volumeSet = volume.VolumeSet;
+                if (volumeSet is Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable)
                 {
-                    calcImage = (factorySeries as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
+                    calcImage = (volumeSet as Zentevik.PmsMip.Private.Interfaces.Utilities.IDataObjectStreamable).StreamToDataObject();
                 }
 
                 // Get the image object
@@ -86,7 +86,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 this.Modality = AnnoUtil.GetModality(calcImage, originalImage).ToUpper();
                 // Image type is read once up front, and PT and MR both use it.
                 string[] imageType = AnnoUtil.GetStringArrayValue(calcImage, originalImage, 0x00080008);
-                bool bTrue = false;
+                bool hasSeriesType = false;
                 //Determine Image ID Type
                 if (this.Modality.Equals("NM"))
                 {
@@ -117,19 +117,19 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         if (!string.IsNullOrEmpty(seriesType))
                         {
                             seriesTypeMix.AppendFormat("{0}", seriesType);
-                            bTrue = true;
+                            hasSeriesType = true;
                         }
                     }
                     // This reads tag 0008,103E; for PT the result is joined as "type/value", for
                     // example "STATIC/Brain".
-                    string seriesUid = AnnoUtil.GetStringValue(calcImage, originalImage, 0x0008103E);
-                    if (seriesUid != null && seriesUid.Length > 0)
+                    string seriesDescription = AnnoUtil.GetStringValue(calcImage, originalImage, 0x0008103E);
+                    if (seriesDescription != null && seriesDescription.Length > 0)
                     {
-                        if (bTrue)
+                        if (hasSeriesType)
                         {
                             seriesTypeMix.AppendFormat("/");
                         }
-                        seriesTypeMix.AppendFormat("{0}", seriesUid);
+                        seriesTypeMix.AppendFormat("{0}", seriesDescription);
                     }
                     if (!string.IsNullOrEmpty(seriesTypeMix.ToString()))
                     {
@@ -159,11 +159,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         AnnoUtil.GetSeriesDataObject(originalImage);
                     }
 
-                    string seriesType = string.Empty;
-                    seriesType = AnnoUtil.GetStringValue(calcImage, originalImage, 0x0008103E);
-                    if (!string.IsNullOrEmpty(seriesType))
+                    string seriesDescription = string.Empty;
+                    seriesDescription = AnnoUtil.GetStringValue(calcImage, originalImage, 0x0008103E);
+                    if (!string.IsNullOrEmpty(seriesDescription))
                     {
-                        modalitySeriesType.Append(seriesType);
+                        modalitySeriesType.Append(seriesDescription);
                     }
                 }
             }
@@ -192,16 +192,16 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             int index = 2;
             while (index < imageTypes.Length)
             {
-                bool bOrder = false;
+                bool appended = false;
                 if (!string.IsNullOrEmpty(imageTypes[index]))
                 {
                     imageTypeSource.AppendFormat("{0}", imageTypes[index]);
-                    bOrder = true;
+                    appended = true;
                 }
                 ++index;
                 if (index < imageTypes.Length)
                 {
-                    if (bOrder)
+                    if (appended)
                     {
                         imageTypeSource.AppendFormat(",");
                     }

@@ -60,12 +60,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             if (image != null)
             {
                 //Obtain the image object.
-                var parentImage = image as IHierarchicalDataObject;
-                if (parentImage != null)
+                var hierarchicalImage = image as IHierarchicalDataObject;
+                if (hierarchicalImage != null)
                 {
                     // The position data is read from the image's parent; without a parent nothing
                     // is shown.
-                    originalImage = parentImage.Parent;
+                    originalImage = hierarchicalImage.Parent;
                 }
             }
             else if (volume != null)
@@ -75,10 +75,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     return result.ToString();
                 }
-                var factorySeries = volume.VolumeSet;
-                if (factorySeries is IDataObjectStreamable)
+                var volumeSet = volume.VolumeSet;
+                if (volumeSet is IDataObjectStreamable)
                 {
-                    calcImage = (factorySeries as IDataObjectStreamable).StreamToDataObject();
+                    calcImage = (volumeSet as IDataObjectStreamable).StreamToDataObject();
                 }
                 // Get the image object
                 if (calcImage == null)
@@ -86,7 +86,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     return result.ToString();
                 }
 
-                var volumeImages = volume.VolumeSet.Volumes[0].OriginalImages[0];
+                var firstOriginalImage = volume.VolumeSet.Volumes[0].OriginalImages[0];
                 // In the volume path the method always returns an empty string.
                 return result.ToString();
             }
@@ -98,10 +98,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             }
 
             // The calls to ToLower that follow discard their results.
-            var imageOrientation = DAIUtil.GetStringValue(originalImage, 0x00541100);
-            if (!string.IsNullOrEmpty(imageOrientation))
+            var randomsCorrectionMethod = DAIUtil.GetStringValue(originalImage, 0x00541100);
+            if (!string.IsNullOrEmpty(randomsCorrectionMethod))
             {
-                imageOrientation.ToLower();
+                randomsCorrectionMethod.ToLower();
             }
             else
             {
@@ -112,18 +112,18 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             try
             {
                 //Obtain CultureInfo
-                var dataContext = GetCultureInfo();
+                var culture = GetCultureInfo();
                 // Determine modality
                 this.Modality = AnnoUtil.GetModality(originalImage).ToUpper();
                 IDataObject parentDataObject = originalImage.Parent;
-                int position_number = 0;
+                int numberOfFrames = 0;
                 if (this.Modality.Equals("NM"))
                 {
-                    var childrenSize = ((IHierarchicalDataObject)parentDataObject).Children;
-                    int children = ((IHierarchicalDataObject)parentDataObject).NumberOfChildren;
+                    var childObjects = ((IHierarchicalDataObject)parentDataObject).Children;
+                    int numberOfChildren = ((IHierarchicalDataObject)parentDataObject).NumberOfChildren;
                     bool found = false;
-                    // Without the patient position sequence, NM shows nothing.
-                    IDataObject patientPositionNmManager = DAIUtil.GetDataObjectValue(originalImage, 0x00540022, ref found);
+                    // Without the detector information sequence, NM shows nothing.
+                    IDataObject detectorInformation = DAIUtil.GetDataObjectValue(originalImage, 0x00540022, ref found);
                     if (!found)
                     {
                         return string.Empty;
@@ -136,40 +136,40 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     bool primaryImageType = AnnoUtil.IsPrimaryImageType(dataObject);
                     if (!primaryImageType)
                     {
-                        position_number = DAIUtil.GetInt32Value(originalImage, 0x00280008);
+                        numberOfFrames = DAIUtil.GetInt32Value(originalImage, 0x00280008);
                     }
                     // A parent with a single child is treated as primary, even when the image type
                     // says otherwise.
-                    if (children == 1)
+                    if (numberOfChildren == 1)
                     {
                         isPrimary = true;
                     }
-                    int frame_numberNm = (int)DAIUtil.GetUInt32Value(image, 0x2001107C);
-                    ushort imageOrientationRotationNmIndex = DAIUtil.GetUInt16Value(image, 0x200110D7);
-                    int backgroundImageCountNmIndex = DAIUtil.GetInt32Value(((IHierarchicalDataObject)image).Parent, 0x00200013);
+                    int frameNumber = (int)DAIUtil.GetUInt32Value(image, 0x2001107C);
+                    ushort sliceIndex = DAIUtil.GetUInt16Value(image, 0x200110D7);
+                    int parentInstanceNumber = DAIUtil.GetInt32Value(((IHierarchicalDataObject)image).Parent, 0x00200013);
                     if (isPrimary || primaryImageType)
                     {
                         // This is assumed to be an original image.
                         // Get the slice increment and pixel spacing
                         double sliceLocationIncrement = DAIUtil.GetDoubleValue(originalImage, 0x00180088);
                         var pixelSpacing = DAIUtil.GetDoubleArrayValue(originalImage, 0x00280030);
-                        var imageOrientationPatient = DAIUtil.GetDoubleArrayValue(patientPositionNmManager, 0x00200037, ref found);
-                        double[] imagePosition = DAIUtil.GetDoubleArrayValue(patientPositionNmManager, 0x00200032, ref found);
+                        var imageOrientationPatient = DAIUtil.GetDoubleArrayValue(detectorInformation, 0x00200037, ref found);
+                        double[] imagePosition = DAIUtil.GetDoubleArrayValue(detectorInformation, 0x00200032, ref found);
                         // The axis to shift is picked by which orientation cosine is zero. The
                         // one-based slice index moves the position by (index - 1) steps; for
                         // example, index 3 with 2.0 mm spacing shifts 4.0 mm. On the first axis
                         // the shift is subtracted, on the other two it is added.
                         if (imageOrientationPatient[0].Equals(0))
                         {
-                            imagePosition[0] = (imagePosition[0] - (pixelSpacing[0] * (imageOrientationRotationNmIndex - 1)));
+                            imagePosition[0] = (imagePosition[0] - (pixelSpacing[0] * (sliceIndex - 1)));
                         }
                         else if (imageOrientationPatient[4].Equals(0))
                         {
-                            imagePosition[1] += pixelSpacing[1] * (imageOrientationRotationNmIndex - 1);
+                            imagePosition[1] += pixelSpacing[1] * (sliceIndex - 1);
                         }
                         else
                         {
-                            imagePosition[2] += sliceLocationIncrement * (imageOrientationRotationNmIndex - 1);
+                            imagePosition[2] += sliceLocationIncrement * (sliceIndex - 1);
                         }
                         // Build the result.
                         result.AppendFormat("{0}", headerText);
@@ -187,7 +187,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     else
                     {
                         // This is assumed to be an derived image.
-                        var imagePosition = DAIUtil.GetDoubleArrayValue(patientPositionNmManager, 0x00200032, ref found);
+                        var imagePosition = DAIUtil.GetDoubleArrayValue(detectorInformation, 0x00200032, ref found);
                         if (found)
                         {
                             // Build the result.
@@ -211,9 +211,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
                 else if (this.Modality.Equals("CT") || this.Modality.Equals("PT"))
                 {
-                    bool foundPatientOrientation = false;
-                    double[] imagePosition = DAIUtil.GetDoubleArrayValue(image, 0x00200032, ref foundPatientOrientation);
-                    if (foundPatientOrientation)
+                    bool foundImagePosition = false;
+                    double[] imagePosition = DAIUtil.GetDoubleArrayValue(image, 0x00200032, ref foundImagePosition);
+                    if (foundImagePosition)
                     {
                         // The third position value, z, is shown alone for CT and PT.
                         int AXIAL = 2;
@@ -225,16 +225,16 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             }
                             // The "#.##" format prints 0.0 as an empty string and drops trailing
                             // zeros, so 12.50 shows as "12.5".
-                            result.Append(imagePosition[AXIAL].ToString("#.##", dataContext.NumberFormat));
+                            result.Append(imagePosition[AXIAL].ToString("#.##", culture.NumberFormat));
                         }
                     }
                 }
                 else if (this.Modality.Equals("MR"))
                 {
                     // MR image
-                    bool foundPatientOrientation = false;
-                    var imagePosition = DAIUtil.GetDoubleArrayValue(image, 0x00200032, ref foundPatientOrientation);
-                    if (foundPatientOrientation)
+                    bool foundImagePosition = false;
+                    var imagePosition = DAIUtil.GetDoubleArrayValue(image, 0x00200032, ref foundImagePosition);
+                    if (foundImagePosition)
                     {
                         if (this.IncludeHeader)
                         {
@@ -242,7 +242,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         }
                         for (int i = 0; i < imagePosition.Length; i++)
                         {
-                            result.Append(" " + imagePosition[i].ToString("#.##", dataContext.NumberFormat));
+                            result.Append(" " + imagePosition[i].ToString("#.##", culture.NumberFormat));
                             if (i < imagePosition.Length - 1)
                             {
                                 result.AppendFormat(" /");

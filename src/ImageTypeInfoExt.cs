@@ -93,10 +93,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                     // Tag 0008,103E is read as a free-text description and appended after the
                     // image type.
-                    string viwingFilterActiveStr = AnnoUtil.GetStringValue(originalDataObject, firstFrame,
+                    string seriesDescription = AnnoUtil.GetStringValue(originalDataObject, firstFrame,
                             0x0008103Eu);
 
-                    if (viwingFilterActiveStr != null && viwingFilterActiveStr.Length > 0)
+                    if (seriesDescription != null && seriesDescription.Length > 0)
                     {
                         // The separator is written only when a type value precedes it, so a lone
                         // description has no leading " / ".
@@ -105,7 +105,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             builder.AppendFormat(" / ");
                         }
 
-                        builder.AppendFormat("{0}", viwingFilterActiveStr);
+                        builder.AppendFormat("{0}", seriesDescription);
                     }
                 }
                 else if (Modality.ToUpper().Equals("MR"))
@@ -127,17 +127,17 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         }
                     }
 
-                    string viwingFilterActiveStr = AnnoUtil.GetStringValue(originalDataObject, firstFrame,
+                    string seriesDescription = AnnoUtil.GetStringValue(originalDataObject, firstFrame,
                              0x0008103Eu);
 
-                    if (viwingFilterActiveStr != null && viwingFilterActiveStr.Length > 0)
+                    if (seriesDescription != null && seriesDescription.Length > 0)
                     {
                         if (added)
                         {
                             builder.AppendFormat(" / ");
                         }
 
-                        builder.AppendFormat("{0}", viwingFilterActiveStr);
+                        builder.AppendFormat("{0}", seriesDescription);
                     }
                 }
                 else
@@ -147,12 +147,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     if (imageTypeInfo != null)
                     {
                         added = false;
-                        string viwingFilterActiveStr = AnnoUtil.GetStringValue(originalDataObject, firstFrame,
+                        string seriesDescription = AnnoUtil.GetStringValue(originalDataObject, firstFrame,
                                 0x0008103Eu);
 
-                        if (viwingFilterActiveStr != null && viwingFilterActiveStr.Length > 0)
+                        if (seriesDescription != null && seriesDescription.Length > 0)
                         {
-                            builder.AppendFormat("{0}", viwingFilterActiveStr);
+                            builder.AppendFormat("{0}", seriesDescription);
                         }
                     }
                 }
