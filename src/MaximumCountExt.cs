@@ -39,18 +39,18 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             StringBuilder builder = new StringBuilder();
             IDataObject originalDataObject = image;
             IHierarchicalDataObject firstFrame = null;
-            string unit = string.Empty;
+            string header = string.Empty;
             // NM reads 0028,0107; every other modality, not only MR, reads 0028,0109.
             uint tagNM = 0x00280107u;
-            uint tagMR = 0x00280109u;
+            uint tagOther = 0x00280109u;
 
             if (this.IncludeHeader)
             {
-                unit = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.MaximumCount");
-                if (unit == null)
+                header = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.MaximumCount");
+                if (header == null)
                 {
                     // Fallback for a missing resource; an empty resource string is used as is.
-                    unit = "Maximum Count: ";
+                    header = "Maximum Count: ";
                 }
             }
 
@@ -86,7 +86,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 Modality = AnnoUtil.GetModality(
                         originalDataObject, firstFrame).ToUpper();
 
-                uint nTag = (Modality == "NM") ? tagNM : tagMR;
+                uint nTag = (Modality == "NM") ? tagNM : tagOther;
                 bool found = false;
 
                 // Either a signed or unsigned 16-bit value is accepted, returned widened to int.
@@ -99,7 +99,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     {
                         // The label already ends in ": ", so the format adds a second space, e.g.
                         // "Maximum Count:  812".
-                        builder.AppendFormat("{0} {1}", unit, maxCount);
+                        builder.AppendFormat("{0} {1}", header, maxCount);
                     }
                     else
                     {

@@ -36,14 +36,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             StringBuilder builder = new StringBuilder();
             IDataObject originalDataObject = image;
             IHierarchicalDataObject firstFrame = null;
-            string unit = string.Empty;
+            string header = string.Empty;
 
             if (this.IncludeHeader)
             {
-                unit = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.MeanCount");
-                if (unit == null)
+                header = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.MeanCount");
+                if (header == null)
                 {
-                    unit = "Mean Count: ";
+                    header = "Mean Count: ";
                 }
             }
 
@@ -83,15 +83,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     if (Modality.Equals("NM") || Modality.Equals("PT"))
                     {
                         // The statistics of the image's pixels; null when it has none.
-                        float[] roiStat
+                        float[] imageStats
                             = AnnoUtil.ImageStatics(originalDataObject);
 
                         /////////////////////////////////////////
                         //  float[4] = {max, min, mean, total}
                         /////////////////////////////////////////
-                        if (roiStat != null && roiStat.Length > 0)
+                        if (imageStats != null && imageStats.Length > 0)
                         {
-                            float mean = roiStat[2];
+                            float mean = imageStats[2];
                             // Negative means are shown as 0.
                             if (mean < 0)
                             {
@@ -103,12 +103,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             if (mean < 1)
                             {
                                 builder.AppendFormat("{0} {1:0.00}",
-                                    unit, mean);
+                                    header, mean);
                             }
                             else
                             {
                                 builder.AppendFormat("{0} {1:###0.00}",
-                                    unit, mean);
+                                    header, mean);
                             }
                         }
                     }

@@ -81,7 +81,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // The attribute is read from originalDataObject only, never from firstFrame; a
                 // null object throws and yields null.
                 IDataAttribute mspcAttr = originalDataObject.GetAttribute(DicomTags.MSPCPreparationSequence);
-                IDataObject mspcPreparartionSequence = null;
+                IDataObject mspcItem = null;
 
                 if (mspcAttr != null)
                 {
@@ -92,10 +92,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         // ignored.
                         for (int i = 0; i < metaboliteMapDataArray.NrOfElements; i++)
                         {
-                            mspcPreparartionSequence = metaboliteMapDataArray.get_Element(i);
-                            if (mspcPreparartionSequence != null && mspcPreparartionSequence.HasAttribute(DicomTags.MetaboliteMapDescription))
+                            mspcItem = metaboliteMapDataArray.get_Element(i);
+                            if (mspcItem != null && mspcItem.HasAttribute(DicomTags.MetaboliteMapDescription))
                             {
-                                IDataAttribute metaboliteMapAttr = mspcPreparartionSequence.GetAttribute(DicomTags.MetaboliteMapDescription);
+                                IDataAttribute metaboliteMapAttr = mspcItem.GetAttribute(DicomTags.MetaboliteMapDescription);
                                 addSuccessful = true;
                                 builder.AppendFormat("{0}{1}", headerStr, Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringRepresentationOfValue(metaboliteMapAttr.Value));
                                 break;

@@ -40,7 +40,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             // NM reads 0028,0106; MR, PT and every other modality read the series-wide smallest
             // value.
             uint tagNM = 0x00280106u;
-            uint tagMRorPT =
+            uint tagOther =
                 DicomTags.SmallestPixelValueInSeries;
 
             if (image != null)
@@ -76,7 +76,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         originalDataObject, firstFrame).ToUpper();
 
                 bool found = false;
-                uint nTag = (Modality == "NM") ? tagNM : tagMRorPT;
+                uint nTag = (Modality == "NM") ? tagNM : tagOther;
 
                 int minCount = AnnoUtil.GetUInt16OrInt16Value(
                     originalDataObject, firstFrame, nTag, out found);

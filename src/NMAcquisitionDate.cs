@@ -78,7 +78,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             }
             try
             {
-                object valueStudy = null;
+                object dateValue = null;
 
                 Modality = AnnoUtil.GetModality(dataObject, imageHierarchicalDataObject).ToUpper();
                 
@@ -99,25 +99,25 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 NMAcquisitionDateCalculator acquisitionDateCalc = new NMAcquisitionDateCalculator();
                 // The acquisition date is tried first; the study date is used only when the
                 // acquisition calculator returns null.
-                valueStudy = acquisitionDateCalc.Calculate(image, presentationState, volume, parameters);
+                dateValue = acquisitionDateCalc.Calculate(image, presentationState, volume, parameters);
 
-                if (valueStudy == null)
+                if (dateValue == null)
                 {
                     NMStudyDateCalculator dicomStudyDateCalculator = new NMStudyDateCalculator();
-                    valueStudy = dicomStudyDateCalculator.Calculate(image, presentationState, volume, parameters);
+                    dateValue = dicomStudyDateCalculator.Calculate(image, presentationState, volume, parameters);
                   
-                    if (valueStudy != null)
+                    if (dateValue != null)
                     {
                         // The fallback value is labelled with the study-date text, so the viewer
                         // can tell it from an acquisition date.
                         string strBuf = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.StudyDate");
                         if (!string.IsNullOrEmpty(strBuf))
                         {
-                            sb.AppendFormat("{0}: {1}",strBuf, valueStudy.ToString());
+                            sb.AppendFormat("{0}: {1}",strBuf, dateValue.ToString());
                         }
                         else
                         {
-                            sb.Append(valueStudy.ToString());
+                            sb.Append(dateValue.ToString());
                         }
                     }
                 }
@@ -126,11 +126,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     // An acquisition value is labelled with this calculator's own header, if any.
                     if (!string.IsNullOrEmpty(Header))
                     {
-                        sb.AppendFormat("{0}: {1}",Header, valueStudy.ToString());
+                        sb.AppendFormat("{0}: {1}",Header, dateValue.ToString());
                     }
                     else
                     {
-                        sb.Append(valueStudy.ToString());
+                        sb.Append(dateValue.ToString());
                     }
                    
                 }

@@ -65,11 +65,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // Unlike NMAcquisitionDate, there is no study-date fallback and no label; a null
                 // result gives an empty string.
                 Modality = AnnoUtil.GetModality(image, imageHierarchicalDataObject);
-                object valueStudy = acquisitionDateCalc.Calculate(image, presentationState, volume, parameters);
+                object acquisitionDate = acquisitionDateCalc.Calculate(image, presentationState, volume, parameters);
                       
-                if (valueStudy != null)
+                if (acquisitionDate != null)
                 {
-                    sb.Append(valueStudy.ToString());
+                    sb.Append(acquisitionDate.ToString());
                 }
             }
             catch

@@ -79,7 +79,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             }
             try
             {
-                object valueStudy = null;
+                object timeValue = null;
 
                 Modality = AnnoUtil.GetModality(dataObject, imageHierarchicalDataObject).ToUpper();
                 
@@ -99,14 +99,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 NMAcquisitionTimeCalculator acquisitionTimeCalc = new NMAcquisitionTimeCalculator();
                 // The acquisition time is tried first; the study time is used only when the
                 // acquisition calculator returns null.
-                valueStudy = acquisitionTimeCalc.Calculate(image, presentationState, volume, parameters);
+                timeValue = acquisitionTimeCalc.Calculate(image, presentationState, volume, parameters);
 
-                if (valueStudy == null)
+                if (timeValue == null)
                 {
                     NMStudyTimeCalculator dicomStudyTimeCalculator = new NMStudyTimeCalculator();
-                    valueStudy = dicomStudyTimeCalculator.Calculate(image, presentationState, volume, parameters);
+                    timeValue = dicomStudyTimeCalculator.Calculate(image, presentationState, volume, parameters);
 
-                    if (valueStudy != null)
+                    if (timeValue != null)
                     {
 
                         // The fallback value is labelled with the study-time text, so the viewer
@@ -114,11 +114,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         string strBuf = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.StudyTime");
                         if (!string.IsNullOrEmpty(strBuf))
                         {
-                            sb.AppendFormat("{0}: {1}",strBuf, valueStudy.ToString());
+                            sb.AppendFormat("{0}: {1}",strBuf, timeValue.ToString());
                         }
                         else
                         {
-                            sb.Append(valueStudy.ToString());
+                            sb.Append(timeValue.ToString());
                         }
                     }
                 }
@@ -127,11 +127,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     // An acquisition value is labelled with this calculator's own header, if any.
                     if (!string.IsNullOrEmpty(Header))
                     {
-                        sb.AppendFormat("{0}: {1}",Header, valueStudy.ToString());
+                        sb.AppendFormat("{0}: {1}",Header, timeValue.ToString());
                     }
                     else
                     {
-                        sb.Append(valueStudy.ToString());
+                        sb.Append(timeValue.ToString());
                     }                   
                 }
             }

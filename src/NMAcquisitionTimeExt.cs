@@ -71,11 +71,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // There is no study-time fallback and no label; a null result gives an empty
                 // string.
                 Modality = AnnoUtil.GetModality(image, imageHierarchicalDataObject);
-                object valueStudy = acquisitionTimeCalc.Calculate(image, presentationState, volume, parameters);
+                object acquisitionTime = acquisitionTimeCalc.Calculate(image, presentationState, volume, parameters);
 
-                if (valueStudy != null)
+                if (acquisitionTime != null)
                 {
-                    sb.Append(valueStudy.ToString());
+                    sb.Append(acquisitionTime.ToString());
                 }
                 
             }

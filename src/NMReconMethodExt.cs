@@ -57,12 +57,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     uint valTag = 0x00541103;
                     // The direct image is searched first; when it is null, the search falls back
                     // to the first original image of the volume.
-                    IDataObject tag = AnnoUtil.FindTagAnywhere(image, valTag);
-                    if (tag == null)
-                        tag = AnnoUtil.FindTagAnywhere(tempHDO, valTag);
-                    if (tag != null)
+                    IDataObject tagHolder = AnnoUtil.FindTagAnywhere(image, valTag);
+                    if (tagHolder == null)
+                        tagHolder = AnnoUtil.FindTagAnywhere(tempHDO, valTag);
+                    if (tagHolder != null)
                     {
-                        string result = DAIUtil.GetStringValue(tag, valTag, ref foundTag);
+                        string result = DAIUtil.GetStringValue(tagHolder, valTag, ref foundTag);
                         if (foundTag)
                         {
                             if (IncludeHeader && !string.IsNullOrEmpty(Header))
@@ -76,12 +76,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     // NM studies hold it as a multi-valued element, so every value is shown, each
                     // followed by a space.
                     uint valTag = 0x00181210;
-                    IDataObject tag = AnnoUtil.FindTagAnywhere(image, valTag);
-                    if (tag == null)
-                        tag = AnnoUtil.FindTagAnywhere(tempHDO, valTag);
-                    if (tag != null)
+                    IDataObject tagHolder = AnnoUtil.FindTagAnywhere(image, valTag);
+                    if (tagHolder == null)
+                        tagHolder = AnnoUtil.FindTagAnywhere(tempHDO, valTag);
+                    if (tagHolder != null)
                     {
-                        string[] result = DAIUtil.GetStringArrayValue(tag, valTag, ref foundTag);
+                        string[] result = DAIUtil.GetStringArrayValue(tagHolder, valTag, ref foundTag);
                         if (foundTag)
                         {
                             if (IncludeHeader && !string.IsNullOrEmpty(Header))

@@ -219,7 +219,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             // Values for several images are joined into one string, e.g. "Width:400 Level:40 /
             // Width:350 Level:50".
-            var calcuatedValue = new StringBuilder();
+            var calculatedValue = new StringBuilder();
 
             // One optional argument giving the image numbers for which the value
             // must be obtained
@@ -257,16 +257,16 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                 // The separator goes before each entry but the first, so it never leads the
                 // string.
-                if (calcuatedValue.Length > 0 && !string.IsNullOrEmpty(text))
+                if (calculatedValue.Length > 0 && !string.IsNullOrEmpty(text))
                 {
-                    calcuatedValue.Append(" / ");
+                    calculatedValue.Append(" / ");
                 }
 
-                calcuatedValue.Append(text);
+                calculatedValue.Append(text);
             }
 
             // One combined string is returned, not one entry per image.
-            return new[] { calcuatedValue.ToString() };
+            return new[] { calculatedValue.ToString() };
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             get { return false; }
             set { }
         }
-        #region IInteractiveAnnotationCaclulator Members
+        #region IInteractiveAnnotationCalculator Members
 
         /// <summary>
         /// <see cref="Zentevik.PmsMip.Private.Viewing.Annotators.AnnotatorCalculatorBase.Create(IInteractiveAnnotationModel, object[], Font)"/>.
@@ -328,12 +328,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             var width = (double)initialValues[0];
             var level = (double)initialValues[1];
 
-            double tempDouble = 0;
+            double firstValue = 0;
             double secondMinValue = 0;
             double secondMaxValue = 0;
             double firstMinValue, firstMaxValue, secondValue, increment;
             string firstLabelName, secondLabelName, firstBoxName, secondBoxName;
-            int digitDisplayNPET;
+            int digitDisplay;
 
             var tm = DisplayEnvironment.Instance.TextManager;
 
@@ -356,7 +356,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 maximumUpperLowerValue = ValueUnitAnnotationUtil.GetValueInPrefUnitForImageDisplay(minmaxImageInfo.Upper, image, prefPetUnitSystem, ref unit);
                 minimumUpperLowerValue = ValueUnitAnnotationUtil.GetValueInPrefUnitForImageDisplay(minmaxImageInfo.Lower, image, prefPetUnitSystem, ref unit);
 
-                tempDouble = lls;
+                firstValue = lls;
                 firstMinValue = minimumUpperLowerValue;
                 firstMaxValue = maximumUpperLowerValue;
                 firstLabelName = tm.GetText(lowerLevelTag);
@@ -367,7 +367,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 secondMaxValue = maximumUpperLowerValue;
                 secondLabelName = tm.GetText(upperLevelTag);
                 secondBoxName = upperLevelBoxName;
-                digitDisplayNPET = upperLowerDigitDisplay;
+                digitDisplay = upperLowerDigitDisplay;
                 increment = upperLowerIncrement;
 
                 // Each SUV flavour has its own box names, digit count and step, because
@@ -376,7 +376,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     firstBoxName = suvLowerLevelBoxName;
                     secondBoxName = suvUpperLevelBoxName;
-                    digitDisplayNPET = suvDigitDisplay;
+                    digitDisplay = suvDigitDisplay;
                     increment = suvIncrement;
                     // The first label gets the unit prefix so the pair of boxes reads e.g. "SUV LL
                     // ... UL ...".
@@ -386,7 +386,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     firstBoxName = suvbsaLowerLevelBoxName;
                     secondBoxName = suvbsaUpperLevelBoxName;
-                    digitDisplayNPET = suvbsaDisplay;
+                    digitDisplay = suvbsaDisplay;
                     increment = suvbsaIncrement;
                     firstLabelName = unit + " " + firstLabelName;
                 }
@@ -394,7 +394,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     firstBoxName = suvlbmLowerLevelBoxName;
                     secondBoxName = suvlbmUpperLevelBoxName;
-                    digitDisplayNPET = suvlbmDisplay;
+                    digitDisplay = suvlbmDisplay;
                     increment = suvlbmIncrement;
                     firstLabelName = unit + " " + firstLabelName;
                 }
@@ -402,7 +402,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     firstBoxName = suvbmiLowerLevelBoxName;
                     secondBoxName = suvbmiUpperLevelBoxName;
-                    digitDisplayNPET = suvbmiDisplay;
+                    digitDisplay = suvbmiDisplay;
                     increment = suvbmiIncrement;
                     firstLabelName = unit + " " + firstLabelName;
                 }
@@ -410,7 +410,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     firstBoxName = suvNormalizedLowerLevelBoxName;
                     secondBoxName = suvNormalizedUpperLevelBoxName;
-                    digitDisplayNPET = suvNormalizedDigitDisplay;
+                    digitDisplay = suvNormalizedDigitDisplay;
                     increment = normalizedIncrement;
                     firstMinValue = 0;
                     firstMaxValue = maximumNormalizedValue;
@@ -422,7 +422,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             {
                 // Width and level boxes use fixed ranges; the width minimum of 1 keeps the window
                 // from collapsing to zero.
-                tempDouble = width;
+                firstValue = width;
                 firstMinValue = minimumWidthValue;
                 firstMaxValue = maximumWidthValue;
                 firstLabelName = "Width";
@@ -432,7 +432,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 secondMaxValue = maximumLevelValue;
                 secondLabelName = "Level";
                 secondBoxName = windowLevelBoxName;
-                digitDisplayNPET = levelWidthDigitDisplay;
+                digitDisplay = levelWidthDigitDisplay;
                 increment = levelWidthIncrement;
             }
 
@@ -441,10 +441,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             var firstLabel = new EditorElement(typeof(PmsLabel), "LowerLevel/WidthFrontLabel", firstLabelName);
             // The step is passed as decimal because the numeric box works in decimals; 0.001 for
             // SUVbsa matches its four digits.
-            var firstNumBox = new EditorElement(typeof(PmsNumericUpDown), firstBoxName, tempDouble, null, firstMinValue, firstMaxValue, digitDisplayNPET, Convert.ToDecimal(increment));
+            var firstNumBox = new EditorElement(typeof(PmsNumericUpDown), firstBoxName, firstValue, null, firstMinValue, firstMaxValue, digitDisplay, Convert.ToDecimal(increment));
 
             var secondLabel = new EditorElement(typeof(PmsLabel), "UpperLevel/LevelFrontLabel", secondLabelName);
-            var secondNumBox = new EditorElement(typeof(PmsNumericUpDown), secondBoxName, secondValue, null, secondMinValue, secondMaxValue, digitDisplayNPET, Convert.ToDecimal(increment));
+            var secondNumBox = new EditorElement(typeof(PmsNumericUpDown), secondBoxName, secondValue, null, secondMinValue, secondMaxValue, digitDisplay, Convert.ToDecimal(increment));
 
             IList<EditorElement> elementList = new List<EditorElement>(1);
             elementList.Add(firstLabel);
@@ -467,12 +467,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             if (newValue != null && newValue.Length == 2)
             {
                 // The box name tells which field changed and in which unit the decimal is given.
-                var toBeVisibleValue = SetLevelAndWidth(model, Convert.ToDouble((decimal)newValue[0]), (string)newValue[1]);
+                var editorChange = SetLevelAndWidth(model, Convert.ToDouble((decimal)newValue[0]), (string)newValue[1]);
                 var doubleEditor = sender as DoubleAnnotationEntryEditor;
 
                 // KeepValue means the edit would have put the lower limit at or above the upper
                 // one; the stored window is left as it was.
-                if (toBeVisibleValue == (int)EditorChanges.KeepValue)
+                if (editorChange == (int)EditorChanges.KeepValue)
                 {
                     var imgIndex = GetInteractiveIndex(model);
                     // The boxes are reset from the stored window so the display drops the rejected
@@ -650,10 +650,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 }
             }
             LinearVoiGlTrafoModel linearVoiGlPresentationState = null;
-            var model1 = DataObjectModelFactory.CreateInstance<PresentationStateModel>(presentationState);
-            if (model1 != null)
+            var presentationStateModel = DataObjectModelFactory.CreateInstance<PresentationStateModel>(presentationState);
+            if (presentationStateModel != null)
             {
-                var modelLists = model1.VoiGlTrafos;
+                var modelLists = presentationStateModel.VoiGlTrafos;
                 if ((modelLists != null) && (modelLists.Count > 0))
                 {
                     linearVoiGlPresentationState = modelLists[0] as LinearVoiGlTrafoModel;

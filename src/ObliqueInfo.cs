@@ -52,9 +52,9 @@ public class ObliqueInfo : AnnotatorCalculatorBase {
       }
 
       if (image != null) {
-        IDataObject atturtes = DAIUtil.GetDataObjectValue(image, ViewCodeSequenceTag, null);
-        if (atturtes != null) {
-          string code = DAIUtil.GetStringValue(atturtes, CodeValueTag);
+        IDataObject viewCodeItem = DAIUtil.GetDataObjectValue(image, ViewCodeSequenceTag, null);
+        if (viewCodeItem != null) {
+          string code = DAIUtil.GetStringValue(viewCodeItem, CodeValueTag);
           if (code != null) {
             string label = labelDefinitions[code];
             if (label != null) {

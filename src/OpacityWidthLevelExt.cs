@@ -39,27 +39,27 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
             if (!Double.IsNaN(level))
             {
-                string levelExtForTagLong = DisplayEnvironment.Instance.TextManager.GetText(levelTag);
-                if (levelExtForTagLong == null)
+                string levelLabel = DisplayEnvironment.Instance.TextManager.GetText(levelTag);
+                if (levelLabel == null)
                 {
-                    levelExtForTagLong = "OL";
+                    levelLabel = "OL";
                 }
 
                 // Values are rounded to whole numbers, e.g. level 127.6 shows as "OL:128".
-                opacityWidthLevel = string.Format("{0}:{1:0}", levelExtForTagLong, level);
+                opacityWidthLevel = string.Format("{0}:{1:0}", levelLabel, level);
             }
 
             if (!Double.IsNaN(width))
             {
-                string widthExtForTagLong = DisplayEnvironment.Instance.TextManager.GetText(widthTag);
-                if (widthExtForTagLong == null)
+                string widthLabel = DisplayEnvironment.Instance.TextManager.GetText(widthTag);
+                if (widthLabel == null)
                 {
-                    widthExtForTagLong = "OW";
+                    widthLabel = "OW";
                 }
 
                 // Width is placed before the level text, e.g. "OW:256 OL:128"; if level is NaN the
                 // result is "OW:256 " with a trailing space.
-                opacityWidthLevel = string.Format("{1}:{2:0} {0}", opacityWidthLevel, widthExtForTagLong, width);
+                opacityWidthLevel = string.Format("{1}:{2:0} {0}", opacityWidthLevel, widthLabel, width);
             }
 
             // The label is built before this check, but an empty string is still returned when the
@@ -205,15 +205,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     var visModel = pModel.Scene.Visual;
                     if (visModel != null)
                     {
-                        var model = visModel as ShadedOpacityBlendModel;
-                        if (model != null)
+                        var shadedBlendModel = visModel as ShadedOpacityBlendModel;
+                        if (shadedBlendModel != null)
                         {
-                            oLevel = model.OpacityMap.Level;
+                            oLevel = shadedBlendModel.OpacityMap.Level;
                         }
-                        var model1 = visModel as OpacityBlendModel;
-                        if (model1 != null)
+                        var blendModel = visModel as OpacityBlendModel;
+                        if (blendModel != null)
                         {
-                            oLevel = model1.OpacityMap.Level;
+                            oLevel = blendModel.OpacityMap.Level;
                         }
                     }
                 }
@@ -231,15 +231,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     var visModel = pModel.Scene.Visual;
                     if (visModel != null)
                     {
-                        var model = visModel as ShadedOpacityBlendModel;
-                        if (model != null)
+                        var shadedBlendModel = visModel as ShadedOpacityBlendModel;
+                        if (shadedBlendModel != null)
                         {
-                            model.OpacityMap.Level = value;
+                            shadedBlendModel.OpacityMap.Level = value;
                         }
-                        var model1 = visModel as OpacityBlendModel;
-                        if (model1 != null)
+                        var blendModel = visModel as OpacityBlendModel;
+                        if (blendModel != null)
                         {
-                            model1.OpacityMap.Level = value;
+                            blendModel.OpacityMap.Level = value;
                         }
                     }
                 }
@@ -258,15 +258,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     var visModel = pModel.Scene.Visual;
                     if (visModel != null)
                     {
-                        var model = visModel as ShadedOpacityBlendModel;
-                        if (model != null)
+                        var shadedBlendModel = visModel as ShadedOpacityBlendModel;
+                        if (shadedBlendModel != null)
                         {
-                            oWidth = model.OpacityMap.Width;
+                            oWidth = shadedBlendModel.OpacityMap.Width;
                         }
-                        var model1 = visModel as OpacityBlendModel;
-                        if (model1 != null)
+                        var blendModel = visModel as OpacityBlendModel;
+                        if (blendModel != null)
                         {
-                            oWidth = model1.OpacityMap.Width;
+                            oWidth = blendModel.OpacityMap.Width;
                         }
                         // Both paths return the same value, so HasOpacityMap has no effect on the
                         // result.
@@ -290,15 +290,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     var visModel = pModel.Scene.Visual;
                     if (visModel != null)
                     {
-                        var model = visModel as ShadedOpacityBlendModel;
-                        if (model != null)
+                        var shadedBlendModel = visModel as ShadedOpacityBlendModel;
+                        if (shadedBlendModel != null)
                         {
-                            model.OpacityMap.Width = value;
+                            shadedBlendModel.OpacityMap.Width = value;
                         }
-                        var model1 = visModel as OpacityBlendModel;
-                        if (model1 != null)
+                        var blendModel = visModel as OpacityBlendModel;
+                        if (blendModel != null)
                         {
-                            model1.OpacityMap.Width = value;
+                            blendModel.OpacityMap.Width = value;
                         }
                     }
                 }

@@ -81,8 +81,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     {
                         // For a single image, the count is the number of siblings under its
                         // parent, so the image must be hierarchical with a non-null parent.
-                        IHierarchicalDataObject imageFrame = ((IHierarchicalDataObject)image).Parent;
-                        noOfImages = imageFrame.Children.Count;
+                        IHierarchicalDataObject parent = ((IHierarchicalDataObject)image).Parent;
+                        noOfImages = parent.Children.Count;
                     }
                     else
                     {

@@ -97,21 +97,21 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     IDataAttributeValue attributeValue = displayElement != null
                         ? displayElement.GetAttributeValue(DicomTags.PatientAge)
                         : null;
-                    // With no stored age, the age is derived from the study date (0x00080022) and
-                    // the birth date instead.
+                    // With no stored age, the age is derived from the acquisition date (0x00080022)
+                    // and the birth date instead.
                     if (displayElement == null || attributeValue == null)
                     {
-                        string studyDate = string.Empty;
+                        string acquisitionDate = string.Empty;
                         string birthdate = string.Empty;
-                        IDataObject dateOfStudyElement = AnnoUtil.FindTagAnywhere(
+                        IDataObject acquisitionDateElement = AnnoUtil.FindTagAnywhere(
                             dataObject,
                             0x00080022u);
 
-                        if (dateOfStudyElement != null)
+                        if (acquisitionDateElement != null)
                         {
                             bool isNull = false;
-                            studyDate = DAIUtil.GetStringValue(
-                                dateOfStudyElement,
+                            acquisitionDate = DAIUtil.GetStringValue(
+                                acquisitionDateElement,
                                 0x00080022u,
                                 ref isNull);
                             IDataObject displayElementBirthday = AnnoUtil.FindTagAnywhere(
@@ -123,17 +123,17 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                                     displayElementBirthday,
                                     DicomTags.PatientBirthday,
                                     ref isNull);
-                                if (!string.IsNullOrEmpty(studyDate)
+                                if (!string.IsNullOrEmpty(acquisitionDate)
                                     && !string.IsNullOrEmpty(birthdate))
                                 {
-                                    DateTime dtStudyDate = DateTimeFormatter.DicomDateToDateTime(
-                                        studyDate);
-                                    DateTime dtBirtdate = DateTimeFormatter.DicomDateToDateTime(
+                                    DateTime dtAcquisitionDate = DateTimeFormatter.DicomDateToDateTime(
+                                        acquisitionDate);
+                                    DateTime dtBirthDate = DateTimeFormatter.DicomDateToDateTime(
                                         birthdate);
                                     // Whole days between the dates, truncated by integer division
                                     // below. For example, 800 days gives "2 y", 45 days gives "1
                                     // m" and 20 days gives "0 d" or "20 d" as computed.
-                                    TimeSpan tsSpan = dtStudyDate - dtBirtdate;
+                                    TimeSpan tsSpan = dtAcquisitionDate - dtBirthDate;
 
                                     // Years use 365 days and months use 30 days, so leap days and
                                     // month lengths are ignored. Exactly 365 days still shows as
@@ -159,7 +159,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         }
                         else
                         {
-                            // A missing study date yields null. A missing birth date instead
+                            // A missing acquisition date yields null. A missing birth date instead
                             // yields an empty string.
                             return null;
                         }
@@ -172,13 +172,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         string ageFormat = "y";
                         string ageStr = string.Empty;
                         patientAge = DAIUtil.GetStringValue(displayElement, DicomTags.PatientAge, ref isNull);
-                        char[] patientAgeIdentfier = patientAge.ToCharArray();
+                        char[] patientAgeChars = patientAge.ToCharArray();
                         int i=0;
                         // Splits the stored age into its leading digits and the unit suffix. For
                         // example, "045Y" becomes 45 and "Y", shown as "45 Y".
-                        for (; i < patientAgeIdentfier.Length; i++)
+                        for (; i < patientAgeChars.Length; i++)
                         {
-                            if (!Char.IsDigit(patientAgeIdentfier[i])) { break; }
+                            if (!Char.IsDigit(patientAgeChars[i])) { break; }
                         }
                         ageStr = patientAge.Substring(0, i);
                         ageFormat = patientAge.Substring(i, patientAge.Length - i);

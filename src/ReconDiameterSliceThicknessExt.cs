@@ -45,9 +45,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             IDataObject dataObject = image;
             IHierarchicalDataObject hierarchicalDataObject = null;
 
-            // Despite its name, this is true for plain images and false once a volume path is
-            // taken.
-            bool volumeSetIsInvolved = true;
+            // True for plain images and false once a volume path is taken.
+            bool isImage = true;
 
             // A factor of 1 leaves values in the stored unit.
             double metricFactor = 1;
@@ -56,19 +55,19 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             {
                 unitText = "mm";
             }
-            string slicethkness = string.Empty; string recontructiondiameter = string.Empty;
+            string sliceThicknessHeader = string.Empty; string reconDiameterHeader = string.Empty;
             if (IncludeHeader)
             {
-                slicethkness = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.slicethickness");
-                recontructiondiameter = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.recondiameter");
+                sliceThicknessHeader = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.slicethickness");
+                reconDiameterHeader = DisplayEnvironment.Instance.TextManager.GetText("string.annotation.recondiameter");
                 // Fallback labels apply only when the text is null, not when it is empty.
-                if (slicethkness == null)
+                if (sliceThicknessHeader == null)
                 {
-                    slicethkness = "SW: ";
+                    sliceThicknessHeader = "SW: ";
                 }
-                if(recontructiondiameter == null)
+                if(reconDiameterHeader == null)
                 {
-                    recontructiondiameter = "RD: ";
+                    reconDiameterHeader = "RD: ";
                 }
             }
             if (image != null)
@@ -97,7 +96,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                 hierarchicalDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0]
                     as IHierarchicalDataObject;
-                volumeSetIsInvolved = false;
+                isImage = false;
             }
 
             try
@@ -116,14 +115,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     // The diameter is written first, and "found" controls whether a separator
                     // precedes the thickness.
                     value = value / metricFactor;
-                    sb.AppendFormat("{0}{1:F2} {2}", recontructiondiameter, value, unitText);
+                    sb.AppendFormat("{0}{1:F2} {2}", reconDiameterHeader, value, unitText);
                     found = true;
                 }
 
                 hasValue = false;
                 double sliceThickness = 0.0;
                 object slabThickness;
-                if (volumeSetIsInvolved)
+                if (isImage)
                 {
                     // Images show the tag's slice thickness. For example, 400 and 3.5 give "400.00
                     // mm / 3.50 mm".
@@ -140,7 +139,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             sb.AppendFormat(" / ");
                         }
 
-                        sb.AppendFormat("{0}{1:F2} {2}", slicethkness, sliceThickness, unitText);
+                        sb.AppendFormat("{0}{1:F2} {2}", sliceThicknessHeader, sliceThickness, unitText);
                     }
                 }
                 else
@@ -155,12 +154,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             sb.AppendFormat(" / ");
                         }
 
-                        sb.AppendFormat("{0}{1}", slicethkness, slabThickness);
+                        sb.AppendFormat("{0}{1}", sliceThicknessHeader, slabThickness);
                     }
                 }
 
-                string value1 = sb.ToString();
-                if (string.IsNullOrEmpty(value1))
+                string text = sb.ToString();
+                if (string.IsNullOrEmpty(text))
                 {
                     // Nothing found gives null here, unlike ReconDiameterExt, which gives an empty
                     // string.
@@ -172,7 +171,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 if (MultiDataViews && IncludeHeader)
                 {
                     sb = new StringBuilder();
-                    sb.AppendFormat("{0}: {1}", modality, value1);
+                    sb.AppendFormat("{0}: {1}", modality, text);
                 }
             }
             catch (Exception)

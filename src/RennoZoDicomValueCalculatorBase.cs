@@ -161,8 +161,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         break;
 
                     case (int)CalculatorValueType.Uint16: 
-                        UInt16 ushoValue = AnnoUtil.GetUInt16Value(dataObject, hierarchicalDataObject, this.tag, out isValid);
-                        val = isValid ? ushoValue.ToString() : string.Empty;
+                        UInt16 ushortValue = AnnoUtil.GetUInt16Value(dataObject, hierarchicalDataObject, this.tag, out isValid);
+                        val = isValid ? ushortValue.ToString() : string.Empty;
                         break;
 
                     case (int)CalculatorValueType.Uint32:
@@ -218,7 +218,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         public override object[] Calculate(IDataObject[] images, IDataObject[] presentationStates, IVolume[] volumes, object[] parameters)
         {
             MultiDataViews = images.Length > 1;
-            object[] strValues = null;
+            object[] results = null;
             int serveID = 0;
             if (parameters != null && parameters.Length > 0)
             {
@@ -240,12 +240,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             {
                 if (serveID == i)
                 {
-                    strValues = new object[1];
-                    strValues[0] = Calculate(images[i], presentationStates[i], volumes[i], parameters);
+                    results = new object[1];
+                    results[0] = Calculate(images[i], presentationStates[i], volumes[i], parameters);
                 }
 
             }
-            return strValues;
+            return results;
         }
         #endregion
     }

@@ -92,22 +92,22 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             }
             try {
                 Modality = AnnoUtil.GetModality(dObj, origImage).ToUpper();
-                bool valueFound1 = false;
+                bool repetitionTimeFound = false;
                 bool isFound = false;
-                double tagVal = AnnoUtil.GetDoubleValue(dObj, origImage, (uint)DITag.RepetitionTime, out isFound);
+                double repetitionTime = AnnoUtil.GetDoubleValue(dObj, origImage, (uint)DITag.RepetitionTime, out isFound);
                 // Each time is added only when found, and the separator only when both are, for
                 // example "TR: 500 / TE: 15".
                 if (isFound) {
-                    result.AppendFormat("{0}{1}", tr, tagVal);
-                    valueFound1 = true;
+                    result.AppendFormat("{0}{1}", tr, repetitionTime);
+                    repetitionTimeFound = true;
                 }
                 isFound = false;
-                double evalue = AnnoUtil.GetDoubleValue(dObj, origImage, (uint)DITag.EchoTime, out isFound);
+                double echoTime = AnnoUtil.GetDoubleValue(dObj, origImage, (uint)DITag.EchoTime, out isFound);
                 if (isFound) {
-                    if (valueFound1) {
+                    if (repetitionTimeFound) {
                         result.AppendFormat(" / ");
                     }
-                    result.AppendFormat("{0}{1}", te, evalue);
+                    result.AppendFormat("{0}{1}", te, echoTime);
                 }
             } catch (System.Exception) {
                 return null;

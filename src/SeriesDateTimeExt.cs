@@ -49,18 +49,18 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 origImage = volume.VolumeSet?.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
             try {
-                string temp = AnnoUtil.GetModality(dObj, origImage).ToUpper();
+                string modality = AnnoUtil.GetModality(dObj, origImage).ToUpper();
                 bool valueFoundPrev = false;
 
                 // The modality prefix comes first, so "MR: " can show even when neither date nor
                 // time is found.
                 if (MultiDataViews && IncludeHeader) {
-                    result.AppendFormat("{0}: ", temp);
+                    result.AppendFormat("{0}: ", modality);
                 }
                 if (dObj != null) {
-                    IDataObject elem1 = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(dObj, (uint)DITag.SeriesDate);
-                    if (elem1 != null) {
-                        string strValue = DAIUtil.GetStringRepresentationOfValue(elem1, (uint)DITag.SeriesDate);
+                    IDataObject dateElement = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(dObj, (uint)DITag.SeriesDate);
+                    if (dateElement != null) {
+                        string strValue = DAIUtil.GetStringRepresentationOfValue(dateElement, (uint)DITag.SeriesDate);
                         if (!string.IsNullOrEmpty(strValue)) {
                             // The date comes before the time, and one space is added only when a
                             // date was written, for example "date time".
@@ -70,9 +70,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     }
                 }
                 if (dObj != null) {
-                    IDataObject elem1 = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(dObj, (uint)DITag.SeriesTime);
-                    if (elem1 != null) {
-                        string strValue = DAIUtil.GetStringRepresentationOfValue(elem1, (uint)DITag.SeriesTime);
+                    IDataObject timeElement = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.FindTagInHierarchy(dObj, (uint)DITag.SeriesTime);
+                    if (timeElement != null) {
+                        string strValue = DAIUtil.GetStringRepresentationOfValue(timeElement, (uint)DITag.SeriesTime);
                         if (!string.IsNullOrEmpty(strValue)) {
                             if (valueFoundPrev) {
                                 result.AppendFormat(" {0}", DateTimeFormatter.DicomTimeToString(strValue, true));

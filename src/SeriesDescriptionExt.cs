@@ -56,13 +56,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 origImage = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
             try {
-                string temp;
+                string modality;
                 // The modality is looked up only in multi-view mode, and the prefix is written
                 // only when headers are on as well.
                 if (MultiDataViews) {
-                    temp = AnnoUtil.GetModality(dObj, origImage).ToUpper();
+                    modality = AnnoUtil.GetModality(dObj, origImage).ToUpper();
                     if (IncludeHeader) {
-                        result.AppendFormat("{0}: ", temp);
+                        result.AppendFormat("{0}: ", modality);
                     }
                 }
                 result.AppendFormat("{0}", AnnoUtil.GetStringValue(dObj, origImage, (uint)DITag.SeriesDescription));

@@ -59,13 +59,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 origImage = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
             try {
-                string temp = AnnoUtil.GetModality(dObj, origImage).ToUpper();
+                string modality = AnnoUtil.GetModality(dObj, origImage).ToUpper();
                 if (MultiDataViews) {
-                    result.AppendFormat("{0}: ", temp);
+                    result.AppendFormat("{0}: ", modality);
                 }
                 
                 //For time bases acquisition modality need not show the SeriesNumber.
-                if (temp.Equals("NM"))
+                if (modality.Equals("NM"))
                 {
                     return result.ToString();
                 }

@@ -77,13 +77,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     // The first tag is read, and the second is tried only when the first gives
                     // null; with neither present the lower-case value is " ", which matches
                     // neither "dynamic" nor "gated".
-                    string sopClassUID=DAIUtil.GetStringValue(series, 0x00541000);
-                    if (sopClassUID == null)
+                    string seriesType=DAIUtil.GetStringValue(series, 0x00541000);
+                    if (seriesType == null)
                     {
-                        sopClassUID = DAIUtil.GetStringValue(series, 0x2001106E);
+                        seriesType = DAIUtil.GetStringValue(series, 0x2001106E);
                     }
 
-                    string sopClassUIDLowerCase = (sopClassUID != null ? sopClassUID.ToLower() : " ");
+                    string seriesTypeLower = (seriesType != null ? seriesType.ToLower() : " ");
                     bool valueAvailable = false;
                     if (mod.Equals("NM"))
                     {
@@ -96,12 +96,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             sb.AppendFormat("{0}{1:D}", seriesName, seriesNumber);
                         }
 
-                        sopClassUID = DAIUtil.GetStringValue(series, 0x00541000);
-                        if (sopClassUID == null)
+                        seriesType = DAIUtil.GetStringValue(series, 0x00541000);
+                        if (seriesType == null)
                         {
-                            sopClassUID = DAIUtil.GetStringValue(series, 0x2001106E);
+                            seriesType = DAIUtil.GetStringValue(series, 0x2001106E);
                         }
-                        sopClassUIDLowerCase = (sopClassUID != null ? sopClassUID.ToLower() : " ");
+                        seriesTypeLower = (seriesType != null ? seriesType.ToLower() : " ");
 
                         bool continuous = false;
                         bool framedMode = false;
@@ -117,7 +117,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             framedMode = true;
                         }
 
-                        if (continuous || sopClassUIDLowerCase.StartsWith("dynamic"))
+                        if (continuous || seriesTypeLower.StartsWith("dynamic"))
                         {
                             ushort imageNo = DAIUtil.GetUInt16Value(image, 0x200110D7);
                             ushort frameNo = DAIUtil.GetUInt16Value(image, 0x200110D9);
@@ -127,7 +127,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             sb.AppendFormat(",");
                             sb.AppendFormat("{0}{1:D},{2}{3:D}", frameName, frameNo, sliceName, imageNo);
                         }
-                        else if (framedMode || sopClassUIDLowerCase.StartsWith("gated"))
+                        else if (framedMode || seriesTypeLower.StartsWith("gated"))
                         {
                             ushort imageNo = DAIUtil.GetUInt16Value(image, 0x200110D7);
                             ushort binNo = DAIUtil.GetUInt16Value(image, 0x200110D6);
@@ -171,7 +171,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             framedMode = true;
                         }
 
-                        if (continuous || sopClassUIDLowerCase.StartsWith("dynamic"))
+                        if (continuous || seriesTypeLower.StartsWith("dynamic"))
                         {
                             ushort imageNo = DAIUtil.GetUInt16Value(image, 0x200110DE);
                             ushort frameNo = DAIUtil.GetUInt16Value(image, 0x200110DD);
@@ -179,7 +179,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             sb.AppendFormat(",");
                             sb.AppendFormat("{0}{1:D},{2}{3:D}", frameName, frameNo, sliceName, imageNo);
                         }
-                        else if (framedMode || sopClassUIDLowerCase.StartsWith("gated"))
+                        else if (framedMode || seriesTypeLower.StartsWith("gated"))
                         {
                             ushort imageNo = DAIUtil.GetUInt16Value(image, 0x200110DE);
                             ushort binNo = DAIUtil.GetUInt16Value(image, 0x200110DC);

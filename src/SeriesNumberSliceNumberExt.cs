@@ -291,10 +291,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             {
                 theOriginalImageForDisplayOffset = image;
 
-                IHierarchicalDataObject image1 = image as IHierarchicalDataObject;
-                // A non-hierarchical image makes image1 null, which throws here outside the try
-                // block.
-                series = image1.Parent;
+                IHierarchicalDataObject hierarchicalImage = image as IHierarchicalDataObject;
+                // A non-hierarchical image makes hierarchicalImage null, which throws here
+                // outside the try block.
+                series = hierarchicalImage.Parent;
             }
             else if (volume != null)
             {
@@ -526,27 +526,27 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             // padded to width 2 and a total frame count.
             if (isDynamic)
             {
-                uint rotation = DAIUtil.GetUInt32Value(image, 0x2001107C);
-                int frameslices = AnnoUtil.NumberOfFrames(((IHierarchicalDataObject)image).Parent);
+                uint frameNumber = DAIUtil.GetUInt32Value(image, 0x2001107C);
+                int numberOfFrames = AnnoUtil.NumberOfFrames(((IHierarchicalDataObject)image).Parent);
 
-                sb.AppendFormat("{0}{1,2:D},{2}{3,2:D}", this.FrameNumHeader, rotation, "Number of Frames: ", frameslices);
+                sb.AppendFormat("{0}{1,2:D},{2}{3,2:D}", this.FrameNumHeader, frameNumber, "Number of Frames: ", numberOfFrames);
 
                 return sb.ToString();
             }
             else if (isTomo)
             {
-                uint rotation = DAIUtil.GetUInt32Value(image, 0x2001107C);
-                int frameslices = AnnoUtil.NumberOfFrames(((IHierarchicalDataObject)image).Parent);
+                uint frameNumber = DAIUtil.GetUInt32Value(image, 0x2001107C);
+                int numberOfFrames = AnnoUtil.NumberOfFrames(((IHierarchicalDataObject)image).Parent);
 
-                sb.AppendFormat("{0}{1,2:D},{2}{3,2:D}", this.FrameNumHeader, rotation, "Number of Frames: ", frameslices);
+                sb.AppendFormat("{0}{1,2:D},{2}{3,2:D}", this.FrameNumHeader, frameNumber, "Number of Frames: ", numberOfFrames);
                 return sb.ToString();
             }
             else if (isGated)
             {
-                uint rotation = DAIUtil.GetUInt32Value(image, 0x2001107C);
-                int frameslices = AnnoUtil.NumberOfFrames(((IHierarchicalDataObject)image).Parent);
+                uint frameNumber = DAIUtil.GetUInt32Value(image, 0x2001107C);
+                int numberOfFrames = AnnoUtil.NumberOfFrames(((IHierarchicalDataObject)image).Parent);
 
-                sb.AppendFormat("{0}{1,2:D},{2}{3,2:D}", this.FrameNumHeader, rotation, "Number of Frames: ", frameslices);
+                sb.AppendFormat("{0}{1,2:D},{2}{3,2:D}", this.FrameNumHeader, frameNumber, "Number of Frames: ", numberOfFrames);
                 return sb.ToString();
             }
             else if (isGatedTomo)
@@ -561,7 +561,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             else if (isDynamicSeries || seriesType.StartsWith("dynamic"))
             {
                 ushort slices = DAIUtil.GetUInt16Value(image, 0x200110D7);
-                ushort rotation = DAIUtil.GetUInt16Value(image, 0x200110D9);
+                ushort frameNumber = DAIUtil.GetUInt16Value(image, 0x200110D9);
                 uint frames = (uint)DAIUtil.GetInt32Value(((IHierarchicalDataObject)image).Parent, 0x00200013);
 
                 uint numberImages = (uint)((IHierarchicalDataObject)series).NumberOfChildren;
@@ -582,10 +582,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                             // so 3 - 2 = 1. This is unsigned, so a number above the image count
                             // wraps around.
                             uint slice = numberImages - frames;
-                            uint mode = slice % numberSlices;
+                            uint remainder = slice % numberSlices;
                             // The result is 1..numberSlices, so the ushort cast cannot truncate
                             // once numberSlices fits in ushort.
-                            slices = (ushort)(numberSlices - mode);
+                            slices = (ushort)(numberSlices - remainder);
                         }
                     }
                 }
@@ -593,17 +593,17 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // In 3D only the frame part is shown, since the slab report gives the position.
                 if (!this.Is3DVolumeImage)
                 {
-                    sb.AppendFormat("{0}{1:D},{2}{3:D}", this.FrameNumHeader, rotation, this.SliceNumHeader, slices);
+                    sb.AppendFormat("{0}{1:D},{2}{3:D}", this.FrameNumHeader, frameNumber, this.SliceNumHeader, slices);
                 }
                 else
                 {
-                    sb.AppendFormat("{0}{1:D}", this.FrameNumHeader, rotation);
+                    sb.AppendFormat("{0}{1:D}", this.FrameNumHeader, frameNumber);
                 }
             }
             else if (isGatedSeries || seriesType.StartsWith("gated"))
             {
                 ushort slices = DAIUtil.GetUInt16Value(image, 0x200110D7);
-                ushort rotation = DAIUtil.GetUInt16Value(image, 0x200110D6);
+                ushort binNumber = DAIUtil.GetUInt16Value(image, 0x200110D6);
                 uint frames = (uint)DAIUtil.GetInt32Value(((IHierarchicalDataObject)image).Parent, 0x00200013);
 
                 uint numberImages = (uint)((IHierarchicalDataObject)series).NumberOfChildren;
@@ -619,19 +619,19 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         if (numberSlices != 0)
                         {
                             uint slice = numberImages - frames;
-                            uint mode = slice % numberSlices;
-                            slices = (ushort)(numberSlices - mode);
+                            uint remainder = slice % numberSlices;
+                            slices = (ushort)(numberSlices - remainder);
                         }
                     }
                 }
 
                 if (!this.Is3DVolumeImage)
                 {
-                    sb.AppendFormat("{0}{1:D},{2}{3:D}", this.BinNumHeader, rotation, this.SliceNumHeader, slices);
+                    sb.AppendFormat("{0}{1:D},{2}{3:D}", this.BinNumHeader, binNumber, this.SliceNumHeader, slices);
                 }
                 else
                 {
-                    sb.AppendFormat("{0}{1:D}", this.BinNumHeader, rotation);
+                    sb.AppendFormat("{0}{1:D}", this.BinNumHeader, binNumber);
                 }
             }
             else
@@ -699,14 +699,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             else if (isGated || seriesType.StartsWith("gated"))
             {
                 ushort slice = DAIUtil.GetUInt16Value(image, 0x200110DE);
-                ushort numberSlice = DAIUtil.GetUInt16Value(image, 0x200110DC);
+                ushort binNumber = DAIUtil.GetUInt16Value(image, 0x200110DC);
                 if (!this.Is3DVolumeImage)
                 {
-                    sb.AppendFormat("{0}{1:D},{2}{3:D}", this.BinNumHeader, numberSlice, this.SliceNumHeader, slice);
+                    sb.AppendFormat("{0}{1:D},{2}{3:D}", this.BinNumHeader, binNumber, this.SliceNumHeader, slice);
                 }
                 else
                 {
-                    sb.AppendFormat("{0}{1:D}", this.BinNumHeader, numberSlice);
+                    sb.AppendFormat("{0}{1:D}", this.BinNumHeader, binNumber);
                 }
             }
             else
@@ -804,14 +804,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         double lengthOfProjectionSlab = frameGeometryModel.SlabLowerUpper.Length;
                         // The slice spacing comes from the first two original images; a volume of
                         // one image has none.
-                        double geoMetricSliceThickness = volume.OriginalImages.Length > 1 ? ViewGeometryUtil.GetSliceSpacing(firstImage, volume.OriginalImages[1]) : 0;
+                        double geometricSliceSpacing = volume.OriginalImages.Length > 1 ? ViewGeometryUtil.GetSliceSpacing(firstImage, volume.OriginalImages[1]) : 0;
 
                         double slicethickness = DAIUtil.GetDoubleValue(firstImage, 0x00180050);
                         // A zero or absent slice thickness tag falls back to the geometric spacing
                         // between images.
                         if (0 == slicethickness)
                         {
-                            slicethickness = geoMetricSliceThickness;
+                            slicethickness = geometricSliceSpacing;
                         }
 
                         // A slice number is only resolved when the view looks along the stack
@@ -830,11 +830,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                                 // The distance from the first image to the plane, in slice
                                 // spacings, is rounded to an index. Example: -7.8 mm at 2 mm
                                 // spacing, flipped, gives 3.9, which rounds to 4.
-                                actualNumber = -p.SignedDistanceTo(frameGeometryModel.ProjectionPlane) / geoMetricSliceThickness;
+                                actualNumber = -p.SignedDistanceTo(frameGeometryModel.ProjectionPlane) / geometricSliceSpacing;
                             }
                             else
                             {
-                                actualNumber = p.SignedDistanceTo(frameGeometryModel.ProjectionPlane) / geoMetricSliceThickness;
+                                actualNumber = p.SignedDistanceTo(frameGeometryModel.ProjectionPlane) / geometricSliceSpacing;
                             }
 
                             int index = (int)System.Math.Round(actualNumber);
@@ -847,7 +847,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                                 // The candidate image must lie within half a spacing plus
                                 // tolerance of the plane. Otherwise rounding could pick a
                                 // neighbour.
-                                if (imagePosition.DistanceTo(frameGeometryModel.ProjectionPlane) < (geoMetricSliceThickness / 2.0) + this.tolerance)
+                                if (imagePosition.DistanceTo(frameGeometryModel.ProjectionPlane) < (geometricSliceSpacing / 2.0) + this.tolerance)
                                 {
                                     bool isFused = false;
                                     IImageInfo infoPresentation = this.Annotator as IImageInfo;

@@ -40,7 +40,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             StringBuilder sb = new StringBuilder();
 
             IDataObject series = image;
-            IHierarchicalDataObject frameOfReferenceImage = null;
+            IHierarchicalDataObject firstOriginalImage = null;
 
             if (image != null)
             {
@@ -69,10 +69,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                 // Assumes the first volume has at least one original image; the modality is read
                 // using that image.
-                frameOfReferenceImage = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
+                firstOriginalImage = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
             }
 
-            Modality = AnnoUtil.GetModality(image, frameOfReferenceImage).ToUpper();
+            Modality = AnnoUtil.GetModality(image, firstOriginalImage).ToUpper();
 
             // Calculate value.
             try
@@ -86,7 +86,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         ITextManager textManager = DisplayEnvironment.Instance.TextManager;
 
                         ViewGeometryModel viewGeometryModel = sceneModel.ViewGeometry;
-                        var isFrameGeometry = false;
+                        var isProjectionFrame = false;
                         // Only frame geometries of the projection type get a method label; all
                         // other geometries leave the text empty.
                         if (viewGeometryModel is FrameGeometryModel)
@@ -95,11 +95,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                             if (geometryModel.Type == FrameType.Projection)
                             {
-                                isFrameGeometry = true;
+                                isProjectionFrame = true;
                             }
                         }
 
-                        if (isFrameGeometry)
+                        if (isProjectionFrame)
                         {
                             VisualModel visualModel = sceneModel.Visual;
 

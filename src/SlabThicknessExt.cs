@@ -96,7 +96,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     return sb.ToString();
                 }
 
-                IDataObject frameOfReferenceImage = volume.VolumeSet.Volumes[0].OriginalImages[0];
+                IDataObject firstOriginalImage = volume.VolumeSet.Volumes[0].OriginalImages[0];
 
                 active = false;
             }
@@ -140,7 +140,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             ITextManager textManager = DisplayEnvironment.Instance.TextManager;
             EditorElement displayLabel = new EditorElement(typeof(PmsLabel), "slabThicknessFrontLabel", textManager.GetText("string.tag.slab.thickness.long"));
 
-            EditorElement valueLabel = new EditorElement(typeof(PmsLabel), "slabThicknessEndLabel", textManager.GetText("string.unit.si.millimeter.short"));
+            EditorElement unitLabel = new EditorElement(typeof(PmsLabel), "slabThicknessEndLabel", textManager.GetText("string.unit.si.millimeter.short"));
 
             // Starts at NaN when there are no initial values; the step and increment are both 1,
             // and the limits come from the fields above.
@@ -150,7 +150,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             IList<EditorElement> elementList = new List<EditorElement>(1);
             elementList.Add(displayLabel);
             elementList.Add(editorArea);
-            elementList.Add(valueLabel);
+            elementList.Add(unitLabel);
 
             return new AnnotationEntryEditor(model, elementList, font);
         }

@@ -123,12 +123,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                 // Images that are not hierarchical leave the container null, so the modality and
                 // series lookups below run without parent information.
-                Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject temp = image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
-                if (temp != null)
+                Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject hierarchicalImage = image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject;
+                if (hierarchicalImage != null)
                 {
                     // Try to use the containedIn field first to locate the series
                     // so that we can get the study information.
-                    containerForStudyInfo = temp.Parent;
+                    containerForStudyInfo = hierarchicalImage.Parent;
                 }
             }
             else if (volume != null)
@@ -197,12 +197,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // The series type is read from one tag first and from a second tag only when the
                 // first is missing or empty; the result is lower case so the "dynamic" and "gated"
                 // prefix checks are case-insensitive.
-                string sequenceType = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(containerForStudyInfo, 0x00541000);
-                string seriesType = string.IsNullOrEmpty(sequenceType) ? string.Empty : sequenceType.ToLower();
+                string rawSeriesType = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(containerForStudyInfo, 0x00541000);
+                string seriesType = string.IsNullOrEmpty(rawSeriesType) ? string.Empty : rawSeriesType.ToLower();
                 if (seriesType == string.Empty)
                 {
-                    sequenceType = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(containerForStudyInfo, 0x2001106E);
-                    seriesType = string.IsNullOrEmpty(sequenceType) ? string.Empty : sequenceType.ToLower();
+                    rawSeriesType = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetStringValue(containerForStudyInfo, 0x2001106E);
+                    seriesType = string.IsNullOrEmpty(rawSeriesType) ? string.Empty : rawSeriesType.ToLower();
                 }
 
                 string sliceAnnotation = string.Empty;
@@ -231,7 +231,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     }
                     else
                     {
-                        StringBuilder sliceNumberInfoExt = new StringBuilder();
+                        StringBuilder sliceText = new StringBuilder();
                         bool isExisted = false;
                         int sliceNumber = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value(image, (uint)DicomTagEnum.SliceNumber, ref isExisted);
                         // Images without a slice number fall back to the image number; if neither
@@ -246,15 +246,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         {
                             // The labelled form begins with " / " so it can follow other overlay
                             // text on the same line.
-                            sliceNumberInfoExt.AppendFormat(" / ");
-                            sliceNumberInfoExt.AppendFormat("{0}{1:D}", this.SliceNumHeader, sliceNumber);
+                            sliceText.AppendFormat(" / ");
+                            sliceText.AppendFormat("{0}{1:D}", this.SliceNumHeader, sliceNumber);
                         }
                         else
                         {
-                            sliceNumberInfoExt.AppendFormat("{0}", sliceNumber);
+                            sliceText.AppendFormat("{0}", sliceNumber);
                         }
 
-                        sliceAnnotation = sliceNumberInfoExt.ToString();
+                        sliceAnnotation = sliceText.ToString();
                     }
                 }
 
@@ -512,7 +512,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 seriesType.StartsWith("gated"))
             {
                 // The slice number is recalculated, as the data received may be of the original series when it was clipped.
-                ushort dynSlicesLeftClip = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D7);
+                ushort gatedSliceSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D7);
 
                 ushort rrSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, 0x200110D6);
 
@@ -529,7 +529,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                         if (numberOfSliceChildren != 0)
                         {
                             uint rem = (uint)((((long)noOfInstances - instanceNumber) % numberOfSliceChildren + numberOfSliceChildren) % numberOfSliceChildren);
-                            dynSlicesLeftClip = (ushort)(numberOfSliceChildren - rem);
+                            gatedSliceSel = (ushort)(numberOfSliceChildren - rem);
                         }
                     }
                 }
@@ -537,11 +537,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 if (this.IncludeHeader)
                 {
                     calculatedValue.AppendFormat(" / ");
-                    calculatedValue.AppendFormat("{0}{1:D} / {2}{3:D}", this.BinNumHeader, rrSel, this.SliceNumHeader, dynSlicesLeftClip);
+                    calculatedValue.AppendFormat("{0}{1:D} / {2}{3:D}", this.BinNumHeader, rrSel, this.SliceNumHeader, gatedSliceSel);
                 }
                 else
                 {
-                    calculatedValue.AppendFormat("{0}", dynSlicesLeftClip);
+                    calculatedValue.AppendFormat("{0}", gatedSliceSel);
                 }
             }
             else
@@ -551,12 +551,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 uint instanceNumber = (uint)Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent, (uint)DicomTagEnum.ImageNumber);
 
                 int noOfInstances = ((series as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).NumberOfChildren);
-                bool clipingOpt = false;
+                bool isSingleInstance = false;
                 // A series with a single instance, as after clipping, uses the frame's own number,
                 // because the parent instance number would not locate the slice.
                 if (noOfInstances == 1)
                 {
-                    clipingOpt = true;
+                    isSingleInstance = true;
                 }
 
                 if (this.IncludeHeader)
@@ -564,11 +564,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                     calculatedValue.AppendFormat(" / ");
                     // Primary images and single-instance series show the stored frame number; all
                     // others show the parent's instance number.
-                    calculatedValue.AppendFormat("{0}{1:D}", this.sliceNumHeader, clipingOpt || isPrimary ? gateSliceSel : instanceNumber);
+                    calculatedValue.AppendFormat("{0}{1:D}", this.sliceNumHeader, isSingleInstance || isPrimary ? gateSliceSel : instanceNumber);
                 }
                 else
                 {
-                    calculatedValue.AppendFormat("{0}", clipingOpt || isPrimary ? gateSliceSel : instanceNumber);
+                    calculatedValue.AppendFormat("{0}", isSingleInstance || isPrimary ? gateSliceSel : instanceNumber);
                 }
             }
 
@@ -612,17 +612,17 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                (seriesType.StartsWith("dynamic")))
             {
                 // Not Gated - in NM always one instance
-                ushort dynSlicelSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, (uint)Zentevik.PmsMip.Private.Interfaces.DASStandardTags.NumberOfSlices);
+                ushort dynSliceSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, (uint)Zentevik.PmsMip.Private.Interfaces.DASStandardTags.NumberOfSlices);
                 ushort frameSel = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetUInt16Value(image, (uint)DicomTagEnum.NumberOfPhases);
 
                 if (this.IncludeHeader)
                 {
                     calculatedValue.AppendFormat(" / ");
-                    calculatedValue.AppendFormat("{0}{1:D} / {2}{3:D}", this.FrameNumHeader, frameSel, this.SliceNumHeader, dynSlicelSel);
+                    calculatedValue.AppendFormat("{0}{1:D} / {2}{3:D}", this.FrameNumHeader, frameSel, this.SliceNumHeader, dynSliceSel);
                 }
                 else
                 {
-                    calculatedValue.AppendFormat("{0}", dynSlicelSel);
+                    calculatedValue.AppendFormat("{0}", dynSliceSel);
                 }
             }
             else if (isGated ||
@@ -721,11 +721,11 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             {
                 // More than one spectroscopy group is treated as an echo series and is checked
                 // before chemical shift.
-                int recId = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent, (uint)Zentevik.PmsMip.Private.Interfaces.DASStandardTags.NumberOfMRSpectroscopyGroups);
+                int spectroscopyGroupCount = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent, (uint)Zentevik.PmsMip.Private.Interfaces.DASStandardTags.NumberOfMRSpectroscopyGroups);
                 int chemShift = Zentevik.PmsMip.Private.Base.Utilities.DataAccess.DAIUtil.GetInt32Value((image as Zentevik.PmsMip.Public.Interfaces.DataAccess.DataObject.IHierarchicalDataObject).Parent, (uint)DicomTagEnum.SpectroscopyAcquisitionFrequencyUnit);
 
                 // MR SWS
-                if (recId > 1)
+                if (spectroscopyGroupCount > 1)
                 {
                     // Get Echo Number
                     int echoNumber = 1;

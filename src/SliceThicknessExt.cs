@@ -40,13 +40,13 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
             bool is2DImage = true;
 
-            string slicethickness = string.Empty;
+            string sliceThicknessHeader = string.Empty;
             if (this.IncludeHeader)
             {
-                slicethickness = Zentevik.PmsMip.Private.Viewing.ResourceManager.DisplayEnvironment.Instance.TextManager.GetText("string.annotation.slicethickness");
-                if (slicethickness == null)
+                sliceThicknessHeader = Zentevik.PmsMip.Private.Viewing.ResourceManager.DisplayEnvironment.Instance.TextManager.GetText("string.annotation.slicethickness");
+                if (sliceThicknessHeader == null)
                 {
-                    slicethickness = "SW: "; 
+                    sliceThicknessHeader = "SW: "; 
                 }
             }
 
@@ -101,7 +101,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 {
                     // Image level content
                     bool ok;
-                    double spacingBetweenSlices = AnnoUtil.GetDoubleValue(image4Info, containerForStudyInfo, Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.SliceThickness, out ok);
+                    double sliceThickness = AnnoUtil.GetDoubleValue(image4Info, containerForStudyInfo, Zentevik.PmsMip.Public.Interfaces.DataAccess.Tags.DicomTags.SliceThickness, out ok);
 
                     // A missing thickness returns null rather than an empty string, so the overlay
                     // can tell "no value" from an empty label.
@@ -112,14 +112,14 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
                     // Two decimals are shown, for example 2.5 becomes "SW: 2.50 mm" when the
                     // fallback label and a millimetre unit are used.
-                    calculatedValue.AppendFormat("{0}{1:F2} {2}", slicethickness, spacingBetweenSlices / unitConvertFactor, displayUnits);
+                    calculatedValue.AppendFormat("{0}{1:F2} {2}", sliceThicknessHeader, sliceThickness / unitConvertFactor, displayUnits);
                 }
                 else
                 {
                     // Otherwise series. Overlay can't guarantee having anything other than the series level content, so we need to build the string here.
                     // For NM volume, it is from the spacing information.
                     // For other 3D volume, it is from the slab thickness.
-                    calculatedValue.AppendFormat("{0}{1}", slicethickness, AnnoUtil.GetSlabThickness(presentationState));
+                    calculatedValue.AppendFormat("{0}{1}", sliceThicknessHeader, AnnoUtil.GetSlabThickness(presentationState));
                 }
             }
             catch (System.Exception)

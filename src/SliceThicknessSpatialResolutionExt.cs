@@ -70,7 +70,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 
 			// Cleared only on the volume path, which reads slice thickness from the presentation
 			// state instead of the image record.
-			bool _bDataObject = true; //true: load from dataobject, false: loaded from IGenericDataObject
+			bool readFromImage = true; //true: load from dataobject, false: loaded from IGenericDataObject
 
 			if (image != null)
 			{
@@ -96,25 +96,25 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 				// Assumes the volume set has at least one volume with at least one original image;
 				// an empty set throws outside the try block.
 				seriesDataObject = volume.VolumeSet.Volumes[0].OriginalImages[0] as IHierarchicalDataObject;
-				_bDataObject = false;
+				readFromImage = false;
 			}
 
 
 			try
 			{
 				string modality = AnnoUtil.GetModality(dao, seriesDataObject).ToUpper();
-				// b1 records that a slice thickness was written, so the " / " separator goes in
-				// only between two values.
-				bool b1 = false;
-				bool b2 = false;
-				if (_bDataObject)
+				// sliceThicknessWritten records that a slice thickness was written, so the " / "
+				// separator goes in only between two values.
+				bool sliceThicknessWritten = false;
+				bool found = false;
+				if (readFromImage)
 				{
-					double valueSW = AnnoUtil.GetDoubleValue(dao, seriesDataObject, SliceThickness, out b2);
-					if (b2)
+					double valueSW = AnnoUtil.GetDoubleValue(dao, seriesDataObject, SliceThickness, out found);
+					if (found)
 					{
 						valueSW = valueSW / conversionFactor;
 						returnValue.AppendFormat("{0}{1:F2} {2}", SWHeader, valueSW, unit);
-						b1 = true;
+						sliceThicknessWritten = true;
 					}
 				}
 				else
@@ -124,15 +124,15 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 					if (reconSliceThickness != null)
 					{
 						returnValue.AppendFormat("{0}{1}", SWHeader, reconSliceThickness);
-						b1 = true;
+						sliceThicknessWritten = true;
 					}
 				}
 
-				b2 = false;
-				double valueSRes = AnnoUtil.GetDoubleValue(dao, seriesDataObject, SpatialResolution, out b2);
-				if (b2)
+				found = false;
+				double valueSRes = AnnoUtil.GetDoubleValue(dao, seriesDataObject, SpatialResolution, out found);
+				if (found)
 				{
-					if (b1)
+					if (sliceThicknessWritten)
 					{
 						returnValue.AppendFormat(" / ");
 					}

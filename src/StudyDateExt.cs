@@ -166,9 +166,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 		/// </summary>
 		static NMStudyDateTimeCalculator()
 		{
-			List<uint> instanceList = new List<uint>();
-			instanceList.Add(0x00080020);
-			instanceLevelDateAttributes = instanceList.AsReadOnly();
+			List<uint> instanceDateList = new List<uint>();
+			instanceDateList.Add(0x00080020);
+			instanceLevelDateAttributes = instanceDateList.AsReadOnly();
 
 			List<uint> instanceTimeList = new List<uint>();
 			instanceTimeList.Add(0x00080030);

@@ -27,12 +27,12 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 		/// <summary>
 		/// Instance variable of type FrameTimeSlotNumberExt for calculating frametimeslot number.
 		/// </summary>
-		private FrameTimeSlotNumberExt frameTimeSlotNum;
+		private FrameTimeSlotNumberExt frameTimeSlotNumberCalculator;
 
 		/// <summary>
 		/// Instance variable of type NumberOfTimeSlotsExt for calculating number of timeslots.
 		/// </summary>
-		private NumberOfTimeSlotsExt numOfTimeSlots;
+		private NumberOfTimeSlotsExt numberOfTimeSlotsCalculator;
 
 		/// <summary>
 		/// constructor.
@@ -41,8 +41,8 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 		{
 			// Built once per instance and reused for every calculation through this combined
 			// calculator.
-			this.frameTimeSlotNum = new FrameTimeSlotNumberExt();
-			this.numOfTimeSlots = new NumberOfTimeSlotsExt();
+			this.frameTimeSlotNumberCalculator = new FrameTimeSlotNumberExt();
+			this.numberOfTimeSlotsCalculator = new NumberOfTimeSlotsExt();
 		}
 
 		/// <summary>
@@ -53,9 +53,9 @@ namespace Zentevik.RennoZo.Viewing.Annotators
 		/// <returns>put_string value</returns>
 		public override object Calculate(IDataObject image, IDataObject presentationState, IVolume volume, object[] parameters)
 		{
-			string frameTimeSlot = (string)(this.frameTimeSlotNum.Calculate(image, presentationState, volume, parameters));
+			string frameTimeSlot = (string)(this.frameTimeSlotNumberCalculator.Calculate(image, presentationState, volume, parameters));
 
-			string numberOfSlots = (string)(this.numOfTimeSlots.Calculate(image, presentationState, volume, parameters));
+			string numberOfSlots = (string)(this.numberOfTimeSlotsCalculator.Calculate(image, presentationState, volume, parameters));
 			
 			// Both parts must be present; for example slot 3 of 8 shows "3 / 8", and if either is
 			// missing the result is empty.

@@ -79,10 +79,10 @@ namespace Zentevik.RennoZo.Viewing.Annotators
                 // also lands in the catch and yields an empty string.
                 this.Modality = AnnoUtil.GetModality(rootDataObject, imageInDS).ToUpper();
 
-                bool v;
-                Int32 totalCounts = AnnoUtil.GetInt32Value(rootDataObject, imageInDS, dicomTag, out v);
+                bool found;
+                Int32 totalCounts = AnnoUtil.GetInt32Value(rootDataObject, imageInDS, dicomTag, out found);
                 // An absent or unreadable value shows nothing rather than zero.
-                if (!v)
+                if (!found)
                 {
                     return string.Empty;
                 }

@@ -27,7 +27,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
     public class ZoomFactorExt : AnnotatorCalculatorBase
     {
         public const string EntryTagName = "ZoomFactorExt";
-        private const string zoomTag = "string.interaction.petobliquezoom";
+        private const string zoomTextId = "string.interaction.petobliquezoom";
 
         /// <summary>
         /// Calculate the zoom factor
@@ -40,7 +40,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
         {
             StringBuilder stringBuilder = new StringBuilder();
 
-            string annotationMsg = TextManager.Instance.GetText(zoomTag);
+            string annotationMsg = TextManager.Instance.GetText(zoomTextId);
 
             if (string.IsNullOrEmpty(annotationMsg))
             {
@@ -146,7 +146,7 @@ namespace Zentevik.RennoZo.Viewing.Annotators
             const double zoomFactorMax = 20.0;
 
             IList<EditorElement> elements = new List<EditorElement>(2);
-            EditorElement labelElement = new EditorElement(typeof(PmsLabel), "Zoom Factor Label", textManager.GetText(zoomTag));
+            EditorElement labelElement = new EditorElement(typeof(PmsLabel), "Zoom Factor Label", textManager.GetText(zoomTextId));
             // The box allows 0.05 to 20.0 with three decimals and steps of 0.05; with no initial
             // values it starts from an empty string.
             EditorElement rangeElement = new EditorElement(typeof(PmsNumericUpDown), "Zoom Factor Box", initialValues != null ? initialValues[0] : "", null, zoomFactorMin, zoomFactorMax, 3, Convert.ToDecimal(0.05));
